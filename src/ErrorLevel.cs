@@ -1,0 +1,13 @@
+/*
+ * Message severity levels, with Error as zero and Info as two.
+ */
+namespace WiFiScanner
+{
+  public enum ErrorLevel
+  {
+    Error,
+    Warning,
+
+    Info
+  }
+}

@@ -1,0 +1,10 @@
+/*
+ * Survey environment kinds; ClosedEnvironment is the only one defined.
+ */
+namespace WiFiScanner
+{
+    public enum SurveyEnvironmentType
+    {
+        ClosedEnvironment
+    }
+}

@@ -1,0 +1,40 @@
+using MahApps.Metro.Controls;
+using WiFiScanner.Classes.Database.entity.survey;
+using System.Windows;
+using System;
+
+namespace WiFiScanner.SurveyTab.Windows
+{
+    /// <summary>
+    /// Interaction logic for SpeedTestMarkerWindow.xaml
+    /// </summary>
+    public partial class SpeedTestMarkerWindow : MetroWindow
+    {
+        public SpeedTestMarkerWindow()
+        {
+            InitializeComponent();
+
+        }
+        /// <summary>
+        /// Fills the labels from one marker's results; numbers are rounded to two decimals.
+        /// </summary>
+        public void SetSpeedTestMarkerModel(SpeedTestMarkerModel details)
+        {
+            this.SSID.Content = details.SSID;
+            this.Channel.Content = details.Channel;
+            // If BSSID is null the exception ends the block, and latency, download and upload are
+            // left as they were.
+            try
+            {
+                this.BSSID.Content = details.BSSID.ToUpper();
+                this.Lantency.Content = Math.Round(details.Delay, 2).ToString() + " ms";
+                this.Download.Content = Math.Round(details.DownSpeed, 2).ToString() + " Mbps";
+                this.Upload.Content= Math.Round(details.UpSpeed, 2).ToString() + " Mbps";
+            }
+            catch (Exception)
+            {
+            }
+            
+        }
+    }
+}
