@@ -12,7 +12,6 @@ using WiFiScanner.Classes;
 using WiFiScanner.Classes.Database;
 using WiFiScanner.Classes.SSH;
 using WiFiScanner.Classes.Utils;
-using WiFiScanner.Dialogs;
 using WiFiScanner.Properties;
 
 namespace WiFiScanner

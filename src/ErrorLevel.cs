@@ -1,5 +1,5 @@
 /*
- * Message severity levels, with Error as zero and Info as two.
+ * Message severity levels, with Error as zero, Info as two and Success as three.
  */
 namespace WiFiScanner
 {
@@ -8,6 +8,8 @@ namespace WiFiScanner
     Error,
     Warning,
 
-    Info
+    Info,
+
+    Success
   }
 }

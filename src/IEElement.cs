@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Collections.ObjectModel;
-using NDIS;
 using System.Windows.Controls;
 
 namespace WiFiScanner

@@ -22,8 +22,6 @@ namespace WIFiScanner
 
 	using WiFiScanner;
 	using WiFiScanner.Properties;
-	using WiFiScanner.ips;
-	using WiFiScanner.ips.battleetc;
 	using WiFiScanner.Classes.Database;
 
 	using log4net;

@@ -8,7 +8,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using WiFiScanner.UIComponents.Upload;
 
 namespace WiFiScanner.SurveyTab
 {

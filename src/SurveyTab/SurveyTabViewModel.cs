@@ -7,7 +7,6 @@
  * into an SSID and band query, and run on a background task. That task reports back only through
  * the finish and failure events.
  */
-using HeatMapDemoApp.Assets;
 using HeatMapDemoApp.HeatMap;
 using MahApps.Metro.Controls.Dialogs;
 using System;
@@ -23,17 +22,13 @@ using System.Threading.Tasks;
 using System.Timers;
 using System.Windows;
 using System.Windows.Media;
-using WiFiScanner.Classes.attachments;
 using WiFiScanner.Classes.Base;
 using WiFiScanner.Classes.Base.Command;
 using WiFiScanner.Classes.Database.entity;
 using WiFiScanner.Classes.Database.entity.survey;
 using WiFiScanner.Classes.Helpers;
-using WiFiScanner.Classes.QRCode;
 using WiFiScanner.Classes.Utils;
 using WiFiScanner.Classes.wlan;
-using WiFiScanner.Helpers;
-using WiFiScanner.ProjectSettingsTab;
 using WiFiScanner.Properties;
 
 namespace WiFiScanner.SurveyTab

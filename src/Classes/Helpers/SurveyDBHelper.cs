@@ -19,7 +19,6 @@ using WiFiScanner.Classes.Utils;
 using System.Threading.Tasks;
 using WiFiScanner.Classes.Database.entity.survey;
 using WiFiScanner.Classes.Database.entity;
-using WiFiScanner.Classes.Database.view;
 
 namespace WiFiScanner.Classes.Helpers
 {

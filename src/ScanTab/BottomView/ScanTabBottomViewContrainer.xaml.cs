@@ -2,7 +2,6 @@ using System;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
-using WiFiScanner.Util;
 using log4net;
 using System.Runtime.CompilerServices;
 using System.Threading.Tasks;

@@ -23,7 +23,6 @@ using MenuItem = System.Windows.Controls.MenuItem;
 using Point = System.Windows.Point;
 using Color = System.Windows.Media.Color;
 using Clipboard = System.Windows.Clipboard;
-using WiFiScanner.StaticClasses;
 using System.Windows.Media;
 
 namespace WiFiScanner.ScanTab.Graphs

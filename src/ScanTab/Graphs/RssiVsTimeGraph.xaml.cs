@@ -24,8 +24,6 @@ using LiveChartsCore.SkiaSharpView;
 using LiveChartsCore.SkiaSharpView.Drawing;
 using LiveChartsCore.Defaults;
 using log4net;
-using static WiFiScanner.NetworkChants24;
-using static WiFiScanner.NetworkChants5;
 using LiveChartsCore.SkiaSharpView.VisualElements;
 using LiveChartsCore.Drawing;
 using static WiFiScanner.MainWindowViewModel;

@@ -23,7 +23,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Animation;
-using WiFiScanner.FloorPlanDrawing;
 using System.Windows.Ink;
 using System.Windows.Media.Effects;
 using Microsoft.Win32;
