@@ -191,7 +191,7 @@ namespace WiFiScanner
                                 // the fresh insert.
                                 currentlyFoundBSSIDs.Add(apInfo.BSSID);//collect BSSIDs for deletion
                                 string apInfoInsertSql = "insert into ap_info (BSSID,SSID,BssidAsNumber,Channel,ChannelBand,ChannelWidth,RSSI,Mode,VendorOUI,Security,LastSeen,CountryCode) values ("
-                                    + SqlQuote(apInfo.BSSID) + "," + SqlQuote(apInfo.SSID) + "," + apInfo.getBssidNubmer().ToString() + "," + apInfo.Channel + "," + apInfo.ChannelBand.ToString()+ "," + apInfo.ChannelWidth + "," + apInfo.RSSI +",''," + SqlQuote(apInfo.VendorOUI) + "," + SqlQuote(apInfo.Security) + "," + apInfo.TimeInMillis.ToString()+ "," + SqlQuote(apInfo.CountryCode) + ")";
+                                    + SqlQuote(apInfo.BSSID) + "," + SqlQuote(apInfo.SSID) + "," + apInfo.getBssidNubmer().ToString() + "," + apInfo.Channel + "," + SqlQuote(apInfo.ChannelBand.ToString(System.Globalization.CultureInfo.InvariantCulture)) + "," + SqlQuote(apInfo.ChannelWidth) + "," + apInfo.RSSI +",''," + SqlQuote(apInfo.VendorOUI) + "," + SqlQuote(apInfo.Security) + "," + apInfo.TimeInMillis.ToString()+ "," + SqlQuote(apInfo.CountryCode) + ")";
                                 dbQueries.Add(apInfoInsertSql);
 
                                 apInfoList.AddLast(apInfo);

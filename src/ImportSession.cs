@@ -67,19 +67,30 @@ namespace WiFiScanner
             else
             {
                 _logger.Debug("Import file is an MDB session file.");
-                ImportMDBSessionFile();
+                try
+                {
+                    ImportMDBSessionFile();
+                }
+                catch (Exception ex)
+                {
+                    // A file that can't be opened as a session leaves LoadedAPs null, so the
+                    // caller reports the failure.
+                    _logger.Error(ex);
+                    LoadedAPs = null;
+                }
             }
         }
 
         /// <summary>
         /// Everything runs inside one try, so a failure outside the per-row conversion is logged
         /// and swallowed. Rows already loaded stay in the lists, and the later steps, including the
-        /// settings copy, are skipped.
+        /// settings copy, are skipped. LoadedAPs stays null when the networks could not be read.
         /// </summary>
         private void ImportSQLiteSessionFile()
         {
             try
             {
+                LoadedAPs = null;
                 using (ImportDBContext dBContext = new ImportDBContext(LocationToImport!))
                 {
                     // Holds the BSSID that was connected when the file was saved. It stays null
@@ -263,7 +274,7 @@ namespace WiFiScanner
             catch (Exception ex)
             {
                 // The error is only logged, so StartImportSession returns normally and callers see
-                // whatever the lists hold.
+                // whatever the lists hold: LoadedAPs is null if the networks were not read.
                 _logger.Error(ex);
             }
         }//ImportSQLiteSessionFile
@@ -338,6 +349,7 @@ namespace WiFiScanner
                 catch (Exception ex)
                 {
                     _logger.Error(ex);
+                    LoadedAPs = null;
                 }
             }
             else

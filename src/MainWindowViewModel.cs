@@ -107,7 +107,19 @@ namespace WiFiScanner
         /// <summary>
         /// User selected adpter from ScanDevices
         /// </summary>
-        public ScanDevice SelectedScanDevice { get; set; }
+        public ScanDevice SelectedScanDevice
+        {
+            get
+            {
+                return selectedScanDevice;
+            }
+            set
+            {
+                // Notifies so the main window's interface box shows the selection.
+                Set(ref selectedScanDevice, value);
+            }
+        }
+        private ScanDevice selectedScanDevice;
 
 
         /// <summary>
@@ -369,6 +381,19 @@ namespace WiFiScanner
             {
                 logger.Error(error);
             }
+        }
+
+        /// <summary>
+        /// Shows a flyout message of the given kind (Error red, Warning orange, Info and Success
+        /// green) for interval seconds.
+        /// </summary>
+        public void ShowFlyout(string message, FlyoutMessageType type, int interval = 3)
+        {
+            ErrorLevel level = type == FlyoutMessageType.Error ? ErrorLevel.Error
+                : type == FlyoutMessageType.Warning ? ErrorLevel.Warning
+                : type == FlyoutMessageType.Info ? ErrorLevel.Info
+                : ErrorLevel.Success;
+            ShowFlyout(message, (int)level, interval);
         }
 
         public void ShowFlyout(string message, int level, int interval = 3)

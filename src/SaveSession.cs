@@ -12,7 +12,7 @@ namespace WiFiScanner
     public class SaveSession
     {
         private static readonly ILog logger = LogManager.GetLogger(typeof(SaveSession));
-        public static string pathOfDB = CommonApplicationData.Instance.ApplicationFolderPath + "\\WFSsettings.mdb";
+        public static string pathOfDB = CommonApplicationData.Instance.ApplicationFolderPath + System.IO.Path.DirectorySeparatorChar + "WFSsettings.mdb";
 
         private string LocationToExport = "";
         public SaveSession(string targetPath)
@@ -27,7 +27,10 @@ namespace WiFiScanner
         /// </summary>
         public void StartExportingSession()
         {
-            SaveCurrentAPInfoForExport(MainWindowViewModel.Instance.ScanGridView.Context.AllResultsForExport);
+            if (!SaveCurrentAPInfoForExport(MainWindowViewModel.Instance.ScanGridView.Context.AllResultsForExport))
+            {
+                return;
+            }
             logger.Debug("Total networks to export are: " + MainWindowViewModel.Instance.ScanGridView.Context.AllResultsForExport.Count.ToString());
             SaveCurrentSpeedResultsForExport(MainWindowViewModel.Instance.SpeedTestViewModel.SpeedTestResults.ToList());
             SaveDeviceDetails();
@@ -35,9 +38,8 @@ namespace WiFiScanner
 
         public bool SaveCurrentAPInfoForExport(List<WirelessAPInfo> apInfos)
         {
-            // With no target path nothing is written and false is returned, but
-            // StartExportingSession ignores the result and still runs the other two steps against
-            // the empty path.
+            // With no target path nothing is written and false is returned, and
+            // StartExportingSession then skips the other two steps.
             if (string.IsNullOrEmpty(LocationToExport))
                 return false;
 

@@ -138,7 +138,7 @@ namespace WiFiScanner
                 return;
             }
 
-            if (sevent == ScanEvent.SSHDevice_ConnectionCompleted)
+            if (sevent == ScanEvent.SSHDevice_Connected)
             {
                 _logger.Debug("SSH devices connected to remote host, starting timer...");
                 StartTimer();

@@ -27,7 +27,7 @@ namespace WIFiScanner
 	using log4net;
 
 	
-	using WiFiScanner.Wlan;
+	using static WiFiScanner.Wlan;
 	using ManagedWifi;
 	using WiFiScanner.Classes.wlan;
 	using WiFiScanner.Classes.Database.entity;

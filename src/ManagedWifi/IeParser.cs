@@ -1535,7 +1535,7 @@ namespace ManagedWifi
                         settings.WPS = "No";
                     }
                 }
-                else
+                else if (string.IsNullOrEmpty(settings.WPS))
                 {
                     settings.WPS = "No";
                 }

@@ -2,7 +2,7 @@
  * Fetches speedtest.net settings once through SpeedTestClient, takes the first
  * NUMBER_OF_SERVERS_TO_USE servers and caches both in static fields for the rest of the process.
  * The chosen servers are also saved to the NearestServers setting as CSV lines. When a later fetch
- * returns an empty server list, those saved lines are parsed back instead. GetSpeedTestNetSettings
+ * fails or returns an empty server list, those saved lines are parsed back instead. GetSpeedTestNetSettings
  * and GetNearestServers call each other, and the null checks on settings and serversToUse end that
  * loop after one round.
  */
@@ -29,7 +29,8 @@ namespace NSpeedTest {
         private static Settings settings = null;
 
         /// <summary>
-        /// Null until SelectServers runs once; every later call returns this same list.
+        /// Null until SelectServers runs once; every later call returns this same list, unless it
+        /// came out empty, in which case the next call selects again.
         /// </summary>
         private static List<Server> serversToUse = null;
 
@@ -37,9 +38,10 @@ namespace NSpeedTest {
             SpeedTestNetManager.GetSpeedTestNetSettings ( );
 
             // The settings call already built the cached list, so this returns it without
-            // selecting again, and its first entry becomes PreviousHost.
+            // selecting again, and its first entry becomes PreviousHost unless a server is
+            // already saved there (the user's choice from the servers window).
             var servers = GetNearestServers();
-            if (servers!=null && servers.Count > 0) {
+            if (servers!=null && servers.Count > 0 && string.IsNullOrEmpty ( WiFiScanner.Properties.Settings.Default.PreviousHost )) {
                 Server _serverToUse = servers [ 0 ];
                 WiFiScanner.Properties.Settings.Default.PreviousHost = _serverToUse.Host;
                 WiFiScanner.Properties.Settings.Default.Save ( );
@@ -86,7 +88,7 @@ namespace NSpeedTest {
                     return sr;
                 }
             }
-            cachedServers = settings.Servers;
+            cachedServers = settings != null ? settings.Servers : new List<Server> ( );
             foreach (Server sr in cachedServers)
             {
                 if (sr.Host.ToLower().Equals(host))
@@ -106,7 +108,7 @@ namespace NSpeedTest {
             if ( settings == null ) {
                 SpeedTestNetManager.GetSpeedTestNetSettings ( );
             }
-            if (serversToUse==null) {
+            if (serversToUse==null || serversToUse.Count==0) {
                 serversToUse = SelectServers ( ).ToList ( );
                 // Each chosen server is saved as one CSV line so SelectServers can rebuild the
                 // list when a later fetch has no servers.
@@ -132,14 +134,14 @@ namespace NSpeedTest {
 
 
         /// <summary>
-        /// Requires loaded settings. A non-null but empty server list switches to the saved CSV
-        /// lines, skipping blank lines and lines LoadFromCSVLine rejects. Otherwise the first
+        /// Settings that could not be fetched (null) or an empty server list switch to the saved
+        /// CSV lines, skipping blank lines and lines LoadFromCSVLine rejects. Otherwise the first
         /// servers in fetched order are taken, e.g. 3 of 50.
         /// </summary>
         private static List<Server> SelectServers ( ) {
 
             Log ( "Selecting best server by distance..." );
-            if (settings.Servers!=null && settings.Servers.Count==0) {
+            if (settings==null || settings.Servers==null || settings.Servers.Count==0) {
                 StringCollection lines = WiFiScanner.Properties.Settings.Default.NearestServers;
                 List<Server> servers = new List<Server>();
 

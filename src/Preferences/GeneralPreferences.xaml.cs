@@ -16,6 +16,9 @@ namespace WiFiScanner.Preferences
             ViewModel = GeneralPerfsViewModel.Instance;
             this.DataContext = ViewModel;
             InitializeComponent();
+            // The stored choice; the database seeds it as True.
+            bool ask;
+            AskToSaveSessionDataCB.IsChecked = bool.TryParse(UserSettingsHelper.Instance.GetSettingsForKey(WFSConstant.ASK_FOR_SAVE_SESSION_DATA), out ask) && ask;
         }
 
         private void UpdateOUIDBManuallyButon_Click(object sender, RoutedEventArgs e)

@@ -23,8 +23,12 @@ namespace WiFiScanner.Preferences
             InitializeComponent();
         }
 
+        /// <summary>
+        /// Shows the Remote Devices tab.
+        /// </summary>
         public void SelectSSHDevicesTab()
         {
+            SettingsTab.SelectedItem = RemoteDevicesPreferencesTab;
         }
 
         private void SettingsTab_SelectionChanged(object sender, SelectionChangedEventArgs e)

@@ -163,7 +163,8 @@ namespace WiFiScanner.Preferences
                 // A new checker and handler are made per click, so output from an earlier test
                 // still running can mix into configCheckOutput.
                 configCheker.DidFinishConfigCheckWithResultsEvent += ConfigCheker_DidFinishConfigCheckWithResultsEvent;
-                string res = configCheker.TestConnection(host, username, password, port, adapter, sshKey);
+                // The key is used only when "Use SSH Key" is ticked; a stored key text is ignored.
+                string res = configCheker.TestConnection(host, username, password, port, adapter, isSSHKeyUsed ? sshKey : null);
                 this.Dispatcher.Invoke((() =>
                 {
                     if (!string.IsNullOrEmpty(res))
@@ -295,8 +296,8 @@ namespace WiFiScanner.Preferences
 
         private void DeleteButton_Click(object sender, RoutedEventArgs e)
         {
-            //Delete the SSH device
-            var sshDevice = (SSHDevice)InterfacesCB.SelectedItem;
+            //Delete the SSH device shown in the form (Delete is enabled only for a saved one)
+            var sshDevice = _sshDevice;
 
             var window = (MahApps.Metro.Controls.MetroWindow)Window.GetWindow(this);
 

@@ -75,5 +75,51 @@ namespace WiFiScanner.Properties
                 return ResourceManager.GetString("oui", resourceCulture);
             }
         }
+
+        /// <summary>
+        /// Empty Jet settings database (password "Password") copied on first start and for saved MDB sessions.
+        /// </summary>
+        internal static byte[] wfsdb
+        {
+            get
+            {
+                object obj = ResourceManager.GetObject("wfsdb", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+
+        /// <summary>
+        /// Built-in suggestions JSON (UTF-8), read by AlertsInfoDBHelper until a newer copy is saved.
+        /// </summary>
+        internal static byte[] suggestions
+        {
+            get
+            {
+                object obj = ResourceManager.GetObject("suggestions", resourceCulture);
+                return ((byte[])(obj));
+            }
+        }
+
+        /// <summary>
+        /// SQL inserting the one-stream 802.11n/ac/ax MCS rows, run when a database is created.
+        /// </summary>
+        internal static string mcs_insert_1stream
+        {
+            get
+            {
+                return ResourceManager.GetString("mcs_insert_1stream", resourceCulture);
+            }
+        }
+
+        /// <summary>
+        /// SQL inserting the one-stream 802.11be MCS rows, database update 9.
+        /// </summary>
+        internal static string wifi7_ac_mcs_index
+        {
+            get
+            {
+                return ResourceManager.GetString("wifi7_ac_mcs_index", resourceCulture);
+            }
+        }
     }
 }

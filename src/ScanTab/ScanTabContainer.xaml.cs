@@ -107,7 +107,7 @@ namespace WiFiScanner.ScanTab
                         {
                             logger.Debug("User choose to not save scanning data....");
                         }
-                        else if (dlg.UserResponse == SaveSessionDataResponse.Save)
+                        else if (dlg.UserResponse == SaveSessionDataResponse.SaveSessionData)
                         {
                             SaveSession ss = new SaveSession(dlg.SelectedFilePath);
                             ss.StartExportingSession();
@@ -167,10 +167,10 @@ namespace WiFiScanner.ScanTab
                     });
                     break;
                 case ScanTopViewCommand.ShowTree_Filter:
-                    filterViewColumn.Width = new GridLength(0);
+                    filterViewColumn.Width = new GridLength(150);
                     break;
                 case ScanTopViewCommand.HideTree_Filter:
-                    filterViewColumn.Width = new GridLength(150);
+                    filterViewColumn.Width = new GridLength(0);
                     break;
                 case ScanTopViewCommand.DisableFilter_Command:
                     break;

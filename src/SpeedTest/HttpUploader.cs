@@ -90,7 +90,7 @@ namespace WiFiScanner.SpeedTest
 
                     uploadWebClient = new ExtendedWebClient();
 
-                    uploadWebClient.UploadDataCompleted += UploadDataCompletedCallback;	// To get error or success notification.
+                    uploadWebClient.UploadFileCompleted += UploadFileCompletedCallback;	// To get error or success notification.
 
                     uploadWebClient.UploadProgressChanged += UploadProgressCallback;
 
@@ -222,6 +222,7 @@ namespace WiFiScanner.SpeedTest
 
                     return;
                 }
+                UploadDidFinished();
             }
             catch (WebException we)
             {

@@ -192,6 +192,12 @@ namespace SpeedTestNet
             {
                 return;
             }
+            // A run where every worker failed is reported as a failure, not as a speed of 0.
+            if (processedDataInfo.Values.All(item => item.isFailed))
+            {
+                UploadDidFailedWithReasonEvent("Upload failed on every connection.");
+                return;
+            }
 
             UploadDidFinishedEvent();
 

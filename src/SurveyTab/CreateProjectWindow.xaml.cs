@@ -1,6 +1,5 @@
 using log4net;
 using MahApps.Metro.Controls;
-using SurveyDBModel;
 using WiFiScanner.Classes.Base;
 using WiFiScanner.Classes.Database.entity.survey;
 using WiFiScanner.Classes.Helpers;

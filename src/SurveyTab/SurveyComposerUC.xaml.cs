@@ -137,9 +137,10 @@ namespace WiFiScanner.SurveyTab {
 
         private void ActivePassiveSurveyRadioGroup_Click(object sender, RoutedEventArgs e) {
             logger.Debug("ActivePassiveSurveyRadioGroup_Click....");
-            // SurveyType already holds the newly chosen value when this runs, because it is bound
-            // to the radio buttons. Switching to Active stops continuous passive scanning and
-            // needs a live connection. Switching to Passive stops connection tracking.
+            // The clicked radio button sets SurveyType first. Switching to Active stops continuous
+            // passive scanning and needs a live connection. Switching to Passive stops connection
+            // tracking.
+            SurveyTabViewModel.Instance.SurveyType = sender == ActivePassiveSurveyRadioGroup ? SurveyType.Passive : SurveyType.Active;
             if (SurveyTabViewModel.Instance.SurveyType == SurveyType.Active) {
                 SurveyTabViewModel.Instance.ConnectedNetwork = ConnectedNetwork.GetConnectedNetworkDetails();
                 SurveyTabViewModel.Instance.ContinuousScanningEnabled = false;
@@ -340,9 +341,9 @@ namespace WiFiScanner.SurveyTab {
         /// Scan results may arrive on a background thread, so all model and UI work here runs
         /// through the dispatcher.
         /// </summary>
-        private void SurveyComposerUC_ScanDidFinishedEvent(LinkedList<Classes.WirelessAPInfo> aps) {
+        private void SurveyComposerUC_ScanDidFinishedEvent(LinkedList<WirelessAPInfo> aps) {
             Application.Current.Dispatcher.Invoke(() => {
-                vm.PassiveScanData = new ObservableCollection<Classes.WirelessAPInfo>(aps);
+                vm.PassiveScanData = new ObservableCollection<WirelessAPInfo>(aps);
                 if (vm.ProjectMode == SurveyProjectMode.WiFiSurvey) {
                     // A scan result is applied only in WiFiSurvey mode and only when there is a
                     // current point and an ellipse to recolour. Otherwise the list of networks is
@@ -484,7 +485,7 @@ namespace WiFiScanner.SurveyTab {
 
                 ProcessDeleteLinePoint(ClickedUIElement, this.SelectedLinePathForDragging);
             }
-            if (ClickedUIElement.MarkerType == MarkerType.WiFiLinePoint) {
+            else if (ClickedUIElement.MarkerType == MarkerType.WiFiLinePoint) {
                 currentEvent = setCurrentEvent(UndoRedoCMDType.Delete, ClickedUIElement, ClickedUIElement.MarkerType, -1, -1);
                 currentEvent.LinePoint = this.SelectedLinePathForDragging;
 
@@ -1237,8 +1238,8 @@ namespace WiFiScanner.SurveyTab {
                     if (lpm.PointState == MarkerState.Collecting) {
                         whBrush = new ImageBrush(WFSUtils.LoadBitmapFromResource("WiFiPoint-Scanning.png", null));
                     } else if (lpm.PointState == MarkerState.HaveData) {
-                        LinePointsModel model = lpm as LinePointsModel;
-                        if (model.surveyType == SurveyType.Active) {
+                        LinePointsModel pointModel = lpm as LinePointsModel;
+                        if (pointModel.surveyType == SurveyType.Active) {
                             el.ToolTip = "Active WiFi Survey Point";
                             whBrush = new ImageBrush(WFSUtils.LoadBitmapFromResource("WiFiPoint-WithData.png", null));
                         } else {
@@ -2404,7 +2405,7 @@ namespace WiFiScanner.SurveyTab {
 
         private void ShowColorSliderRangesIcon_MouseUp(object sender, MouseButtonEventArgs e) {
             if (colorRangeSelectorWindow != null && colorRangeSelectorWindow.IsVisible) {
-                speedTestSettingsWindow.Activate();
+                colorRangeSelectorWindow.Activate();
                 return;
             }
 

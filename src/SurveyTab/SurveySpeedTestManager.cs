@@ -84,8 +84,14 @@ namespace WiFiScanner.SurveyTab
                 return;
             }
             SpeedTestInProgress = true;
-            // Takes the first of the nearest servers; an empty list makes First throw.
-            SelectedSpeedTestServer = NSpeedTest.SpeedTestNetManager.GetNearestServers().First();
+            // Takes the first of the nearest servers; with none known the run ends at once.
+            SelectedSpeedTestServer = NSpeedTest.SpeedTestNetManager.GetNearestServers().FirstOrDefault();
+            if (SelectedSpeedTestServer == null)
+            {
+                SpeedTestInProgress = false;
+                MainWindowViewModel.Instance.ShowFlyout("No speed test server found, please check Internet connection and try again.", 0, 5);
+                return;
+            }
             ConnectedNetworkInfo = Classes.Utils.ConnectedNetwork.GetConnectedNetworkDetails();
 
             if (TestConfigSelector.isPreConfigDone() == false)
@@ -200,14 +206,15 @@ namespace WiFiScanner.SurveyTab
         }
 
         /// <summary>
-        /// Handles both download and calibration failures; unlike an upload failure, it does not
-        /// raise SpeedTestDidFailedWithErrorEvent.
+        /// Handles both download and calibration failures and, like an upload failure, raises
+        /// SpeedTestDidFailedWithErrorEvent.
         /// </summary>
         private void Manager_DownloadDidFailedWithReasonEvent(string failedReason)
         {
             logger.Error("Download test failed with error: " + failedReason);
             SpeedTestInProgress = false;
             MainWindowViewModel.Instance.ShowFlyout("Speed test failed - " + failedReason, 0, 3);
+            SpeedTestDidFailedWithErrorEvent(failedReason);
         }
 
         private void Manager_DidReceiveConnectionDelayEvent(float connectionDelay)

@@ -150,7 +150,7 @@ namespace WiFiScanner.SurveyTab
                 CreateProjectWindow = new CreateProjectWindow();
                 CreateProjectWindow.Closed += CreateProjectWindow_Closed;
 
-                if (pm == null)
+                if (pm == null || pm.Id == -1)
                 {
                     CreateProjectWindow.Title = "Create a New Project";
                 }
@@ -203,7 +203,7 @@ namespace WiFiScanner.SurveyTab
             MetroDialogSettings s = new MetroDialogSettings();
             s.AffirmativeButtonText = "Yes";
             s.NegativeButtonText = "No";
-            var result = DialogManager.ShowModalMessageExternal((MahApps.Metro.Controls.MetroWindow)Application.Current.MainWindow, "Alert!", "Are you sure you want to delete the project " + SurveyTabViewModel.Instance.Project.Name.Trim() + "?",
+            var result = DialogManager.ShowModalMessageExternal((MahApps.Metro.Controls.MetroWindow)Application.Current.MainWindow, "Alert!", "Are you sure you want to delete the project " + SurveyTabViewModel.Instance.Project?.Name.Trim() + "?",
                                                              MessageDialogStyle.AffirmativeAndNegative, s);
             if (result == MessageDialogResult.Affirmative)
             {

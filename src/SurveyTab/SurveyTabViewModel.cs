@@ -23,7 +23,6 @@ using System.Timers;
 using System.Windows;
 using System.Windows.Media;
 using WiFiScanner.Classes.Base;
-using WiFiScanner.Classes.Base.Command;
 using WiFiScanner.Classes.Database.entity;
 using WiFiScanner.Classes.Database.entity.survey;
 using WiFiScanner.Classes.Helpers;
@@ -406,6 +405,25 @@ namespace WiFiScanner.SurveyTab
 				this.Set(ref this.uniqueBSSIDSSIDCombinationData, value);
 			}
 		}
+
+        private bool is24GHzChecked;
+        private bool is50GHzChecked;
+        private bool is60GHzChecked;
+
+        /// <summary>
+        /// The 2.4 GHz radio button of the BSSID heat-map list.
+        /// </summary>
+        public bool Is24GHzChecked { get { return is24GHzChecked; } set { Set(ref is24GHzChecked, value); } }
+
+        /// <summary>
+        /// The 5 GHz radio button of the BSSID heat-map list.
+        /// </summary>
+        public bool Is50GHzChecked { get { return is50GHzChecked; } set { Set(ref is50GHzChecked, value); } }
+
+        /// <summary>
+        /// The 6 GHz radio button of the BSSID heat-map list.
+        /// </summary>
+        public bool Is60GHzChecked { get { return is60GHzChecked; } set { Set(ref is60GHzChecked, value); } }
         /// <summary>
         /// Sets up empty passive scan data and no survey type, then subscribes to the
         /// connected-network tracker so ConnectedNetwork follows the live connection.
@@ -744,9 +762,9 @@ namespace WiFiScanner.SurveyTab
 
             var listToTraverse = copy;
 
-            // In a WiFi survey the first scanned entry is taken as the connected network; an empty
-            // scan clears ConnectedNetwork to null.
-            if (this.SurveyType == SurveyType.WiFi)
+            // In an active survey the first scanned entry is taken as the connected network; an
+            // empty scan clears ConnectedNetwork to null.
+            if (this.SurveyType == SurveyType.Active)
             {
                 if (allAps.Count > 0) { this.ConnectedNetwork = allAps.ElementAt(0); }
                 else { this.ConnectedNetwork = null; }
@@ -775,7 +793,7 @@ namespace WiFiScanner.SurveyTab
 
             // A short-lived context is opened on the project's database file, saves the rows in
             // one SaveChanges and is disposed when the block ends.
-            using (DBContext _dbContext = new DBContext(this.Project.DBFilePath, isProjectDb: true))
+            using (DBContext _dbContext = new DBContext(this.Project.DBFilePath, migrateDB: true))
             {
                 _dbContext.WiFiSurveyPointScanData.AddRange(scanData_ToAdd);
                 _dbContext.SaveChanges();
@@ -856,17 +874,16 @@ namespace WiFiScanner.SurveyTab
                 return line.LineType == LineType.BoundaryLine;
             });
 
-            // Unlike IsBoundaryDefined, this check only needs a boundary line with at least one
-            // point.
-            if (lineModel == null || lineModel.LinePoints.Count == 0)
+            // As in IsBoundaryDefined, the boundary needs at least three points to enclose an area.
+            if (lineModel == null || lineModel.LinePoints.Count <= 2)
             {
                 this.HeatmapGenerationDidFailEvent("Please define project boundary for HeatMap generation.");
                 return;
             }
 
-            // Calibration is used as the grid step below, so zero or a negative value would give
+            // Calibration, floored, is used as the grid step below, so a value under one would give
             // no usable sample count.
-            if (this.Project.Calibration <= 0)
+            if (this.Project.Calibration < 1)
             {
                 this.HeatmapGenerationDidFailEvent("Please define floor plan calibration for HeatMap generation.");
                 return;
@@ -946,11 +963,11 @@ namespace WiFiScanner.SurveyTab
 
                 var result = SurveyDBHelper.Instance.GetAllWiFiPointsForHeatmap(this.Project, type, criteria);
 
-                logger.Debug("Total time taken to get " + result.Item1.Length + " data points from db for heatmap is: " + (DateTime.Now - dt).TotalMilliseconds + " milliseconds");
+                logger.Debug("Total time taken to get " + result?.Item1.GetLength(0) + " data points from db for heatmap is: " + (DateTime.Now - dt).TotalMilliseconds + " milliseconds");
 
-                // Three points or fewer count as too little data to estimate from, and the failure
-                // event is raised instead.
-                if (result.Item1.Length <= 3)
+                // No result (no project file open) or three points or fewer count as too little
+                // data to estimate from, and the failure event is raised instead.
+                if (result == null || result.Item1.GetLength(0) <= 3)
                 {
                     this.HeatmapGenerationDidFailEvent("Not enough data available to generate the heatmap.");
                     return;

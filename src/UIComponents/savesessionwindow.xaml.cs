@@ -71,6 +71,8 @@ namespace WiFiScanner.UIComponents
             if (string.IsNullOrEmpty(this.SelectedFilePath))
             {
                 logger.Debug("User canceled to save the session data...");
+                // Closing the window now counts as Cancel, not as a save to an empty path.
+                isCustomCloseButtonClicked = false;
                 return;
             }
             this.Close();

@@ -72,7 +72,7 @@ namespace WiFiScannerDB
         /// Upper bound used by deleteFromDB on how many rows one BSSID may keep inside one session.
         /// </summary>
         private int maxRecords = 13;
-        public static string pathOfDB = CommonApplicationData.Instance.ApplicationFolderPath + "\\WFSsettings.mdb";
+        public static string pathOfDB = CommonApplicationData.Instance.ApplicationFolderPath + System.IO.Path.DirectorySeparatorChar + "WFSsettings.mdb";
 
         /// <summary>
         /// Doubles every single quote so a value can be placed inside a quoted SQL literal, and

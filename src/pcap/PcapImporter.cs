@@ -128,7 +128,20 @@ namespace WiFiScanner.pcap
                 // The reader raises an event for each packet it reads, and that handler does the
                 // parsing. A read exception ends the whole read: it is counted as one failed
                 // packet, and the networks found before it are still reported below.
-                using (IReader reader = IReaderFactory.GetReader(pacaFilePath))
+                // A file that is not a capture ends the import at once with no networks, so the
+                // caller leaves the scanning state and reports the error.
+                IReader pcapReader = null;
+                try
+                {
+                    pcapReader = IReaderFactory.GetReader(pacaFilePath);
+                }
+                catch (Exception ex)
+                {
+                    logger.Error("Unable to open pcap file: " + pacaFilePath, ex);
+                    FinishedLoadingNetworksFromPCAPEvent(0);
+                    return;
+                }
+                using (IReader reader = pcapReader)
                 {
                     reader.OnReadPacketEvent += new CommonDelegates.ReadPacketEventDelegate(reader_OnReadPacketEvent);
 
@@ -156,10 +169,7 @@ namespace WiFiScanner.pcap
                     try
                     {
                         logger.Debug("networks may have not been reported so far, reporting for the first time or remaining networks...");
-                        Application.Current.Dispatcher.Invoke(() =>
-                        {
-                            (Application.Current.MainWindow as MainWindow).ProcessDiscoveredAPs(LoadedAPsMapping.Values.ToList());
-                        });
+                        ReportNetworks(LoadedAPsMapping.Values.ToList());
                     }
                     catch (Exception e)
                     {
@@ -203,10 +213,7 @@ namespace WiFiScanner.pcap
                 List<WirelessAPInfo> remainingAPs = new List<WirelessAPInfo>(LoadedAPsMapping.Values);
                 try
                 {
-                    Application.Current.Dispatcher.Invoke(() =>
-                    {
-                        (Application.Current.MainWindow as MainWindow).ProcessDiscoveredAPs(remainingAPs);
-                    });
+                    ReportNetworks(remainingAPs);
                 }
                 catch (Exception e)
                 {
@@ -221,6 +228,24 @@ namespace WiFiScanner.pcap
 
             FinishedLoadingNetworksFromPCAPEvent(uniqueBSSIDs.Count);
             CleanUp();
+        }
+
+        /// <summary>
+        /// Hands a batch of networks to FoundNetworksFromPCAPEvent, then to the main window on the
+        /// UI thread.
+        /// </summary>
+        private void ReportNetworks(List<WirelessAPInfo> aps)
+        {
+            FoundNetworksFromPCAPEvent(aps);
+            ShowNetworksInMainWindow(aps);
+        }
+
+        private static void ShowNetworksInMainWindow(List<WirelessAPInfo> aps)
+        {
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                (Application.Current.MainWindow as MainWindow).ProcessDiscoveredAPs(aps);
+            });
         }
 
         private void reader_OnReadPacketEvent(object context, IPacket packet)
@@ -680,11 +705,8 @@ namespace WiFiScanner.pcap
                             if (WFSUtils.ToUnixTimestamp(DateTime.Now) - WFSUtils.ToUnixTimestamp(parseStartTime) >= 2)
                             {
                                 parseStartTime = DateTime.Now;
-                                Application.Current.Dispatcher.Invoke(() =>
-                                {
-                                    logger.Info(NumberPacketsToParseBeforeReporting+"Packets processed, reporting: "+ LoadedAPsMapping.Count+" networks...");
-                                    (Application.Current.MainWindow as MainWindow).ProcessDiscoveredAPs(LoadedAPsMapping.Values.ToList());
-                                });
+                                logger.Info(NumberPacketsToParseBeforeReporting+"Packets processed, reporting: "+ LoadedAPsMapping.Count+" networks...");
+                                ReportNetworks(LoadedAPsMapping.Values.ToList());
                                 LoadedAPsMapping.Clear();
                             }
                         }

@@ -99,15 +99,15 @@ namespace WiFiScanner.Classes.Helpers
 
         /// <summary>
         /// Derives the project file path from the name after MakeValidFileName, as projects folder
-        /// + "\\" + name + "." + survey extension. Names that reduce to the same valid file name
+        /// Path.Combine(projects folder, name + "." + survey extension). Names that reduce to the same valid file name
         /// map to the same path. The path becomes both the current file and pm.DBFilePath before
         /// Insert is called, so the new project is also the open one.
         /// </summary>
         public void CreateProject(ProjectModel pm)
         {
-            string coreFilePath = CommonApplicationData.Instance.ApplicationFolderPath + "\\core-data.db";
+            string coreFilePath = CommonApplicationData.Instance.ApplicationFolderPath + Path.DirectorySeparatorChar + "core-data.db";
             string projectName = WFSUtils.MakeValidFileName(pm.Name);
-            string surveyFilePath = CommonApplicationData.Instance.SurveyProjectsFolderPath + "\\" + projectName + "." + WFSConstant.WIFI_SURVEY_EXTENSION;
+            string surveyFilePath = Path.Combine(CommonApplicationData.Instance.SurveyProjectsFolderPath, projectName + "." + WFSConstant.WIFI_SURVEY_EXTENSION);
             try
             {
                 CurrentSurveyFilePath = surveyFilePath;
@@ -176,9 +176,9 @@ namespace WiFiScanner.Classes.Helpers
 
         /// <summary>
         /// Copies an external survey file into the projects folder and returns its project with
-        /// DBFilePath set to the copy. Returns null when the extension does not match, when the
-        /// file has no project row, or when opening or copying throws, since every exception here
-        /// is logged and swallowed.
+        /// DBFilePath set to the copy. Returns null when the extension does not match or the file is
+        /// not SQLite, when the file has no project row, or when opening or copying throws, since
+        /// every exception here is logged and swallowed.
         /// </summary>
         public ProjectModel ImportSurveyProject(string sourcePath)
         {
@@ -189,6 +189,7 @@ namespace WiFiScanner.Classes.Helpers
                 if (!ImportSession.isSQLiteDatabase(sourcePath))
                 {
                     logger.Error("Error opening survey file so ignoring the file -  " + sourcePath);
+                    return null;
                 }
                 // open the specific sqlite db for the project.
                 try
@@ -205,7 +206,7 @@ namespace WiFiScanner.Classes.Helpers
                             // imported at 14:05:09 is copied to "Office_14_05_09." plus the survey
                             // extension.
                             string datetime = DateTime.Now.ToString("HH_mm_ss");
-                            string surveyFilePath = CommonApplicationData.Instance.SurveyProjectsFolderPath + "\\" + projectName + "_" + datetime + "." + WFSConstant.WIFI_SURVEY_EXTENSION;
+                            string surveyFilePath = Path.Combine(CommonApplicationData.Instance.SurveyProjectsFolderPath, projectName + "_" + datetime + "." + WFSConstant.WIFI_SURVEY_EXTENSION);
                             // File.Copy is called without overwrite, so an existing file of that
                             // name raises an exception, which the catch below turns into a null
                             // result.

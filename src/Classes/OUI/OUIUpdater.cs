@@ -23,9 +23,10 @@ namespace WiFiScanner.Classes.OUI
 {
     class OUIUpdater
     {
-        static private string OUI_DB_URL = "https://www.wireshark.org/assets/json/manuf.json";
+        static internal string OUI_DB_URL = "https://www.wireshark.org/assets/json/manuf.json";
+        static internal string MERAKI_OUI_URL = "https://downloads.example/hubfs/oui/meraki-oui.txt";
         static private string filename = "downloaded-oui.txt";
-        private static readonly ILog logger = LogManager.GetLogger(typeof(MainWindow));
+        private static readonly ILog logger = LogManager.GetLogger(typeof(OUIUpdater));
         /// <summary>
         /// Temporary download target shared by downloadFile and ProcessRead; ProcessRead does
         /// nothing unless a file exists at this path.
@@ -189,7 +190,7 @@ namespace WiFiScanner.Classes.OUI
 
                 logger.Debug("OUIUpdater: appending meraki OUI's...");
                 string myLocalFilePath = CommonApplicationData.Instance.ApplicationFolderPath + "/meraki-oui.txt";
-                string downloadFileUrl = "https://downloads.example/hubfs/oui/meraki-oui.txt";
+                string downloadFileUrl = MERAKI_OUI_URL;
                 using (var client = new WebClient())
                 {
                     // Synchronous download; a network error here jumps to the outer catch and
@@ -233,8 +234,8 @@ namespace WiFiScanner.Classes.OUI
         /// <summary>
         /// Reads the whole file into memory and deserializes it with Newtonsoft.Json into
         /// OUIJSONFileWrapper. Each entry of its data dictionary becomes one line, so prefix P with
-        /// maker V gives "P", tab, "V". Keys are written as given, with no case or separator
-        /// changes, unlike the supplementary list.
+        /// maker V gives "P", tab, "V". Keys lose their colons and dashes and are lower-cased, like
+        /// the supplementary list, since lookups use that form.
         /// </summary>
         private async Task<string> ReadJSONAsync(string filePath)
         {
@@ -253,7 +254,7 @@ namespace WiFiScanner.Classes.OUI
                     logger.Debug("Total loaded OUI's are: " + OUIEntries.Count);
                     foreach (KeyValuePair<string, string> keys in OUIEntries)
                     {
-                        string mac = keys.Key;
+                        string mac = keys.Key.Replace(":", "").Replace("-", "").ToLower();
                         string vendor = keys.Value;
                         string line = mac + '\t' + vendor;
                         sb.AppendLine(line);

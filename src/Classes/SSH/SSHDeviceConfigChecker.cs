@@ -87,7 +87,8 @@ namespace WiFiScanner.Classes.SSH
 
                     }
 
-                    return outMessage;
+                    DidFinishConfigCheckWithResultsEvent("Finished", "", true);
+                    return "SSH connection to the device failed.";
                 }
 
 
@@ -154,6 +155,11 @@ namespace WiFiScanner.Classes.SSH
                     if (!string.IsNullOrEmpty(cmdResult))
                     {
                         message += " Pass";
+                        outMessage = null;
+                    }
+                    else
+                    {
+                        message += " Fail";
                     }
 
 
@@ -163,7 +169,7 @@ namespace WiFiScanner.Classes.SSH
                 logger.Info("Connection to device isSuccessful.. ");
 
 
-                cmdResult = client.CreateCommand("sudo iw").Execute();
+                cmdResult = ExecuteWithErrors(client, "sudo iw");
                 message = "Checking for iw command...........................:";
                 if (!String.IsNullOrEmpty(cmdResult) && cmdResult.ToLower().Contains("command not found"))
                 {
@@ -176,7 +182,7 @@ namespace WiFiScanner.Classes.SSH
 
                 DidFinishConfigCheckWithResultsEvent("CommandsCheck", message, false);
 
-                cmdResult = client.CreateCommand("iwlist").Execute();
+                cmdResult = ExecuteWithErrors(client, "iwlist");
                 message = "Checking for iwlist command.......................:";
                 if (!String.IsNullOrEmpty(cmdResult) && cmdResult.ToLower().Contains("command not found"))
                 {
@@ -189,7 +195,7 @@ namespace WiFiScanner.Classes.SSH
 
                 DidFinishConfigCheckWithResultsEvent("CommandsCheck", message, false);
 
-                cmdResult = client.CreateCommand("ifconfig").Execute();
+                cmdResult = ExecuteWithErrors(client, "ifconfig");
                 message = "Checking for ifconfig command.....................:";
                 if (!String.IsNullOrEmpty(cmdResult) && cmdResult.ToLower().Contains("command not found"))
                 {
@@ -202,7 +208,7 @@ namespace WiFiScanner.Classes.SSH
 
                 DidFinishConfigCheckWithResultsEvent("CommandsCheck", message, false);
 
-                cmdResult = client.CreateCommand("sudo tcpdump -D").Execute();
+                cmdResult = ExecuteWithErrors(client, "sudo tcpdump -D");
                 message = "Checking for tcpdump command......................:";
                 if (!String.IsNullOrEmpty(cmdResult) && cmdResult.ToLower().Contains("command not found"))
                 {
@@ -364,8 +370,19 @@ namespace WiFiScanner.Classes.SSH
                 DidFinishConfigCheckWithResultsEvent("CommandsCheck", ex.Message, true);
                 DidFinishConfigCheckWithResultsEvent("Finished", ex.Message, true);
             }
-            string finalOutput = "SSH Config check finished, please see output below.";
-            return finalOutput;
+            // null when the check ran through; otherwise what stopped it or is missing.
+            return outMessage;
+        }
+
+        /// <summary>
+        /// Runs a command and returns its output followed by its error output, where the shell
+        /// reports a missing command.
+        /// </summary>
+        static string ExecuteWithErrors(SshClient client, string commandText)
+        {
+            SshCommand command = client.CreateCommand(commandText);
+            string output = command.Execute();
+            return output + command.Error;
         }
 
         static string QuoteShellArgument(string value)
@@ -392,7 +409,7 @@ namespace WiFiScanner.Classes.SSH
                         for (int i = startIndex; i < lines.Length - linesToSkipFromLast; i++)
                         {
                             string line = lines[i];
-                            newOutput += line;
+                            newOutput += line + "\n";
                         }
                         formattedOutput = newOutput;
                     }

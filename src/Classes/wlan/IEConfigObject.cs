@@ -8,6 +8,23 @@ namespace WiFiScanner.Classes.wlan
    /// </summary>
    public class IEConfigObject
     {
+        /// <summary>
+        /// An empty field description, filled through the property setters.
+        /// </summary>
+        public IEConfigObject()
+        {
+        }
+
+        /// <summary>
+        /// A field of bitLength bits named name, whose values are shown through valuesMapping.
+        /// </summary>
+        public IEConfigObject(string name, int bitLength, Dictionary<int, string> valuesMapping)
+        {
+            Name = name;
+            BitLength = bitLength;
+            ValuesMapping = valuesMapping;
+        }
+
         public string Name { get; set; } //Full name of the element
         public int BitLength { get; set; } //Size in bits of the element
         public Dictionary<int, string> ValuesMapping { get; set; } //Dictionary to use to map values

@@ -453,7 +453,7 @@ namespace WiFiScanner.Classes.wlan
 
             //Channel Width
             var byteVal = vhtCap_Bytes[0];
-            var channelWidth = new IEElement("Channel Width", GetValueFromDictionary(byteVal, VHT_CHANNEL_MAPPING));
+            var channelWidth = new IEElement("Channel Width", GetValueFromDictionary(byteVal, VHT_CHANNEL_MAPPING, "Unknown"));
             settings.VHTWidthIndex = byteVal;
             vhtOperationsInfo.ChildElements.Add(channelWidth);
             parentElm.IEDetails += channelWidth.ToString();

@@ -467,9 +467,9 @@ namespace WiFiScanner.Classes.wlan
         private static Dictionary<int, string> VHT_CHANNEL_MAPPING = new Dictionary<int, string>
         {
             {0x00, ""},
-            {0x01, "40Mhz Channel"},
-            {0x02, "80Mhz Channel"},
-            {0x03, "160Mhz Channel"},
+            {0x01, "80Mhz Channel"},
+            {0x02, "160Mhz Channel"},
+            {0x03, "80+80Mhx Channel"},
             {0x04, "80+80Mhx Channel"},
 
         };
@@ -499,8 +499,8 @@ namespace WiFiScanner.Classes.wlan
 
         private static Dictionary<int, string> WFAIETypeValues = new Dictionary<int, string>
         {
-            {0x00, "WPA"},
-            {0x01, "WMM IE"},
+            {0x01, "WPA"},
+            {0x02, "WMM IE"},
             {0x04, "WPS IE"},
             {0x05, "Microsoft IP Configuration"},
             {0x06, "Microsoft Service"},
@@ -627,8 +627,8 @@ namespace WiFiScanner.Classes.wlan
 
         private static Dictionary<int, string> RSN_CIPHER_VALUES = new Dictionary<int, string>
         {
-            {0x00, "WEP (40-bit)"},
-            {0x01, "WEP (104-bit)"},
+            {0x00, "Use group cipher suite"},
+            {0x01, "WEP (40-bit)"},
             {0x02, "TKIP"},
             {0x03, "Reserved"},
             {0x04, "AES (CCM)"},
@@ -650,7 +650,7 @@ namespace WiFiScanner.Classes.wlan
             {0x07, "TDLS"},
             {0x08, "SAE"},
             {0x09, "Open"},
-            {0x10, "Fast BSS SHA-256"},
+            {10, "Fast BSS SHA-256"},
         };
 
         private static List<IEConfigObject> RSNCapabilitiesMapping;
@@ -1192,7 +1192,6 @@ namespace WiFiScanner.Classes.wlan
             new IEConfigObject("SU Beamformer cpapable",1,SupportedUnSupportedDic),
             new IEConfigObject("SU Beamformee cpapable",1,SupportedUnSupportedDic),
             new IEConfigObject("Compressed Steering num beamformer ant supported",3,emptyDictionary),
-            new IEConfigObject("CSI num beamformer ant supported",3,emptyDictionary),
 
             new IEConfigObject("Number of sounding demensions",3,emptyDictionary),
             new IEConfigObject("MU Beamformer Capable",1,SupportedUnSupportedDic),
@@ -1202,12 +1201,9 @@ namespace WiFiScanner.Classes.wlan
             new IEConfigObject("Max Ampdu length exponent",3,emptyDictionary),
             new IEConfigObject("VHT Max-MPDU Length",2,emptyDictionary),
 
-            new IEConfigObject("Complete List of MCS",2,emptyDictionary),
-            new IEConfigObject("Short GI Ndp",1,SupportedUnSupportedDic),
-            new IEConfigObject("Vht Trig Cap",1,SupportedUnSupportedDic),
             new IEConfigObject("Rx Ant Pattern Cons",1,SupportedUnSupportedDic),
             new IEConfigObject("Tx Ant Pattern Cons",1,SupportedUnSupportedDic),
-            new IEConfigObject("Reserved",12,emptyDictionary),
+            new IEConfigObject("Reserved",2,emptyDictionary),
         };
         
         private static Dictionary<int, string> VHT_SUPPORTED_MCS_FLAGS = new Dictionary<int, string>
@@ -1219,7 +1215,7 @@ namespace WiFiScanner.Classes.wlan
         };
 
         /// <summary>
-        /// Eight 2-bit stream fields, a 13-bit rate and 3 reserved bits make 16+13+3 = 32 bits.
+        /// Eight 2-bit stream fields make the 16-bit MCS map.
         /// </summary>
         private static List<IEConfigObject> VHT_MCS_SET_RX = new List<IEConfigObject>
         {
@@ -1231,8 +1227,6 @@ namespace WiFiScanner.Classes.wlan
             new IEConfigObject("6 Spatial Stream Supported",2,VHT_SUPPORTED_MCS_FLAGS),
             new IEConfigObject("7 Spatial Stream Supported",2,VHT_SUPPORTED_MCS_FLAGS),
             new IEConfigObject("8 Spatial Stream Supported",2,VHT_SUPPORTED_MCS_FLAGS),
-            new IEConfigObject("Mac Data Rate",13,emptyDictionary),
-            new IEConfigObject("Reserved",3,emptyDictionary),
         };
 
         private static List<IEConfigObject> VHT_MCS_SET_TX = new List<IEConfigObject>
@@ -1245,8 +1239,6 @@ namespace WiFiScanner.Classes.wlan
             new IEConfigObject("6 Spatial Stream Supported",2,VHT_SUPPORTED_MCS_FLAGS),
             new IEConfigObject("7 Spatial Stream Supported",2,VHT_SUPPORTED_MCS_FLAGS),
             new IEConfigObject("8 Spatial Stream Supported",2,VHT_SUPPORTED_MCS_FLAGS),
-            new IEConfigObject("Mac Data Rate",13,emptyDictionary),
-            new IEConfigObject("Reserved",3,emptyDictionary),
         };
 
         private static List<IEConfigObject> VHT_OPERATIONS_BASIC_MCS_SET = new List<IEConfigObject>

@@ -22,7 +22,7 @@ namespace HeatMapDemoApp.HeatMap
 
         double[] luWeight = new double[0];
 
-        public LUSolver(double[,] pts, double[] we, float esp)
+        public LUSolver(double[,] pts, double[] we, float esp = -1)
         {
             this.points = pts;
             this.weight = we;

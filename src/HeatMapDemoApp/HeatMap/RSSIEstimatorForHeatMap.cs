@@ -133,11 +133,15 @@ namespace HeatMapDemoApp.HeatMap
                 }
             }
 
-            // The completion event fires only when every location was collected, so a failed chunk
-            // suppresses it entirely.
+            // The completion event fires only when every location was collected; a failed chunk
+            // throws instead, so the caller can report the failure.
             if (totalLocationsToEstimate <= estimations.Count)
             {
                 DidFinishHeatmapEstimationsEvent(estimations);
+            }
+            else
+            {
+                throw new Exception("Only " + estimations.Count + " of " + totalLocationsToEstimate + " locations were estimated.");
             }
         }
 

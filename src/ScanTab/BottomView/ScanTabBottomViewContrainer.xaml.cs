@@ -83,6 +83,7 @@ namespace WiFiScanner.ScanTab.BottomView
                 wasResized = false;
                 WrapperGrid.ColumnDefinitions[2].Width = new GridLength(WrapperGrid.ActualWidth / 2.0, GridUnitType.Star);
                 WrapperGrid.ColumnDefinitions[0].Width = new GridLength(WrapperGrid.ActualWidth / 2.0, GridUnitType.Star);
+                WrapperGrid.ColumnDefinitions[1].Width = GridLength.Auto;
                 return;
             }
 
@@ -179,7 +180,11 @@ namespace WiFiScanner.ScanTab.BottomView
                 }
             }
             
-            UpdateSelectedTabOnly();// so we can ignore things if the it's empty
+            // Every view takes every scan's changes, whichever tab shows, so networks first seen
+            // behind another tab are drawn too.
+            UpdateTabsWithDelays();
+            ((SignalRankViewModel)SignalRankChart.DataContext).updateOnScanningDone(LastResultsCache);
+            ((IEViewModel)IEDetails.DataContext).UpdateOnScanningDone(LastResultsCache);
 
             rssiGraph.updateOnScanningDone(LastResultsCache);
 

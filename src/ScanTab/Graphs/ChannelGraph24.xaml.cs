@@ -50,13 +50,13 @@ public ObservableCollection<ISeries> SeriesCollection { get; set; }
 public Axis[] XAxes { get; set; }
         public Axis[] YAxes { get; set; }
         public RectangularSection[] Sections { get; set; }
-public ObservableCollection<ChartElement<SkiaSharpDrawingContext>> VisualElements { get; set; }
+public ObservableCollection<ChartElement> VisualElements { get; set; }
 
         public ChannelGraph24()
         {
             InitializeComponent();
             SeriesCollection = new ObservableCollection<ISeries>();
-            VisualElements = new ObservableCollection<ChartElement<SkiaSharpDrawingContext>>();
+            VisualElements = new ObservableCollection<ChartElement>();
             Formatter = ChannelFormatter;
             RSSIFormatter = this.RSSIFormatterFun;
             this.DataContext = this;

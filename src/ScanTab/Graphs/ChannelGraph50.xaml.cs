@@ -42,7 +42,7 @@ namespace WiFiScanner.ScanTab.Graphs
 
         public Func<double, string> RSSIFormatter { get; set; }
 
-        public ObservableCollection<ChartElement<LiveChartsCore.SkiaSharpView.Drawing.SkiaSharpDrawingContext>> VisualElements { get; set; }
+        public ObservableCollection<ChartElement> VisualElements { get; set; }
 
 
         // mapping series with wlan sta infos
@@ -74,7 +74,7 @@ namespace WiFiScanner.ScanTab.Graphs
             UNIChannelLabelMapping[5*153+baseOffset] = "UNII-3";
             InitializeComponent();
             SeriesCollection = new ObservableCollection<ISeries>();
-            VisualElements = new ObservableCollection<ChartElement<LiveChartsCore.SkiaSharpView.Drawing.SkiaSharpDrawingContext>>();
+            VisualElements = new ObservableCollection<ChartElement>();
             Formatter = value => { return ChannelFormatter(value); };
             RSSIFormatter = value => { return RSSIFormatterFun(value); };
             UNILabelFormatter = value => { return UNILabelFormatterFun(value); };
@@ -330,7 +330,7 @@ namespace WiFiScanner.ScanTab.Graphs
                         {
                             Text = info.SSID,
                             X = yWhere,
-                            Y = 100 - (Math.Abs(Convert.ToDouble(info.RSSI))) - 4,
+                            Y = 100 - (Math.Abs(Convert.ToDouble(info.RSSI))) + 4,
                             TextSize = 10,
                             Paint = new SolidColorPaint(color) { ZIndex = zOrder },
                             BackgroundColor = new LiveChartsCore.Drawing.LvcColor(55, 71, 79, 0),
@@ -379,7 +379,7 @@ namespace WiFiScanner.ScanTab.Graphs
                             continue;
                         }
                         var destination_label = SeriesVisuals[info.BSSID];
-                        IEnumerable<ObservablePoint> points = destination_series.Values;
+                        IReadOnlyCollection<ObservablePoint> points = destination_series.Values;
                         double updateRSSI = 100 - Math.Abs(Convert.ToDouble(info.RSSI));
                         destination_series.Tag = info;
                         // A change of channel or width moves every corner, so the points are

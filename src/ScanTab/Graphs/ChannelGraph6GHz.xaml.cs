@@ -38,7 +38,7 @@ namespace WiFiScanner.ScanTab.Graphs
         private Dictionary<string, LabelVisual> SeriesVisuals = new Dictionary<string, LabelVisual>();
         public ObservableCollection<ISeries> SeriesCollection { get; set; }
 
-        public ObservableCollection<ChartElement<SkiaSharpDrawingContext>> VisualElements { get; set; }
+        public ObservableCollection<ChartElement> VisualElements { get; set; }
 
 
         public Func<double, string> Formatter { get; set; }
@@ -106,7 +106,7 @@ namespace WiFiScanner.ScanTab.Graphs
             UNIChannelLabelMapping[1055 + freqOffset] = "UNII-8";
             InitializeComponent();
             SeriesCollection = new ObservableCollection<ISeries>();
-            VisualElements = new ObservableCollection<ChartElement<SkiaSharpDrawingContext>>();
+            VisualElements = new ObservableCollection<ChartElement>();
             Formatter = ChannelFormatter;
             UNILabelFormatter = UNILabelFormatterFun;
             DFSLabelFormatter = DFSLabelFormatterFun;
@@ -419,7 +419,8 @@ namespace WiFiScanner.ScanTab.Graphs
                 foreach (var network in networksPassed)
                 {
 
-                    // The indexer assumes the BSSID was added earlier.
+                    // A network that was never plotted here has no series to remove.
+                    if (!LineSeriesMapping.ContainsKey(network.BSSID)) continue;
                     var series = (LiveChartsCore.ISeries<LiveChartsCore.Defaults.ObservablePoint>)LineSeriesMapping[network.BSSID];
                     if (series != null)
                     {
@@ -476,7 +477,7 @@ namespace WiFiScanner.ScanTab.Graphs
                 {
                     Text = info.SSID,
                     X = midX,
-                    Y = 100-Math.Abs(Convert.ToDouble(info.RSSI)) - 4,
+                    Y = 100-Math.Abs(Convert.ToDouble(info.RSSI)) + 4,
                     TextSize = 10,
                     Paint = new SolidColorPaint(color)
                     {
@@ -548,13 +549,13 @@ namespace WiFiScanner.ScanTab.Graphs
                     ms.Close();
 
                     System.IO.File.WriteAllBytes(fileNameAndPath, ms.ToArray());
-                    MainWindowViewModel.Instance.ShowFlyout("Graph image saved.");
+                    MainWindowViewModel.Instance.ShowFlyout("Graph image saved.", FlyoutMessageType.Success, 3);
                     logger.Debug("Graph image saved.");
                 }
             }
             else
             {
-                MainWindowViewModel.Instance.ShowFlyout("Please select any project.", MessageSeverityClass.Error);
+                MainWindowViewModel.Instance.ShowFlyout("Please select any project.", FlyoutMessageType.Error, 3);
             }
         }
         
@@ -595,11 +596,11 @@ namespace WiFiScanner.ScanTab.Graphs
 
                 // The raw bitmap goes to the clipboard directly, without PNG encoding.
                 Clipboard.SetImage(rtb);
-                MainWindowViewModel.Instance.ShowFlyout("Graph image copied to clipboard.");
+                MainWindowViewModel.Instance.ShowFlyout("Graph image copied to clipboard.", FlyoutMessageType.Success, 3);
             }
             else
             {
-                MainWindowViewModel.Instance.ShowFlyout("Please select any project.", MessageSeverityClass.Error );
+                MainWindowViewModel.Instance.ShowFlyout("Please select any project.", FlyoutMessageType.Error, 3);
             }
         }
     }

@@ -22,16 +22,16 @@ namespace WiFiScanner.ScanTab.Graphs
     {
 
         /// <summary>
-        /// The strategy argument is ignored and the hit radius is fixed at 30 pixels.
+        /// The strategy arguments are ignored and the hit radius is fixed at 30 pixels.
         /// </summary>
-        IEnumerable<ChartPoint> ISeries.FindHitPoints(IChart chart, LvcPoint point,
-            TooltipFindingStrategy strategy)
+        IEnumerable<ChartPoint> ISeries.FindHitPoints(Chart chart, LvcPoint point,
+            FindingStrategy strategy, FindPointFor findPointFor)
             => FindHitPoints(chart, point, 30);
 
         /// <summary>
         /// Yields zero or one point: the nearest one closer than maxDistance pixels to the pointer.
         /// </summary>
-        private List<ChartPoint> FindHitPoints(IChart chart, LvcPoint pointerPosition, double maxDistance)
+        private List<ChartPoint> FindHitPoints(Chart chart, LvcPoint pointerPosition, double maxDistance)
         {
             return this.Fetch(chart)
                 .Select(x => (distance: GetDistanceTo(x, pointerPosition), point: x))
@@ -48,9 +48,9 @@ namespace WiFiScanner.ScanTab.Graphs
         /// </summary>
         public static double GetDistanceTo(ChartPoint target, LvcPoint location)
         {
-            var chart = target.Context.Chart as ICartesianChartView<SkiaSharpDrawingContext>;
+            var chart = target.Context.Chart as ICartesianChartView;
 
-            var xAxis = (ICartesianSeries<SkiaSharpDrawingContext>)target.Context.Series;
+            var xAxis = (ICartesianSeries)target.Context.Series;
 
             var yAxis = chart.Core.YAxes[xAxis.ScalesXAt];
             var xScaleAxis = chart.Core.XAxes[xAxis.ScalesYAt];

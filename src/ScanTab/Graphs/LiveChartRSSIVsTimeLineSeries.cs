@@ -24,17 +24,17 @@ namespace WiFiScanner.ScanTab.Graphs
         private static readonly ILog logger = LogManager.GetLogger(typeof (LiveChartRSSIVsTimeLineSeries));
 
         /// <summary>
-        /// The strategy argument is ignored and the hit radius is fixed at 30 pixels.
+        /// The strategy arguments are ignored and the hit radius is fixed at 30 pixels.
         /// </summary>
-        IEnumerable<ChartPoint> ISeries.FindHitPoints(IChart chart, LvcPoint point,
-            TooltipFindingStrategy strategy)
+        IEnumerable<ChartPoint> ISeries.FindHitPoints(Chart chart, LvcPoint point,
+            FindingStrategy strategy, FindPointFor findPointFor)
             => FindHitPoints(chart, point, 30);
 
         /// <summary>
         /// Returns at most one point: the closest one strictly under maxDistance pixels from the
         /// pointer, or an empty list when none qualifies.
         /// </summary>
-        private List<ChartPoint> FindHitPoints(IChart chart, LvcPoint pointerPosition, double maxDistance)
+        private List<ChartPoint> FindHitPoints(Chart chart, LvcPoint pointerPosition, double maxDistance)
         {
             return this.Fetch(chart)
                 .Select(x => (distance: GetDistanceTo(x, pointerPosition), point: x))
@@ -51,9 +51,9 @@ namespace WiFiScanner.ScanTab.Graphs
         /// </summary>
         public double GetDistanceTo(ChartPoint target, LvcPoint location)
         {
-            var chart = target.Context.Chart as ICartesianChartView<SkiaSharpDrawingContext>;
+            var chart = target.Context.Chart as ICartesianChartView;
 
-            var xAxis = (ICartesianSeries<SkiaSharpDrawingContext>)target.Context.Series;
+            var xAxis = (ICartesianSeries)target.Context.Series;
 
             // Returns -1 when the chart is not a Skia cartesian view.
             if (chart == null || xAxis == null)

@@ -62,7 +62,7 @@ namespace WiFiScanner.ScanTab.Graphs
 
         public Func<double, string> RSSIFormatter { get; set; }
 
-        public ObservableCollection<ChartElement<SkiaSharpDrawingContext>> VisualElements { get; set; }
+        public ObservableCollection<ChartElement> VisualElements { get; set; }
 
 
         /// <summary>
@@ -77,7 +77,7 @@ namespace WiFiScanner.ScanTab.Graphs
             InitializeComponent();
 
             SeriesCollection = new ObservableCollection<ISeries>();
-            VisualElements = new ObservableCollection<ChartElement<SkiaSharpDrawingContext>>();
+            VisualElements = new ObservableCollection<ChartElement>();
             Formatter = XAxisFormatter;
             RSSIFormatter = RSSIFormatterFun;
             // Thirteen slots, indexes 0 to 12, each given its own label because MinStep is 1 and
@@ -405,7 +405,7 @@ namespace WiFiScanner.ScanTab.Graphs
                         System.IO.File.WriteAllBytes(fileName, ms.ToArray());
                     }
 
-                    MainWindowViewModel.Instance.ShowFlyout("Graph image saved.", FlyoutType.INFO, 3);
+                    MainWindowViewModel.Instance.ShowFlyout("Graph image saved.", FlyoutMessageType.Info, 3);
 
                     logger.Debug("Graph image saved.");
                     
@@ -414,7 +414,7 @@ namespace WiFiScanner.ScanTab.Graphs
             }
             else
             {
-                MainWindowViewModel.Instance.ShowFlyout("Please select any project.", FlyoutType.WARN, 3);
+                MainWindowViewModel.Instance.ShowFlyout("Please select any project.", FlyoutMessageType.Warning, 3);
             }
         }
 
@@ -437,13 +437,13 @@ namespace WiFiScanner.ScanTab.Graphs
 
                 Clipboard.SetImage(rtb);
 
-                MainWindowViewModel.Instance.ShowFlyout("Graph image copied to clipboard.", MainWindowViewModel.FlyoutType.INFO, 3);
+                MainWindowViewModel.Instance.ShowFlyout("Graph image copied to clipboard.", FlyoutMessageType.Info, 3);
 
                 return;
             }
             else
             {
-                MainWindowViewModel.Instance.ShowFlyout("Please select any project.", MainWindowViewModel.FlyoutType.WARN, 3);
+                MainWindowViewModel.Instance.ShowFlyout("Please select any project.", FlyoutMessageType.Warning, 3);
             }
         }
     }

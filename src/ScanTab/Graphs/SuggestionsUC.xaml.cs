@@ -128,7 +128,7 @@ namespace WiFiScanner.ScanTab.Graphs
                 if (!string.IsNullOrEmpty(sb))
                 {
                     Clipboard.SetText(sb);
-                    MainWindowViewModel.Instance.ShowFlyout("Suggestions copied to Clipboard.", Classes.WFSMessageCode.SUCCESS, 3);
+                    MainWindowViewModel.Instance.ShowFlyout("Suggestions copied to Clipboard.", FlyoutMessageType.Success, 3);
                 }
             }
             catch (Exception ex)

@@ -133,7 +133,7 @@ namespace WiFiScanner.ScanTab.InformationElement
                     }
                     else
                     {
-                        expandCount[id] = expandCount[id]++;
+                        expandCount[id]++;
                     }
                 }
             }

@@ -286,7 +286,7 @@ namespace WiFiScanner.ScanTab.LeftView
                 }
 
                 // Removal must find the same node that the add path made, so toCompare1 rebuilds
-                // its display name: Band re-adds the " GHz" suffix, while SSID, Vendor and
+                // its display name: Band re-adds the " GHz" suffix, Channel Width " MHz", while SSID, Vendor and
                 // Security names are the raw values.
                 if (removedNetworkList != null)
                 {
@@ -320,6 +320,10 @@ namespace WiFiScanner.ScanTab.LeftView
                             else if (td.Title.Equals("Band"))
                             {
                                 toCompare1 = api.ChannelBand + " GHz";
+                            }
+                            else if (td.Title.Equals("Channel Width"))
+                            {
+                                toCompare1 = api.ChannelWidth + " MHz";
                             }
                             else if (td.Title.Equals("Security"))
                             {

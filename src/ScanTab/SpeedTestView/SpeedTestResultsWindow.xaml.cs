@@ -35,7 +35,7 @@ namespace WiFiScanner.ScanTab.SpeedTestView
         public void SetupScanColumnsVisibility()
         {
             DBUtils Utils = new DBUtils(CommonApplicationData.Instance.DatabaseFilePath);
-            Dictionary<string, bool> SpeedTestColumnVisbleSettings = Utils.GetColumnSettings(storeSpeedData: true);
+            Dictionary<string, bool> SpeedTestColumnVisbleSettings = Utils.GetColumnSettings(isForSpeedTest: true);
             Utils.PerformCleanup();
 
             foreach (var item in SpeedTestResultDataGrid.Columns)

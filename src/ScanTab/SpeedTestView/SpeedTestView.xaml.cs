@@ -95,7 +95,7 @@ namespace WiFiScanner.ScanTab.SpeedTestView
             SetupHeaderContextMenu();
 
             DBUtils Utils = new DBUtils(CommonApplicationData.Instance.DatabaseFilePath);
-            Dictionary<string, bool> SpeedTestColumnVisbleSettings = Utils.GetColumnSettings(storeSpeedData: true);
+            Dictionary<string, bool> SpeedTestColumnVisbleSettings = Utils.GetColumnSettings(isForSpeedTest: true);
             Utils.PerformCleanup();
 
             foreach (var item in SpeedTestResultDataGrid.Columns)
@@ -129,7 +129,7 @@ namespace WiFiScanner.ScanTab.SpeedTestView
         {
             speedTestGridColumnsVisibilityCtxMenu = new ContextMenu();
             DBUtils Utils = new DBUtils(CommonApplicationData.Instance.DatabaseFilePath);
-            Dictionary<string, bool> SpeedTestColumnVisbleSettings = Utils.GetColumnSettings(storeSpeedData: true);
+            Dictionary<string, bool> SpeedTestColumnVisbleSettings = Utils.GetColumnSettings(isForSpeedTest: true);
 
 
             foreach (var item in SpeedTestResultDataGrid.Columns)
@@ -213,12 +213,12 @@ namespace WiFiScanner.ScanTab.SpeedTestView
                 {
                     item.Visibility = Visibility.Visible;
                     // This is an upsert: when no row was updated, a new setting is inserted.
-                    // Settings are written with storeSpeedData false but read back with true.
-                    int updated = dbUtils.UpdateUserSettings(name, true.ToString(), storeSpeedData: false);
+                    // The setting is written as a plain (not memo) value under the column name.
+                    int updated = dbUtils.UpdateUserSettings(name, true.ToString(), isMemoColumn: false);
 
                     if (updated == 0)
                     {
-                        dbUtils.InsertUserSettings(name, true.ToString(), storeSpeedData: false);
+                        dbUtils.InsertUserSettings(name, true.ToString(), isMemoColumn: false);
                     }
                     break;
                 }
@@ -244,11 +244,11 @@ namespace WiFiScanner.ScanTab.SpeedTestView
                     item.Visibility = Visibility.Collapsed;
                     // This mirrors the Checked handler, with the column collapsed and false saved
                     // as the setting.
-                    int updated = dbUtils.UpdateUserSettings(name, false.ToString(), storeSpeedData: false);
+                    int updated = dbUtils.UpdateUserSettings(name, false.ToString(), isMemoColumn: false);
 
                     if (updated == 0)
                     {
-                        dbUtils.InsertUserSettings(name, false.ToString(), storeSpeedData: false);
+                        dbUtils.InsertUserSettings(name, false.ToString(), isMemoColumn: false);
                     }
                     break;
                 }
@@ -438,6 +438,22 @@ namespace WiFiScanner.ScanTab.SpeedTestView
                     item.Header = "Copy " + clickedCellOnRightMouseDown.Column.Header.ToString();
                     break;
                 }
+            }
+        }
+
+        /// <summary>
+        /// Starts a speed test, or stops the running one; the button's checked state follows
+        /// the view model's IsSpeedTestRunning.
+        /// </summary>
+        private void StartSpeedTestButton_Click(object sender, RoutedEventArgs e)
+        {
+            if (ViewModel.IsSpeedTestRunning)
+            {
+                ViewModel.StopSpeedTest();
+            }
+            else
+            {
+                ViewModel.StartSpeedTest();
             }
         }
 

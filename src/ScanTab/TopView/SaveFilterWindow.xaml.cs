@@ -35,8 +35,8 @@ namespace WiFiScanner.ScanTab.TopView
                                 FilterName = this.FilterNameTB.Text,
                                 FilterText = FilterTextLabel.Content as string,
                             };
-            filter.FilterNamePropertyName = Classes.WFSConstant.CUSTOM_FILTER_FILTER_NAME + (count+1).ToString();
-            filter.FilterTextPropertyName = Classes.WFSConstant.CUSTOM_FILTER_FILTER_TEXT + (count+1).ToString();
+            filter.FilterNamePropertyName = WFSConstant.CUSTOM_FILTER_FILTER_NAME + (count+1).ToString();
+            filter.FilterTextPropertyName = WFSConstant.CUSTOM_FILTER_FILTER_TEXT + (count+1).ToString();
             // The filter is written to the database before it joins the in-memory list, and the
             // change notice goes out last so listeners see it.
             Classes.Database.DBUtils.SaveOrUpdateCustomFilter(filter);

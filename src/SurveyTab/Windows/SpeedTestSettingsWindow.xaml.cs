@@ -57,7 +57,7 @@ namespace WiFiScanner.SurveyTab.Windows
             catch (Exception ex)
             {
                 logger.Error("Unable to save speed test preferences - " + ex.Message);
-                MainWindowViewModel.Instance.ShowFlyout("Please enter valid values for settings.");
+                MainWindowViewModel.Instance.ShowFlyout("Please enter valid values for settings.", 0);
             }
         }
     }

@@ -33,6 +33,7 @@ namespace WiFiScanner.SurveyTab.windows
 
             LPM = lpm;
             this.DataContext = LPM;
+            WiFiMarkerScanDataGrid.ItemsSource = LPM.ScanData;
 
         }
 

@@ -16,9 +16,10 @@ namespace WiFiScanner.UIComponents.License
         {
             InitializeComponent();
             this.LicenseActivatingSpinner.Visibility = Visibility.Collapsed;
-            // The handler is subscribed to a singleton and never removed, so the singleton keeps
-            // this window alive and it still gets events after it closes.
+            // The handler is subscribed to a singleton, so it is removed when the window closes;
+            // a closed window gets no more events.
             LexLicenseManager.Instance.FinishedLicenseKeyProcessingEvent += Instance_FinishedLicenseKeyProcessingEvent;
+            this.Closed += (sender, e) => LexLicenseManager.Instance.FinishedLicenseKeyProcessingEvent -= Instance_FinishedLicenseKeyProcessingEvent;
         }
         private void BuyNowButton_Click(object sender, RoutedEventArgs e)
         {

@@ -174,7 +174,7 @@ namespace WiFiScanner.Classes.Database.entity
         {
             try
             {
-                var st = Utils.WFSUtils.CurrentTimeMillis();
+                var st = WFSUtils.CurrentTimeMillis();
                 using (var p = new DBContext())
                 {
                     p.Database.ExecuteSqlCommand(sqls);
@@ -230,7 +230,7 @@ namespace WiFiScanner.Classes.Database.entity
 
 
                 // Start time for the total processing time logged at the end of the pass.
-                var st = Utils.WFSUtils.CurrentTimeMillis();
+                var st = WFSUtils.CurrentTimeMillis();
 
                 using (var ctx = new DBContext())
                 {

@@ -67,7 +67,7 @@ namespace WiFiScanner.Classes.Database.entity
         protected override void OnModelCreating(DbModelBuilder modelBuilder)
         {
             var sqliteConnectionInitialise = new WFSDBInitializer(modelBuilder);
-            Database.SetInitializer(sqliteConnectionInitialise);
+            System.Data.Entity.Database.SetInitializer(sqliteConnectionInitialise);
         }
 
         public DbSet<APInfoModel> APInfoModel { get; set; }

@@ -59,9 +59,13 @@ namespace WiFiScanner.Classes.Database.entity
             if (!context.ShouldUpdateDatabase)
             {
                 logger.Debug("WFSDBInitializer - InitializeDatabase method called but migration not needed...");
-                UserSettingsModel sett = new UserSettingsModel { PropName = WFSConstant.DB_VERSION, PropValue = LATEST_DB_VERSION + "" };
-                context.UserSettingsModel.Add(sett);
-                context.SaveChanges();
+                // Only a file without a version row gets one; a second row would break every later open.
+                if (!context.UserSettingsModel.Any(u => u.PropName == WFSConstant.DB_VERSION))
+                {
+                    UserSettingsModel sett = new UserSettingsModel { PropName = WFSConstant.DB_VERSION, PropValue = LATEST_DB_VERSION + "" };
+                    context.UserSettingsModel.Add(sett);
+                    context.SaveChanges();
+                }
                 return;
             }
 

@@ -20,7 +20,7 @@ using SkiaSharp;
 
 namespace WiFiScanner.ScanTab.Graphs.Tooltips
 {
-    class ChannelGraphTooltip : IChartTooltip<SkiaSharpDrawingContext>
+    class ChannelGraphTooltip : IChartTooltip
     {
         /// <summary>
         /// Static so all tooltip instances share one log4net logger; only errors thrown while
@@ -49,7 +49,7 @@ namespace WiFiScanner.ScanTab.Graphs.Tooltips
         /// found point; an empty point set, or a first series with no tag, hides the tooltip
         /// instead.
         /// </summary>
-        public void Show(IEnumerable<ChartPoint> foundPoints, Chart<SkiaSharpDrawingContext> chart)
+        public void Show(IEnumerable<ChartPoint> foundPoints, Chart chart)
         {
             // check the tooltip
             if (_stackPanel == null)
@@ -169,7 +169,7 @@ namespace WiFiScanner.ScanTab.Graphs.Tooltips
 
             // Four rows by two columns: the label is in column 0 and its value in column 1. Row
             // order sets the display order in the tooltip.
-            TableLayout<RoundedRectangleGeometry, SkiaSharpDrawingContext> table = new()
+            TableLayout<RoundedRectangleGeometry> table = new()
             {
             };
 
@@ -185,7 +185,7 @@ namespace WiFiScanner.ScanTab.Graphs.Tooltips
             table.AddChild(labelChannelWidth, 3, 0, Align.Middle);
             table.AddChild(valueChannelWidth, 3, 1, Align.Start);
 
-            _ = _stackPanel?.Children.Add(table);
+            _stackPanel?.Children.Add(table);
 
             WirelessAPInfo ap = null;
 
@@ -289,7 +289,7 @@ namespace WiFiScanner.ScanTab.Graphs.Tooltips
             
         }
 
-        public void Hide(Chart<SkiaSharpDrawingContext> chart)
+        public void Hide(Chart chart)
         {
             // The non-short-circuit | evaluates both null checks. Either one being null means
             // there is nothing to remove.

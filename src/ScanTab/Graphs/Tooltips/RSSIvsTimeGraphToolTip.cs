@@ -23,7 +23,7 @@ namespace WiFiScanner.ScanTab.Graphs.Tooltips
     /// Tooltip that shows SSID, RSSI, channel and channel width for the network selected in the
     /// main view model, taking the RSSI from the hovered point of that network's series.
     /// </summary>
-    public class RSSIvsTimeGraphToolTip : IChartTooltip<SkiaSharpDrawingContext>
+    public class RSSIvsTimeGraphToolTip : IChartTooltip
     {
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger
             (System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
@@ -40,7 +40,7 @@ namespace WiFiScanner.ScanTab.Graphs.Tooltips
         public static extern bool GetCursorPos(out System.Drawing.Point pos);
 
 
-        public void Show(IEnumerable<ChartPoint> foundPoints, Chart<SkiaSharpDrawingContext> chart)
+        public void Show(IEnumerable<ChartPoint> foundPoints, Chart chart)
         {
 
             // The panel is rebuilt lazily because Hide sets it to null after taking it off the
@@ -143,7 +143,7 @@ namespace WiFiScanner.ScanTab.Graphs.Tooltips
 
             // Rows hold label and value pairs: the label in column 0, centred, and the value in
             // column 1, aligned to the start.
-            var table = new TableLayout<RoundedRectangleGeometry, SkiaSharpDrawingContext>();
+            var table = new TableLayout<RoundedRectangleGeometry>();
             table.AddChild(ssidLabel, 0, 0, Align.Middle);
             table.AddChild(ssidValue, 0, 1, Align.Start);
 
@@ -250,7 +250,7 @@ namespace WiFiScanner.ScanTab.Graphs.Tooltips
 
 
 
-        public void Hide(Chart<SkiaSharpDrawingContext> chart)
+        public void Hide(Chart chart)
         {
             // Safe to call repeatedly; after the first call the panel is null and later calls
             // return at once.
