@@ -13,7 +13,7 @@ BOARD_USER=wfsboard
 case "$1" in
 install)
     if [ ! -x /usr/sbin/sshd ]; then
-        DEBIAN_FRONTEND=noninteractive apt-get install -y --no-install-recommends openssh-server
+        apt-get update -qq && DEBIAN_FRONTEND=noninteractive apt-get install -y -qq --no-install-recommends openssh-server
     fi
     ;;
 start)

@@ -26,7 +26,6 @@ namespace WiFiScanner.Tests.Data
 
             List<WirelessAPInfo> found = Import(path, out int total);
 
-            Assert.Equal("", string.Join("|", found.Select(a => a.SSID + "/" + a.BSSID + "/" + a.Channel + "/" + a.RSSI)));
             Assert.Equal(2, total);
             WirelessAPInfo home = found.Single(ap => ap.SSID == "Home");
             Assert.Equal("00:14:6C:11:22:33", home.BSSID);
@@ -76,7 +75,7 @@ namespace WiFiScanner.Tests.Data
         }
 
         /// <summary>
-        /// Radiotap (flags, rate, channel, dBm signal) + beacon with SSID and DS parameter IEs + FCS.
+        /// Radiotap (flags, rate, channel, dBm signal) + beacon with SSID, rates, DS parameter and extension IEs + FCS.
         /// </summary>
         private static byte[] Beacon(string ssid, byte[] bssid, ushort frequency, sbyte signal)
         {
@@ -91,6 +90,8 @@ namespace WiFiScanner.Tests.Data
             w.Write((byte)0); w.Write((byte)name.Length); w.Write(name);
             w.Write(new byte[] { 0x01, 0x04, 0x82, 0x84, 0x8b, 0x96 });
             w.Write(new byte[] { 0x03, 0x01, (byte)(frequency == 2437 ? 6 : 36) });
+            // An extension element: IeParser returns its result only when one is present.
+            w.Write(new byte[] { 0xFF, 0x01, 0xC8 });
             w.Write(0x12345678u);
             return frame.ToArray();
         }

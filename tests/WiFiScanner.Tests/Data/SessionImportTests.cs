@@ -50,7 +50,7 @@ namespace WiFiScanner.Tests.Data
             Assert.Null(other.LoadedAPs);
         }
 
-        [SQLiteFact]
+        [EFFact]
         public void SQLiteSessionOpensWithItsNetworksAndSpeedTests()
         {
             string path = Path.Combine(TestEnvironment.NewTempFolder(), "saved.wifi-scanner");

@@ -2,8 +2,8 @@
  * Keeps notes per access point, keyed by upper-cased BSSID, in a dictionary that BuildCache fills
  * from the database about one second after Instance is first read. GetNote reads only the
  * dictionary. GetNoteModel uses it as a gate before querying the database. Save and Delete write
- * through the model and then update the dictionary. The dictionary is null until BuildCache has
- * run, so every other method needs it to have run first.
+ * through the model and then update the dictionary. The dictionary starts empty, so a note is
+ * found only once BuildCache has run.
  */
 using System;
 using System.Collections.Generic;
@@ -18,7 +18,7 @@ namespace WiFiScanner.Classes.Database.entity
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(typeof(BSSIDNoteHelper));
 
         // retrieve all notes only once at startup, store them in a dict of bssid:note
-        private Dictionary<string, string> BSSIDNotesCache = null;
+        private Dictionary<string, string> BSSIDNotesCache = new Dictionary<string, string>();
 
         public static BSSIDNoteHelper Instance
         {

@@ -5,8 +5,9 @@ namespace WiFiScanner.Classes.Database.entity
 {
     /// <summary>
     /// Reads a saved session file. It has no initializer, so opening a file never creates tables or
-    /// writes rows into it.
+    /// writes rows into it. The SQLite provider configuration is named here rather than searched for.
     /// </summary>
+    [DbConfigurationType(typeof(SQLiteConfiguration))]
     public class ImportDBContext : DbContext
     {
         static ImportDBContext()

@@ -9,6 +9,7 @@ namespace WiFiScanner.Classes.Database.entity.survey
     {
         private static readonly log4net.ILog logger = log4net.LogManager.GetLogger(typeof(LinePointsModel));
 
+        [NotMapped]
         public List<WiFiSurveyPointScanData> ScanData { get; set; }
         public SurveyType surveyType { get; set; }
         public int ProjectID { get; set; }
