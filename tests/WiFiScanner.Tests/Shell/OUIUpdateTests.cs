@@ -1,4 +1,5 @@
 using System;
+using FileServer;
 using System.IO;
 using System.Threading;
 using WiFiScanner.Classes.OUI;

@@ -1,3 +1,4 @@
+using FileServer;
 using Xunit;
 
 namespace WiFiScanner.Tests.Shell

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the hosts behind the program's OUI, appcast and suggestions URLs: a tiny HTTP
  * server on 127.0.0.1 (a free port) that answers GET requests with the files the test gives it,
- * and 404 for anything else.
+ * and 404 for anything else. Tests start it in code; FileServer.exe serves a folder by hand.
  */
 using System;
 using System.Collections.Generic;
@@ -11,14 +11,14 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 
-namespace WiFiScanner.Tests.Shell
+namespace FileServer
 {
     /// <summary>
     /// Serves in-memory files over HTTP on the loopback address until disposed.
     /// </summary>
-    internal sealed class LoopbackFileServer : IDisposable
+    public sealed class LoopbackFileServer : IDisposable
     {
-        private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        private readonly TcpListener listener;
         private readonly Dictionary<string, byte[]> files = new Dictionary<string, byte[]>();
         private readonly Thread thread;
         private volatile bool stopped;
@@ -26,8 +26,9 @@ namespace WiFiScanner.Tests.Shell
         /// <summary>
         /// Starts serving; BaseUrl is "http://127.0.0.1:port".
         /// </summary>
-        public LoopbackFileServer()
+        public LoopbackFileServer(int port = 0)
         {
+            listener = new TcpListener(IPAddress.Loopback, port);
             listener.Start();
             BaseUrl = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
             thread = new Thread(Serve) { IsBackground = true };
@@ -41,9 +42,17 @@ namespace WiFiScanner.Tests.Shell
         /// </summary>
         public void Put(string path, string text)
         {
+            Put(path, Encoding.UTF8.GetBytes(text));
+        }
+
+        /// <summary>
+        /// Serves bytes at path.
+        /// </summary>
+        public void Put(string path, byte[] content)
+        {
             lock (files)
             {
-                files[path] = Encoding.UTF8.GetBytes(text);
+                files[path] = content;
             }
         }
 
