@@ -359,8 +359,8 @@ namespace WiFiScanner
                 WiFiScanner.Classes.Database.DBUtils tempDBUtils = new WiFiScanner.Classes.Database.DBUtils(LocationToImport);
                 try
                 {
-                    // Networks and speed tests load in separate try blocks, so a failure in one
-                    // still lets the other load.
+                    // Networks and speed tests load in separate try blocks: without the networks
+                    // the import fails, while a speed test failure still keeps the networks.
                     LoadedAPs = tempDBUtils.GetNetworks();
                     LoadedAPs.ForEach(item =>
                     {
@@ -371,6 +371,9 @@ namespace WiFiScanner
                 catch (Exception ex)
                 {
                     _logger.Error(ex);
+                    // The networks could not be read, so the import has failed.
+                    LoadedAPs = null;
+                    return;
                 }
 
 

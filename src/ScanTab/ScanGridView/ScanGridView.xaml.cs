@@ -627,8 +627,8 @@ namespace WiFiScanner.ScanTab.ScanGridView
                 }
 
                 rowValues.Insert(0, string.Join(",", headers));
-                // The file is appended to, not overwritten, and the header line comes first.
-                File.AppendAllText(fileLocation, string.Join("\n", rowValues), Encoding.UTF8);
+                // The file is overwritten, and the header line comes first.
+                File.WriteAllText(fileLocation, string.Join("\n", rowValues), Encoding.UTF8);
             }
             else
             {
@@ -666,7 +666,7 @@ namespace WiFiScanner.ScanTab.ScanGridView
                     }
                     newTxt.Add(dl);
                 }
-                File.AppendAllText(fileLocation, string.Join("\n", newTxt), Encoding.UTF8);
+                File.WriteAllText(fileLocation, string.Join("\n", newTxt), Encoding.UTF8);
                 //Clear clipboard
                 Clipboard.Clear();
             }
