@@ -65,10 +65,9 @@ namespace WiFiScanner
 
         public void startScanWithInterval(int intervalInSeconds, ScanDevice device)
         {
-            // The device is set before StopScan, so StopScan stops the new device rather than the
-            // previous one.
-            ScanDevice = device;
+            // The previous device is stopped before the new one is set.
             StopScan();
+            ScanDevice = device;
             ScanInterval = intervalInSeconds;
             _logger.Debug("Starting scan for a device as: " + ScanDevice.UserFriendlyName);
 

@@ -149,13 +149,12 @@ namespace SpeedTestNet
         private static TestConfig getBestConfigForSpeedForUpload(double preSpeed)
         {
 
-            // Same bands as download, except the narrow band starts above 4, so exactly 4 falls
-            // through to very slow.
+            // Same bands as download.
             if (preSpeed > 1.5 && preSpeed < 4)
             {
                 return TestConfigSelector.slowConfigUpload;
             }
-            else if (preSpeed > 4 && preSpeed <= 30)
+            else if (preSpeed >= 4 && preSpeed <= 30)
             {
                 return TestConfigSelector.narrowConfigUpload;
             }

@@ -279,9 +279,10 @@ namespace WiFiScanner.SurveyTab {
                                              orderby l.Id descending
                                              select l).FirstOrDefault();
 
-                // Setting ClickedUIElement here is how the last point is remembered for continuing
-                // the path.
+                // The last point is remembered for continuing the path; the next arrow is drawn
+                // from currentWiFiSurveyLineLastPoint.
                 this.ClickedUIElement = lastPoint;
+                currentWiFiSurveyLineLastPoint = lastPoint;
                 vm.CurrentLinePath = lastLinePath;
 
                 // now get the first line point as last ui path
@@ -1949,6 +1950,8 @@ namespace WiFiScanner.SurveyTab {
                             // An UpSpeed of 0 means the test never finished, so restoring the
                             // marker restarts the test and draws a new ellipse.
                             if (speedTestMarker.UpSpeed == 0) {
+                                SurveySpeedTestManager.Instance.SpeedTestResultData = speedTestMarker;
+                                LastSpeedTestMarker = speedTestMarker;
                                 SurveySpeedTestManager.Instance.StartMarkerSpeedTest();
                                 DrawMarkerImage(speedTestMarker);
                             }
@@ -2085,6 +2088,8 @@ namespace WiFiScanner.SurveyTab {
                             // An UpSpeed of 0 means the test never finished, so the marker is
                             // retested and redrawn.
                             if (speedTestMarker.UpSpeed == 0) {
+                                SurveySpeedTestManager.Instance.SpeedTestResultData = speedTestMarker;
+                                LastSpeedTestMarker = speedTestMarker;
                                 SurveySpeedTestManager.Instance.StartMarkerSpeedTest();
                                 DrawMarkerImage(speedTestMarker);
                             }

@@ -957,7 +957,8 @@ namespace WiFiScanner.SurveyTab
             criteria["query"] = query;
 
             // The database read and the estimation run on a thread-pool continuation, so the event
-            // handlers are called on that thread and not on the UI thread.
+            // handlers are called on that thread and not on the UI thread. A failed database read
+            // faults the task, and the last continuation then reports the failure.
             Task.Delay(2).ContinueWith((t) => {
                 DateTime dt = DateTime.Now;
 
@@ -999,7 +1000,7 @@ namespace WiFiScanner.SurveyTab
                     
                 }
                 
-            });
+            }).ContinueWith(f => this.HeatmapGenerationDidFailEvent("Heatmap generation failed, please try again or contact support."), TaskContinuationOptions.OnlyOnFaulted);
         }
 
         /// <summary>

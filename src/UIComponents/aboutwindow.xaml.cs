@@ -314,6 +314,7 @@ namespace WiFiScanner.UIComponents
                 logger.Info("Found license to: " + LicenseHolderName.Text + " that expires on: " + LicenseEndsOn.Text);
                 this.DeactivateLicenseButton.Visibility = Visibility.Visible;
                 this.CopyLicenseKeyButton.Visibility = Visibility.Visible;
+                this.LicenseKeyVisibilityButton.Visibility = Visibility.Visible;
             }
             else
             {
@@ -337,12 +338,13 @@ namespace WiFiScanner.UIComponents
                 }
                 this.LicenseEndsOn.Text = trialMessage;
 
-                // The Copy and Deactivate buttons are hidden in trial mode, so the key handlers
-                // below cannot be reached through them.
+                // The Copy, show-key and Deactivate buttons are hidden in trial mode, so the key
+                // handlers below cannot be reached through them.
                 this.LicenseKey.Text = "Trial";
                 this.LicenseType.Text = "Trial";
                 this.DeactivateLicenseButton.Visibility = Visibility.Collapsed;
                 this.CopyLicenseKeyButton.Visibility = Visibility.Collapsed;
+                this.LicenseKeyVisibilityButton.Visibility = Visibility.Collapsed;
             }
         }
 

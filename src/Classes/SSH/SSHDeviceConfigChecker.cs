@@ -340,6 +340,7 @@ namespace WiFiScanner.Classes.SSH
                 {
                     DidFinishConfigCheckWithResultsEvent("CommandsCheck", message + " Fail", true);
                     DidFinishConfigCheckWithResultsEvent("CommandsCheck", "\nConfigured interface " + interfaceName + " not found, no further checks can be performed.", true);
+                    outMessage = "Configured interface " + interfaceName + " not found on the device.";
                 }
 
                 DidFinishConfigCheckWithResultsEvent("CommandsCheck", "", true);

@@ -573,11 +573,10 @@ namespace WiFiScanner.ScanTab.ScanGridView
             {
                 var headers = new List<string>();
                 var rowValues = new List<string>();
-                // Only rows whose container can be obtained are written. GetCell may scroll to
-                // bring a row into view.
+                // GetRow scrolls a virtualized row into view, so every row is written.
                 for (int i = 0; i < scanResultsGrid.Items.Count; i++)
                 {
-                    DataGridRow row = (DataGridRow)scanResultsGrid.ItemContainerGenerator.ContainerFromIndex(i);
+                    DataGridRow row = GetRow(i);
                     if (row != null)
                     {
                         var rowValue = new List<string>();
@@ -652,8 +651,8 @@ namespace WiFiScanner.ScanTab.ScanGridView
                     scanGridResult = (string)Clipboard.GetData(DataFormats.CommaSeparatedValue);
                 }
 
-                //Remove leading comma from each line
-                var txtLines = scanGridResult.Split('\n');
+                //Remove leading comma from each line (nothing copied, e.g. no selection, gives null)
+                var txtLines = (scanGridResult ?? "").Split('\n');
                 var newTxt = new List<string>();
                 foreach (var line in txtLines)
                 {

@@ -129,6 +129,15 @@ namespace WiFiScanner.ScanTab.SpeedTestView
                 new SpeedTestLineSeries { Title = "Download", Values = downloadValues, ParentContext = this },
                 new SpeedTestLineSeries { Title = "Upload", Values = uploadValues, ParentContext = this }
             };
+            // The graph follows the results, also those a restored session adds, so point i is result i.
+            SpeedTestResults.CollectionChanged += (s, e) =>
+            {
+                foreach (SpeedTestResultData added in e.NewItems ?? new List<SpeedTestResultData>())
+                {
+                    downloadValues.Add(added.DownloadSpeed);
+                    uploadValues.Add(added.UploadSpeed);
+                }
+            };
             AutoExecuteSpeedTestSettingChanged();
             RunSpeedTestOnNetworkChangeSettingsChanged();
         }
@@ -384,8 +393,6 @@ namespace WiFiScanner.ScanTab.SpeedTestView
             System.Windows.Application.Current.Dispatcher.Invoke(() =>
             {
                 SpeedTestResults.Add(result);
-                downloadValues.Add(result.DownloadSpeed);
-                uploadValues.Add(result.UploadSpeed);
             });
             manager = null;
             umanager = null;

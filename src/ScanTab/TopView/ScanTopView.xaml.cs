@@ -90,12 +90,13 @@ namespace WiFiScanner.ScanTab.TopView
             }
 
             int interval = intervalCB.SelectedItem is int seconds ? seconds : 3;
-            SetState(ScanState.Scanning);
             onProcessCommand(ScanTopViewCommand.StartScan_Command, new Dictionary<string, dynamic>
             {
                 { "SELECTED_DEVICE", device },
                 { "SCAN_INTERVAL", interval }
             });
+            // Set after the command: its save prompt stops the old session (state Stopped) first.
+            SetState(ScanState.Scanning);
         }
 
         /// <summary>
