@@ -3,7 +3,6 @@
  * WFSConstant.APP_UPDATE_APPCAST_URL is a small text file whose first line is the latest version
  * (e.g. "1.4.2") and whose optional second line is the download page.
  */
-using log4net;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
 using System;
@@ -16,8 +15,6 @@ namespace WiFiScanner
 {
     public static partial class WFSUtils
     {
-        private static readonly ILog updateLogger = LogManager.GetLogger(typeof(WFSUtils));
-
         /// <summary>
         /// Outcome of an update check.
         /// </summary>
@@ -40,14 +37,14 @@ namespace WiFiScanner
                 string latestVersion;
                 string downloadUrl;
                 UpdateCheckResult result = GetUpdateCheckResult(out latestVersion, out downloadUrl);
-                updateLogger.Debug("Update check: " + result + " (latest " + latestVersion + ", current " + GetAppVersion() + ")");
+                logger.Debug("Update check: " + result + " (latest " + latestVersion + ", current " + GetAppVersion() + ")");
                 try
                 {
                     ShowUpdateCheckResult(result, latestVersion, downloadUrl, userRequested);
                 }
                 catch (Exception ex)
                 {
-                    updateLogger.Error(ex);
+                    logger.Error(ex);
                 }
             });
         }
@@ -69,7 +66,7 @@ namespace WiFiScanner
             }
             catch (Exception ex)
             {
-                updateLogger.Error("Unable to read the appcast: " + ex.Message);
+                logger.Error("Unable to read the appcast: " + ex.Message);
                 return UpdateCheckResult.Unreachable;
             }
 
@@ -79,7 +76,7 @@ namespace WiFiScanner
             Version current;
             if (lines.Length == 0 || !TryParseVersion(lines[0], out latest) || !TryParseVersion(GetAppVersion(), out current))
             {
-                updateLogger.Error("Appcast or program version can't be read: " + appcast);
+                logger.Error("Appcast or program version can't be read: " + appcast);
                 return UpdateCheckResult.Unreachable;
             }
             latestVersion = lines[0];

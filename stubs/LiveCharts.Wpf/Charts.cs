@@ -12,7 +12,7 @@ using System.Windows.Media;
 namespace LiveCharts.Wpf
 {
     /// <summary>
-    /// Cartesian chart holding its series, axes and data tooltip.
+    /// Cartesian chart holding its series and data tooltip.
     /// </summary>
     public class CartesianChart : Control
     {
@@ -20,26 +20,9 @@ namespace LiveCharts.Wpf
         public static readonly DependencyProperty SeriesProperty = DependencyProperty.Register(
             nameof(Series), typeof(SeriesCollection), typeof(CartesianChart), new PropertyMetadata(null));
 
-        /// <summary>Identifies the <see cref="AxisX"/> dependency property.</summary>
-        public static readonly DependencyProperty AxisXProperty = DependencyProperty.Register(
-            nameof(AxisX), typeof(AxesCollection), typeof(CartesianChart), new PropertyMetadata(null));
-
-        /// <summary>Identifies the <see cref="AxisY"/> dependency property.</summary>
-        public static readonly DependencyProperty AxisYProperty = DependencyProperty.Register(
-            nameof(AxisY), typeof(AxesCollection), typeof(CartesianChart), new PropertyMetadata(null));
-
         /// <summary>Identifies the <see cref="DataTooltip"/> dependency property.</summary>
         public static readonly DependencyProperty DataTooltipProperty = DependencyProperty.Register(
             nameof(DataTooltip), typeof(UserControl), typeof(CartesianChart), new PropertyMetadata(null));
-
-        /// <summary>
-        /// Creates a chart with empty axis lists.
-        /// </summary>
-        public CartesianChart()
-        {
-            AxisX = new AxesCollection();
-            AxisY = new AxesCollection();
-        }
 
         /// <summary>The plotted series.</summary>
         public SeriesCollection Series
@@ -48,54 +31,12 @@ namespace LiveCharts.Wpf
             set { SetValue(SeriesProperty, value); }
         }
 
-        /// <summary>The horizontal axes.</summary>
-        public AxesCollection AxisX
-        {
-            get { return (AxesCollection)GetValue(AxisXProperty); }
-            set { SetValue(AxisXProperty, value); }
-        }
-
-        /// <summary>The vertical axes.</summary>
-        public AxesCollection AxisY
-        {
-            get { return (AxesCollection)GetValue(AxisYProperty); }
-            set { SetValue(AxisYProperty, value); }
-        }
-
         /// <summary>The control shown as tooltip over hovered points (an IChartTooltip).</summary>
         public UserControl DataTooltip
         {
             get { return (UserControl)GetValue(DataTooltipProperty); }
             set { SetValue(DataTooltipProperty, value); }
         }
-    }
-
-    /// <summary>
-    /// Observable list of chart axes.
-    /// </summary>
-    public class AxesCollection : ObservableCollection<Axis>
-    {
-    }
-
-    /// <summary>
-    /// A chart axis: title, labels or label formatter, and optional limits.
-    /// </summary>
-    public class Axis : FrameworkElement
-    {
-        /// <summary>Axis title.</summary>
-        public string Title { get; set; }
-
-        /// <summary>Fixed labels, one per index, or null.</summary>
-        public IList<string> Labels { get; set; }
-
-        /// <summary>Turns a value into its label.</summary>
-        public Func<double, string> LabelFormatter { get; set; }
-
-        /// <summary>Lower limit, NaN for automatic.</summary>
-        public double MinValue { get; set; } = double.NaN;
-
-        /// <summary>Upper limit, NaN for automatic.</summary>
-        public double MaxValue { get; set; } = double.NaN;
     }
 
     /// <summary>
