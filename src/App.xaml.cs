@@ -86,6 +86,7 @@ namespace WiFiScanner
                     await Task.Run(() =>
                     {
                         SpeedTestNetManager.LoadAndSetNearestSpeedTestServer();
+                        ScanTab.SpeedTestView.SpeedTestViewModel.Instance.ShowSelectedServer();
                     });
                 }
                 catch (Exception error)

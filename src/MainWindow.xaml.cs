@@ -169,9 +169,27 @@ namespace WiFiScanner
         {
             Application.Current.Dispatcher.Invoke(() =>
             {
-                // The discard assignment exists only to force the Instance getter to run.
-                _ = LexLicenseManager.Instance;
+                // The survey tab is shown only while the licence allows it; a successful
+                // activation shows it again.
+                LexLicenseManager.Instance.FinishedLicenseKeyProcessingEvent += () => Application.Current.Dispatcher.Invoke(ApplySurveyLicense);
+                ApplySurveyLicense();
             });
+        }
+
+        private void ApplySurveyLicense()
+        {
+            if (!LexLicenseManager.Instance.IsSurveyEnabled())
+            {
+                if (AppMainTabSet.SelectedItem == SurveyTabItem)
+                {
+                    AppMainTabSet.SelectedItem = ScannerTabItem;
+                }
+                SurveyTabItem.Visibility = Visibility.Collapsed;
+            }
+            else if (LexLicenseManager.Instance.HasGenuineLicense)
+            {
+                SurveyTabItem.Visibility = Visibility.Visible;
+            }
         }
 
         // This theme changed triggered from UI EventHandler

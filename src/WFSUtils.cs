@@ -233,17 +233,16 @@ namespace WiFiScanner
         #region frequencies
 
         /// <summary>
-        /// 2.4 GHz centre frequency (MHz) to channel: 2412 is 1, 5 MHz steps to 2472 (13), and
-        /// 2484 is 14.
+        /// 2.4 GHz channel centres on the 2.4 GHz graph's own grid (WFSManager places channel n at
+        /// 2406 + 5 x n) to channel: 2411 is 1, 5 MHz steps to 2476 (14).
         /// </summary>
         public static Dictionary<int, int> GetFrquencyToChannelMappingFor24()
         {
             Dictionary<int, int> mapping = new Dictionary<int, int>();
-            for (int channel = 1; channel <= 13; channel++)
+            for (int channel = 1; channel <= 14; channel++)
             {
-                mapping[2407 + channel * 5] = channel;
+                mapping[2406 + channel * 5] = channel;
             }
-            mapping[2484] = 14;
             return mapping;
         }
 
@@ -395,6 +394,12 @@ namespace WiFiScanner
                 {
                     info.PCName = Environment.MachineName;
                 }
+                // The driver query's version line, e.g. "    Version : 22.130.0.5".
+                string versionLine = GetDeviceInformation().Split('\n').FirstOrDefault(l => l.Split(':')[0].Trim() == "Version");
+                if (versionLine != null)
+                {
+                    info.DriverVersion = versionLine.Substring(versionLine.IndexOf(':') + 1).Trim();
+                }
                 NetworkInterface[] nics = NetworkInterface.GetAllNetworkInterfaces()
                     .Where(n => n.OperationalStatus == OperationalStatus.Up && n.NetworkInterfaceType != NetworkInterfaceType.Loopback).ToArray();
                 NetworkInterface nic = nics.FirstOrDefault(n => n.NetworkInterfaceType == NetworkInterfaceType.Wireless80211) ?? nics.FirstOrDefault();
@@ -474,11 +479,12 @@ namespace WiFiScanner
         }
 
         /// <summary>
-        /// Asks for a session file to open (or a CSV file when isCSV); "" when cancelled.
+        /// Asks for a session file (session or CSV) to open, or a CSV file only when isCSV; ""
+        /// when cancelled.
         /// </summary>
         public static string GetCSVFilePathToImport(string title, bool isCSV)
         {
-            string filter = isCSV ? "CSV files (*.csv)|*.csv" : "WiFi Scanner session (*." + WFSConstant.WFS_EXTENSION + ")|*." + WFSConstant.WFS_EXTENSION;
+            string filter = isCSV ? "CSV files (*.csv)|*.csv" : "WiFi Scanner session (*." + WFSConstant.WFS_EXTENSION + ";*.csv)|*." + WFSConstant.WFS_EXTENSION + ";*.csv";
             return ShowOpenDialog(title, filter);
         }
 

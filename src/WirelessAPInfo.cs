@@ -30,6 +30,7 @@ namespace WiFiScanner
         private string channelWidth;
         private string rssi;
         private string bssidNote;
+        private string lastSeen;
         private bool isChecked = true;
         private bool isConnected;
         private bool? isChannelOrWidthChanged;
@@ -84,7 +85,23 @@ namespace WiFiScanner
         public string TimeStamp { get; set; }
         public ulong TimeStampAsLong { get; set; }
         public long TimeInMillis { get; set; }
-        public string LastSeen { get; set; }
+
+        /// <summary>
+        /// When the network was last seen, local time as "MM/dd/yyyy HH:mm:ss"; unless set, the
+        /// text of TimeInMillis ("" when that is not set either).
+        /// </summary>
+        public string LastSeen
+        {
+            get
+            {
+                if (lastSeen != null || TimeInMillis <= 0)
+                {
+                    return lastSeen ?? "";
+                }
+                return DateTimeOffset.FromUnixTimeMilliseconds(TimeInMillis).LocalDateTime.ToString("MM/dd/yyyy HH:mm:ss");
+            }
+            set { lastSeen = value; }
+        }
         public string CapabilityHex { get; set; }
 
         /// <summary>
@@ -195,7 +212,7 @@ namespace WiFiScanner
         public bool isERPProtectionDetected { get; private set; }
 
         public List<string> Amendments { get; set; }
-        public List<IEElement> IElements { get; set; }
+        public List<IEElement> IElements { get; set; } = new List<IEElement>();
 
         public string BSSIDNote
         {
@@ -317,8 +334,8 @@ namespace WiFiScanner
         #endregion
 
         /// <summary>
-        /// The vendor name followed by the BSSID, e.g. "Cisco Systems, Inc (00:00:0c:12:34:56)";
-        /// empty when the vendor is unknown.
+        /// The vendor name followed by the BSSID, e.g. "Cisco Systems, Inc - 00:00:0c:12:34:56"
+        /// (the filter tree marks a group by its last character); empty when the vendor is unknown.
         /// </summary>
         public string VendorAndBSSID
         {
@@ -328,7 +345,7 @@ namespace WiFiScanner
                 {
                     return "";
                 }
-                return VendorOUI + " (" + BSSID + ")";
+                return VendorOUI + " - " + BSSID;
             }
         }
 

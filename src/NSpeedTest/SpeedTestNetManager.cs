@@ -38,10 +38,9 @@ namespace NSpeedTest {
             SpeedTestNetManager.GetSpeedTestNetSettings ( );
 
             // The settings call already built the cached list, so this returns it without
-            // selecting again, and its first entry becomes PreviousHost unless a server is
-            // already saved there (the user's choice from the servers window).
+            // selecting again, and its first entry becomes PreviousHost.
             var servers = GetNearestServers();
-            if (servers!=null && servers.Count > 0 && string.IsNullOrEmpty ( WiFiScanner.Properties.Settings.Default.PreviousHost )) {
+            if (servers!=null && servers.Count > 0) {
                 Server _serverToUse = servers [ 0 ];
                 WiFiScanner.Properties.Settings.Default.PreviousHost = _serverToUse.Host;
                 WiFiScanner.Properties.Settings.Default.Save ( );

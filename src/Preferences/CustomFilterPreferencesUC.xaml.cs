@@ -50,6 +50,7 @@ namespace WiFiScanner.Preferences
             logger.Info("Deleting custom filter: " + filter.FilterName);
             DBUtils.DeleteCustomFilter(filter);
             MainWindowViewModel.Instance.AllCustomTreeFilters.Remove(filter);
+            MainWindowViewModel.Instance.CustomFilterDidChanged();
             RefreshList();
         }
     }

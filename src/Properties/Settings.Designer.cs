@@ -117,6 +117,20 @@ namespace WiFiScanner.Properties
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0")]
+        public int ScanIntervalSelectedIndex
+        {
+            get
+            {
+                return ((int)(this["ScanIntervalSelectedIndex"]));
+            }
+            set
+            {
+                this["ScanIntervalSelectedIndex"] = value;
+            }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("False")]
         public bool AUTO_REPEAT_SPEED_TEST
         {

@@ -1,6 +1,7 @@
 -- One spatial stream data rates (Mbps) and MCS indexes for 802.11n/ac ('n' rows: HT index for MCS 0-7,
--- VHT index for MCS 0-9; MCS 8-9 are VHT only, ht_index -1) with long ('false') and short ('true') guard
--- interval, and 802.11ax ('ax' rows, 0.8 us guard interval), ascending by rate within each width.
+-- VHT index for MCS 0-9; MCS 8-9 are VHT only, ht_index -1 at 20 and 40 MHz, and at 80 and 160 MHz, which
+-- only 802.11ac uses, ht_index is the MCS index so the rate lookup keeps them) with long ('false') and short
+-- ('true') guard interval, and 802.11ax ('ax' rows, 0.8 us guard interval), ascending by rate within each width.
 insert into mcs_index_mapping (Streams, Rate, sgi_enabled, width, ht_index, vht_index, he_index, mode) values
 (1, 6.5, 'false', 20, 0, 0, -1, 'n'),
 (1, 7.2, 'true', 20, 0, 0, -1, 'n'),
@@ -56,10 +57,10 @@ insert into mcs_index_mapping (Streams, Rate, sgi_enabled, width, ht_index, vht_
 (1, 292.5, 'false', 80, 7, 7, -1, 'n'),
 (1, 292.5, 'true', 80, 6, 6, -1, 'n'),
 (1, 325, 'true', 80, 7, 7, -1, 'n'),
-(1, 351, 'false', 80, -1, 8, -1, 'n'),
-(1, 390, 'false', 80, -1, 9, -1, 'n'),
-(1, 390, 'true', 80, -1, 8, -1, 'n'),
-(1, 433.3, 'true', 80, -1, 9, -1, 'n'),
+(1, 351, 'false', 80, 8, 8, -1, 'n'),
+(1, 390, 'false', 80, 9, 9, -1, 'n'),
+(1, 390, 'true', 80, 8, 8, -1, 'n'),
+(1, 433.3, 'true', 80, 9, 9, -1, 'n'),
 (1, 58.5, 'false', 160, 0, 0, -1, 'n'),
 (1, 65, 'true', 160, 0, 0, -1, 'n'),
 (1, 117, 'false', 160, 1, 1, -1, 'n'),
@@ -76,10 +77,10 @@ insert into mcs_index_mapping (Streams, Rate, sgi_enabled, width, ht_index, vht_
 (1, 585, 'false', 160, 7, 7, -1, 'n'),
 (1, 585, 'true', 160, 6, 6, -1, 'n'),
 (1, 650, 'true', 160, 7, 7, -1, 'n'),
-(1, 702, 'false', 160, -1, 8, -1, 'n'),
-(1, 780, 'false', 160, -1, 9, -1, 'n'),
-(1, 780, 'true', 160, -1, 8, -1, 'n'),
-(1, 866.7, 'true', 160, -1, 9, -1, 'n'),
+(1, 702, 'false', 160, 8, 8, -1, 'n'),
+(1, 780, 'false', 160, 9, 9, -1, 'n'),
+(1, 780, 'true', 160, 8, 8, -1, 'n'),
+(1, 866.7, 'true', 160, 9, 9, -1, 'n'),
 (1, 8.6, 'true', 20, -1, -1, 0, 'ax'),
 (1, 17.2, 'true', 20, -1, -1, 1, 'ax'),
 (1, 25.8, 'true', 20, -1, -1, 2, 'ax'),

@@ -26,7 +26,7 @@ namespace WiFiScanner.SurveyTab
         public ScanTabContainer ScanTabReference { get; internal set; }
         private static readonly ILog logger = LogManager.GetLogger(typeof(SurveyTabUC));
         private CreateProjectWindow CreateProjectWindow;
-        private string LastHeatmapMode;
+        private string LastHeatmapMode = "3";
 
         private SurveyTabViewModel vm;
 

@@ -174,6 +174,7 @@ namespace WiFiScanner.Classes.SSH
                 if (!String.IsNullOrEmpty(cmdResult) && cmdResult.ToLower().Contains("command not found"))
                 {
                     message += " Fail";
+                    outMessage = "The iw command was not found on the device.";
                 }
                 else
                 {
@@ -187,6 +188,7 @@ namespace WiFiScanner.Classes.SSH
                 if (!String.IsNullOrEmpty(cmdResult) && cmdResult.ToLower().Contains("command not found"))
                 {
                     message += " Fail";
+                    outMessage = "The iwlist command was not found on the device.";
                 }
                 else
                 {
@@ -200,6 +202,7 @@ namespace WiFiScanner.Classes.SSH
                 if (!String.IsNullOrEmpty(cmdResult) && cmdResult.ToLower().Contains("command not found"))
                 {
                     message += " Fail";
+                    outMessage = "The ifconfig command was not found on the device.";
                 }
                 else
                 {
@@ -213,6 +216,7 @@ namespace WiFiScanner.Classes.SSH
                 if (!String.IsNullOrEmpty(cmdResult) && cmdResult.ToLower().Contains("command not found"))
                 {
                     message += " Fail";
+                    outMessage = "The tcpdump command was not found on the device.";
                 }
                 else
                 {

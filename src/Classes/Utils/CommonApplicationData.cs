@@ -1,8 +1,7 @@
 /*
  * Where the program keeps its files: one folder under the common application data folder, holding
  * the settings database, the SQLite databases and the survey projects folder. The folders are
- * created on first use. The environment variable WIFISCANNER_DATA_FOLDER, when set, names another
- * folder for them (tests and tries use their own).
+ * created on first use. The tests name another folder for them through TestDataFolderPath.
  */
 using System;
 using System.IO;
@@ -18,6 +17,11 @@ namespace WiFiScanner.Classes.Utils
         private static readonly ILog logger = LogManager.GetLogger(typeof(CommonApplicationData));
 
         private static CommonApplicationData instance;
+
+        /// <summary>
+        /// The data folder the tests use, set before first use; null in the program.
+        /// </summary>
+        internal static string TestDataFolderPath;
 
         /// <summary>
         /// The shared instance; its folders exist once it is returned.
@@ -36,7 +40,7 @@ namespace WiFiScanner.Classes.Utils
 
         private CommonApplicationData()
         {
-            ApplicationFolderPath = Environment.GetEnvironmentVariable("WIFISCANNER_DATA_FOLDER");
+            ApplicationFolderPath = TestDataFolderPath;
             if (string.IsNullOrEmpty(ApplicationFolderPath))
             {
                 ApplicationFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "WiFiScanner");

@@ -85,10 +85,10 @@ namespace WiFiScanner.ScanTab.ScanGridView
                     try
                     {
                         // "Auto" is left alone so the column keeps its default sizing. Any other
-                        // value must parse as a short, for example "120".
+                        // value is the pixel width the save wrote, for example "87.5".
                         if (!strValueArr[1].Equals("Auto"))
                         {
-                            column.Width = short.Parse(strValueArr[1]);
+                            column.Width = double.Parse(strValueArr[1], System.Globalization.CultureInfo.InvariantCulture);
                         }
                     }
                     catch (Exception e)

@@ -1,6 +1,6 @@
 /*
- * The scan grid's data: every network of the latest scan, the ones the free-text filter lets
- * through (the grid's rows), and the suggestions (alerts) for the selected network.
+ * The scan grid's data: every network seen and not yet aged out, the ones the free-text filter
+ * lets through (the grid's rows), and the suggestions (alerts) for the selected network.
  */
 using log4net;
 using System;
@@ -29,7 +29,13 @@ namespace WiFiScanner.ScanTab.ScanGridView
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Every network of the latest scan, in arrival order.
+        /// Minutes of the Preferences' network age-out choices, by index; index 9 is "Never".
+        /// </summary>
+        private static readonly int[] AgeOutMinutes = { 5, 10, 15, 30, 60, 120, 360, 720, 1440 };
+
+        /// <summary>
+        /// Every network seen and not aged out: those of the latest report in its order, then the
+        /// others.
         /// </summary>
         private List<WirelessAPInfo> allResults = new List<WirelessAPInfo>();
 
@@ -67,7 +73,7 @@ namespace WiFiScanner.ScanTab.ScanGridView
         public ObservableCollection<WirelessAPInfo> ScanResults { get; } = new ObservableCollection<WirelessAPInfo>();
 
         /// <summary>
-        /// A copy of every network of the latest scan, whatever the filter shows.
+        /// A copy of every network seen and not aged out, whatever the filter shows.
         /// </summary>
         public List<WirelessAPInfo> AllResultsForExport
         {
@@ -90,9 +96,11 @@ namespace WiFiScanner.ScanTab.ScanGridView
         public ObservableCollection<Priority> Priorities { get; } = new ObservableCollection<Priority>();
 
         /// <summary>
-        /// Takes a scan's networks and returns what changed since the previous scan, by BSSID:
-        /// "ADDED" (new), "REMOVED" (gone), "UPDATED" (seen again; the new objects) and "CONNECTED"
-        /// (the connected ones). All four keys are always present.
+        /// Merges a report's networks by BSSID and returns what changed, by BSSID: "ADDED" (new),
+        /// "REMOVED" (not seen, by TimeInMillis, for longer than the chosen network age-out;
+        /// never with "Never"), "UPDATED" (seen again; the new objects) and "CONNECTED" (the
+        /// connected ones of the report). All four keys are always present. A network with no
+        /// vendor gets it from the OUI list.
         /// </summary>
         public Dictionary<string, List<WirelessAPInfo>> UpdateScanResults(List<WirelessAPInfo> newResults)
         {
@@ -116,6 +124,10 @@ namespace WiFiScanner.ScanTab.ScanGridView
                     continue;
                 }
                 current.Add(ap);
+                if (string.IsNullOrEmpty(ap.VendorOUI))
+                {
+                    ap.VendorOUI = OUIManager.GetSharedOUIManager().GetVendorName(ap.BSSID);
+                }
                 WirelessAPInfo old;
                 if (previous.TryGetValue(ap.BSSID ?? "", out old))
                 {
@@ -138,12 +150,22 @@ namespace WiFiScanner.ScanTab.ScanGridView
                 }
             }
 
+            int ageOutIndex = Properties.Settings.Default.NetworkAgeoutIntervalSelectedIndex;
+            long now = WFSUtils.CurrentTimeMillis();
             foreach (WirelessAPInfo old in allResults)
             {
-                if (!seen.Contains(old.BSSID ?? ""))
+                if (seen.Contains(old.BSSID ?? ""))
+                {
+                    continue;
+                }
+                if (ageOutIndex >= 0 && ageOutIndex < AgeOutMinutes.Length && now - old.TimeInMillis > AgeOutMinutes[ageOutIndex] * 60000L)
                 {
                     removed.Add(old);
                     ScanResults.Remove(old);
+                }
+                else
+                {
+                    current.Add(old);
                 }
             }
             allResults = current;
@@ -205,7 +227,7 @@ namespace WiFiScanner.ScanTab.ScanGridView
         }
 
         /// <summary>
-        /// Number of networks of the latest scan.
+        /// Number of networks seen and not aged out.
         /// </summary>
         public int TotalCount
         {

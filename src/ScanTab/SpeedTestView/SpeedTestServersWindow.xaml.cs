@@ -52,6 +52,7 @@ namespace WiFiScanner.ScanTab.SpeedTestView {
 				// Saving writes the host to the stored settings, so it is still there after a
 				// restart.
 				Properties.Settings.Default.Save();
+				SpeedTestViewModel.Instance.ShowSelectedServer();
 			}
 		}
 	}

@@ -224,7 +224,7 @@ namespace WiFiScanner.ScanTab.SpeedTestView
             if (Properties.Settings.Default.AUTO_REPEAT_SPEED_TEST && interval > 0)
             {
                 repeatTimer = new System.Timers.Timer(interval * 1000.0);
-                repeatTimer.Elapsed += (s, e) => StartSpeedTest();
+                repeatTimer.Elapsed += (s, e) => StartUnattendedSpeedTest();
                 repeatTimer.AutoReset = true;
                 repeatTimer.Start();
                 logger.Debug("Speed test repeats every " + interval + " seconds");
@@ -252,7 +252,28 @@ namespace WiFiScanner.ScanTab.SpeedTestView
         private void ConnectedNetworkChangedEvent()
         {
             logger.Debug("Connected network changed, starting speed test...");
+            StartUnattendedSpeedTest();
+        }
+
+        /// <summary>
+        /// Starts a test the user did not start (timer, network change) only while the licence
+        /// opens the Performance tab.
+        /// </summary>
+        private void StartUnattendedSpeedTest()
+        {
+            if (License.LexLicenseManager.Instance.IsTrialExpired)
+            {
+                logger.Info("License or trial is expired, speed test not started");
+                return;
+            }
             StartSpeedTest();
+        }
+
+        /// <summary>Shows the name of the server the next test would use.</summary>
+        public void ShowSelectedServer()
+        {
+            Server server = SelectServer();
+            DataCenterName = server != null ? server.Name : "";
         }
 
         /// <summary>The server saved in PreviousHost when it is still known, else the nearest.</summary>

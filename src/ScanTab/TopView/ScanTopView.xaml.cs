@@ -75,8 +75,8 @@ namespace WiFiScanner.ScanTab.TopView
         }
 
         /// <summary>
-        /// Starts a new scan session with the interface chosen in the main window and the chosen
-        /// interval. Without an interface it only tells the user.
+        /// Starts a new scan session with the interface chosen in the main window and the scan
+        /// interval chosen in Preferences > General. Without an interface it only tells the user.
         /// </summary>
         public void StartScanning()
         {
@@ -89,11 +89,10 @@ namespace WiFiScanner.ScanTab.TopView
                 return;
             }
 
-            int interval = intervalCB.SelectedItem is int seconds ? seconds : 3;
             onProcessCommand(ScanTopViewCommand.StartScan_Command, new Dictionary<string, dynamic>
             {
                 { "SELECTED_DEVICE", device },
-                { "SCAN_INTERVAL", interval }
+                { "SCAN_INTERVAL", Preferences.GeneralPerfsViewModel.Instance.ScanIntervalInSeconds }
             });
             // Set after the command: its save prompt stops the old session (state Stopped) first.
             SetState(ScanState.Scanning);

@@ -38,6 +38,10 @@ namespace WiFiScanner.Tests.Data
             Assert.Equal("00:00:0C:44:55:66", office.BSSID);
             Assert.Equal("36", office.Channel);
             Assert.Equal("-70", office.RSSI);
+
+            // The scan results give each network its vendor from the OUI list.
+            new WiFiScanner.ScanTab.ScanGridView.ScanResultsViewModel().UpdateScanResults(found);
+            Assert.Equal("Netgear", home.VendorOUI);
         }
 
         [Fact]

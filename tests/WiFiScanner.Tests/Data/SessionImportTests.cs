@@ -14,10 +14,10 @@ namespace WiFiScanner.Tests.Data
         {
             string path = Path.Combine(TestEnvironment.NewTempFolder(), "export.csv");
             File.WriteAllText(path,
-                "SSID,BSSID,RSSI,Channel,TimeStamp,Vendor\n" +
-                "\"Cafe, upstairs\",AA:BB:CC:00:00:01,-48,6,0d 01:00:00,\"Acme, Inc\"\n" +
-                ",AA:BB:CC:00:00:02,-71,36,0d 02:00:00,N/A\n" +
-                "Later copy,AA:BB:CC:00:00:01,-90,11,0d 03:00:00,N/A\n");
+                "SSID,BSSID,Signal,Channel,AP Uptime,Vendor,Band\n" +
+                "\"Cafe, upstairs\",AA:BB:CC:00:00:01,-48,6,0d 01:00:00,\"Acme, Inc\",2.4\n" +
+                ",AA:BB:CC:00:00:02,-71,36,0d 02:00:00,N/A,5\n" +
+                "Later copy,AA:BB:CC:00:00:01,-90,11,0d 03:00:00,N/A,2.4\n");
 
             ImportSession import = new ImportSession(path);
             import.StartImportSession();

@@ -39,7 +39,7 @@ namespace WiFiScanner.Tests.Prefs
 
             List<string> lines = RunCheck(board.Password, out string result);
 
-            Assert.Null(result);
+            Assert.Equal(missingTool == "tcpdump" ? "The tcpdump command was not found on the device." : null, result);
             Assert.Equal("Finished: ", lines.Last());
             Assert.Contains(lines, l => l.Contains("root user access") && l.EndsWith("Pass"));
             Assert.Contains(lines, l => l.Contains("configured interface wlan0") && l.EndsWith("Pass"));

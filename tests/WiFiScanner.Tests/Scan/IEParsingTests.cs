@@ -77,6 +77,17 @@ namespace WiFiScanner.Tests.Scan
             Assert.Equal(security, ap.Security);
         }
 
+        [Fact]
+        public void SupportedRatesCountHalfMbitsAndKeepTheBasicFlagApart()
+        {
+            IEElement rates = new IEElement();
+
+            IeParser.ParseSuppRates(rates, new byte[] { 0x8C, 0x12, 0x98, 0x24, 0xB0, 0x48, 0x60, 0x6C, 0xC8, 0xE0, 0xEC }, new TypeNSettings());
+
+            Assert.Equal(new[] { "6", "9", "12", "18", "24", "36", "48", "54", "36", "48", "54" },
+                rates.ChildElements.Select(rate => rate.IEDetails.Split(' ')[0]));
+        }
+
         [Theory]
         [InlineData(2412000, "1", 2.4)]
         [InlineData(2484000, "14", 2.4)]

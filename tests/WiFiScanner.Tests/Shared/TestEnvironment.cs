@@ -29,7 +29,7 @@ namespace WiFiScanner.Tests
         {
             DataFolder = Path.Combine(Path.GetTempPath(), "wfs-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(DataFolder);
-            Environment.SetEnvironmentVariable("WIFISCANNER_DATA_FOLDER", DataFolder);
+            Classes.Utils.CommonApplicationData.TestDataFolderPath = DataFolder;
         }
 
         /// <summary>

@@ -17,7 +17,8 @@ namespace WiFiScanner.Tests.Shell
             return new WirelessAPInfo
             {
                 SSID = ssid, BSSID = bssid, ChannelBand = band, Channel = channel, ChannelWidth = width,
-                RSSI = rssi, Security = "WPA2-Personal", VendorOUI = "Vendor", IsConnected = connected
+                RSSI = rssi, Security = "WPA2-Personal", VendorOUI = "Vendor", IsConnected = connected,
+                TimeInMillis = WFSUtils.CurrentTimeMillis()
             };
         }
 
@@ -27,27 +28,41 @@ namespace WiFiScanner.Tests.Shell
         }
 
         [Fact]
-        public void TwoScansGiveAddedRemovedUpdatedAndConnected()
+        public void ReportsMergeByBSSIDAndNetworksLeaveOnlyByAgeOut()
         {
-            ScanResultsViewModel model = ScanResultsViewModel.Instance;
-            model.PerformCleanup();
-            model.ApplyFreeFormTextFilter("");
-            model.UpdateScanResults(new List<WirelessAPInfo>
+            Properties.Settings settings = Properties.Settings.Default;
+            int savedAgeOut = settings.NetworkAgeoutIntervalSelectedIndex;
+            try
             {
-                Network("Home", "00:11:22:33:44:01", 2.4, "6", "20", "-50", true),
-                Network("Office", "00:11:22:33:44:02", 5, "36", "80", "-70"),
-            });
+                ScanResultsViewModel model = new ScanResultsViewModel();
+                WirelessAPInfo office = Network("Office", "00:11:22:33:44:02", 5, "36", "80", "-70");
+                office.TimeInMillis -= 6 * 60000;
+                settings.NetworkAgeoutIntervalSelectedIndex = 9; // Never
+                model.UpdateScanResults(new List<WirelessAPInfo> { Network("Home", "00:11:22:33:44:01", 2.4, "6", "20", "-50", true), office });
 
-            WirelessAPInfo homeAgain = Network("Home", "00:11:22:33:44:01", 2.4, "6", "20", "-48", true);
-            WirelessAPInfo cafe = Network("Cafe", "00:11:22:33:44:03", 2.4, "3", "40", "-80");
-            Dictionary<string, List<WirelessAPInfo>> changes = model.UpdateScanResults(new List<WirelessAPInfo> { homeAgain, cafe });
+                // The next report (another channel of an SSH board, the next pcap batch) holds part of them.
+                WirelessAPInfo homeAgain = Network("Home", "00:11:22:33:44:01", 2.4, "6", "20", "-48", true);
+                WirelessAPInfo cafe = Network("Cafe", "00:11:22:33:44:03", 2.4, "3", "40", "-80");
+                Dictionary<string, List<WirelessAPInfo>> changes = model.UpdateScanResults(new List<WirelessAPInfo> { homeAgain, cafe });
 
-            Assert.Equal(new[] { cafe }, changes["ADDED"]);
-            Assert.Equal(new[] { "Office" }, changes["REMOVED"].Select(ap => ap.SSID));
-            Assert.Equal(new[] { homeAgain }, changes["UPDATED"]);
-            Assert.Equal(new[] { homeAgain }, changes["CONNECTED"]);
-            Assert.Equal(new[] { "Cafe", "Home" }, Shown(model));
-            Assert.Equal(2, model.AllResultsForExport.Count);
+                Assert.Equal(new[] { cafe }, changes["ADDED"]);
+                Assert.Empty(changes["REMOVED"]);
+                Assert.Equal(new[] { homeAgain }, changes["UPDATED"]);
+                Assert.Equal(new[] { homeAgain }, changes["CONNECTED"]);
+                Assert.Equal(new[] { "Cafe", "Home", "Office" }, Shown(model));
+
+                // Age-out 5 minutes: Office, last seen 6 minutes ago, leaves; Cafe stays.
+                settings.NetworkAgeoutIntervalSelectedIndex = 0;
+                changes = model.UpdateScanResults(new List<WirelessAPInfo> { homeAgain });
+
+                Assert.Equal(new[] { "Office" }, changes["REMOVED"].Select(ap => ap.SSID));
+                Assert.Equal(new[] { "Cafe", "Home" }, Shown(model));
+                Assert.Equal(2, model.AllResultsForExport.Count);
+            }
+            finally
+            {
+                settings.NetworkAgeoutIntervalSelectedIndex = savedAgeOut;
+            }
         }
 
         [Fact]
@@ -89,7 +104,7 @@ namespace WiFiScanner.Tests.Shell
             });
             Assert.Equal(new[] { "Office", "Office 2" }, Shown(model));
             model.ApplyFreeFormTextFilter("");
-            Assert.Equal(3, model.ScanResults.Count);
+            Assert.Equal(5, model.ScanResults.Count);
         }
 
         [Fact]

@@ -70,8 +70,9 @@ namespace WiFiScanner.Tests.Speed
                     Assert.Equal(server.Port, nearest.Port());
                     Assert.False(new Server().LoadFromCSVLine("\"1\",\"only two fields\""));
 
-                    // A later start keeps the server the user chose in the servers window.
-                    settings.PreviousHost = "127.0.0.1:3";
+                    // A later start from elsewhere uses that start's nearest server.
+                    server.ClientLatitude = 52.0;
+                    server.ClientLongitude = 13.0;
                     ResetManagerCache();
                     SpeedTestNetManager.LoadAndSetNearestSpeedTestServer();
                     Assert.Equal("127.0.0.1:3", settings.PreviousHost);
@@ -81,7 +82,7 @@ namespace WiFiScanner.Tests.Speed
                 // Offline: the list cannot be fetched, so the saved lines are used.
                 SpeedTestClient.BaseUrl = "http://127.0.0.1:" + ClosedPort() + "/";
                 ResetManagerCache();
-                Assert.Equal(new[] { "Near, \"quoted\"", "Second", "Middle" },
+                Assert.Equal(new[] { "Middle", "Near, \"quoted\"", "Second" },
                     SpeedTestNetManager.GetNearestServers().Select(s => s.Name).ToArray());
                 Assert.Null(SpeedTestNetManager.GetServerForHost("127.0.0.1:9"));
             }

@@ -28,9 +28,25 @@ namespace WiFiScanner.Classes.Database.entity.survey
             }
             set
             {
-                Set(ref _isHidden, value);
+                if (Set(ref _isHidden, value))
+                {
+                    OnPropertyChanged(nameof(LineVisibilityIconType));
+                    OnPropertyChanged(nameof(LineVisibilityIconColor));
+                }
             }
         }
+
+        /// <summary>
+        /// The line list's show/hide icon: an eye while the line is shown, eye-off while hidden.
+        /// </summary>
+        [NotMapped]
+        public MahApps.Metro.IconPacks.PackIconMaterialKind LineVisibilityIconType => IsHidden ? MahApps.Metro.IconPacks.PackIconMaterialKind.EyeOffOutline : MahApps.Metro.IconPacks.PackIconMaterialKind.EyeOutline;
+
+        /// <summary>
+        /// The colour of the show/hide icon: white while the line is shown, grey while hidden.
+        /// </summary>
+        [NotMapped]
+        public System.Windows.Media.Brush LineVisibilityIconColor => IsHidden ? System.Windows.Media.Brushes.Gray : System.Windows.Media.Brushes.White;
 
         [NotMapped]
         public List<LinePointsModel> LinePoints { get; set; } = new List<LinePointsModel>();

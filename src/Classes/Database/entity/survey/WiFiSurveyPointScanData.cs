@@ -28,6 +28,37 @@ namespace WiFiScanner.Classes.Database.entity.survey
 
     public int ProjectID { get; set; } = 0;
 
+    /// <summary>
+    /// Centre frequency of the channel in its band, e.g. "5180 MHz" for channel 36 at 5 GHz.
+    /// </summary>
+    [NotMapped]
+    public string FormatedFrequency
+    {
+      get
+      {
+        int frequency = Band < 3 ? (Channel == 14 ? 2484 : 2407 + Channel * 5) : (Band > 5 ? WFSUtils.SIX_GHz_START_FREQUENCY : 5000) + Channel * 5;
+        return frequency + " MHz";
+      }
+    }
+
+    /// <summary>
+    /// The band as shown in the BSSID heat-map list, e.g. "5 GHz".
+    /// </summary>
+    [NotMapped]
+    public string BandInfo => Band + " GHz";
+
+    /// <summary>
+    /// The channel as shown in the BSSID heat-map list.
+    /// </summary>
+    [NotMapped]
+    public string ChannelInfo => Channel.ToString();
+
+    /// <summary>
+    /// The signal (RSSI) in dBm as shown in the BSSID heat-map list.
+    /// </summary>
+    [NotMapped]
+    public int Dbm => RSSI;
+
     public void Insert()
     {
         using (DBContext context = new DBContext(SurveyDBHelper.Instance.CurrentSurveyFilePath, true))
