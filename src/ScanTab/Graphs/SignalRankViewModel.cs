@@ -162,13 +162,17 @@ namespace WiFiScanner.ScanTab.Graphs
             {
                 SignalSummarySeries.Add(new LiveCharts.Wpf.ColumnSeries { Title = Label(ap), Values = new ChartValues<double> { Signal(ap) } });
             }
-            IEnumerable<WirelessAPInfo> others = selected == null ? new WirelessAPInfo[0]
-                : networks.Values.Where(ap => ap.BSSID != selected.BSSID && ap.ChannelBand == selected.ChannelBand);
-            AdjacentChannelSeries = Columns(Ranked(adjacentChannelFloor).Intersect(others).Where(ap => ap.Channel != selected.Channel
-                && ap.StartFrequency < selected.EndFrequency && selected.StartFrequency < ap.EndFrequency
+            if (selected == null)
+            {
+                AdjacentChannelSeries = new ISeries[0];
+                CoChannelSeries = new ISeries[0];
+                return;
+            }
+            AdjacentChannelSeries = Columns(Ranked(adjacentChannelFloor).Where(ap => ap.BSSID != selected.BSSID && ap.ChannelBand == selected.ChannelBand
+                && ap.Channel != selected.Channel && ap.StartFrequency < selected.EndFrequency && selected.StartFrequency < ap.EndFrequency
                 && (!adjacentChannelSameSSID || ap.SSID == selected.SSID)));
-            CoChannelSeries = Columns(Ranked(coChannelFloor).Intersect(others).Where(ap => ap.Channel == selected.Channel
-                && (!coChannelSameWidth || ap.ChannelWidth == selected.ChannelWidth)));
+            CoChannelSeries = Columns(Ranked(coChannelFloor).Where(ap => ap.BSSID != selected.BSSID && ap.ChannelBand == selected.ChannelBand
+                && ap.Channel == selected.Channel && (!coChannelSameWidth || ap.ChannelWidth == selected.ChannelWidth)));
         }
 
         /// <summary>The networks at or above the floor, strongest first.</summary>
