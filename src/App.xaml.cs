@@ -45,9 +45,9 @@ namespace WiFiScanner
             if (!File.Exists(CommonApplicationData.Instance.DatabaseFilePath))
             {
                 logger.Debug("Default database file is not present, copying again...");
-                // Restores the bundled default database when the file is missing, before any
-                // database work starts.
-                File.WriteAllBytes(CommonApplicationData.Instance.DatabaseFilePath, WiFiScanner.Properties.Resources.wfsdb);
+                // Restores the default database (the bundled template, or a new one when the
+                // template is empty) when the file is missing, before any database work starts.
+                DBUtils.CreateDatabaseFile(CommonApplicationData.Instance.DatabaseFilePath);
                 logger.Debug("Copied default database file...");
             }
 

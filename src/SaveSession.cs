@@ -43,10 +43,10 @@ namespace WiFiScanner
             if (string.IsNullOrEmpty(LocationToExport))
                 return false;
 
-            // The bundled template is written over any existing file at the target, so every
+            // A new database is written over any existing file at the target, so every
             // export starts from an empty database with the expected schema; the later speed test
             // and device steps rely on this having run first.
-            System.IO.File.WriteAllBytes(LocationToExport, WiFiScanner.Properties.Resources.wfsdb);
+            DBUtils.CreateDatabaseFile(LocationToExport);
             DBUtils dbUtils = null;
 
             try

@@ -2,7 +2,9 @@ using log4net;
 using System;
 using System.Collections.Generic;
 using System.Data.OleDb;
+using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
 using System.Text;
 using WiFiScanner.Classes.Database;
 using WiFiScanner.Classes.models;
@@ -190,6 +192,69 @@ namespace WiFiScanner.Classes.Database
         private OleDbConnection myConnection;
 
         private OleDbDataReader DBReader;
+
+        /// <summary>
+        /// The tables of a new database, with every column that this class writes or reads.
+        /// </summary>
+        private static readonly string[] CreateTableSQLs =
+        {
+            "create table usersettings (property text(255), property_value text(255), property_value1 MEMO)",
+            "create table test_scan_info (ssid text(255), bssid text(255), rssi INTEGER, channel INTEGER, channel_width text(255), channel_offset text(255), channel_band DOUBLE, created_date DATETIME, last_seen DATETIME, time_in_milisec DOUBLE, radio text(255), encryption text(255), authentication text(255), oui text(255), iedata MEMO, ibss text(255), network_type text(255), tag text(255), number_of_streams text(255), maxdatarates text(255), CC text(255), connected bit default false, wps text(255), devicename text(255), protectionMode text(255), channelUtilization text(255), r80211r text(255))",
+            "create table speed_test_results (ssid text(255), bssid text(255), channel INTEGER, rssi INTEGER, server text(255), created_date DATETIME, download_speed DOUBLE, upload_speed DOUBLE, con_delay DOUBLE)",
+            "create table ssh_devices (id Identity(1,1) primary key, name MEMO, details MEMO, host MEMO, port INTEGER, username MEMO, pwd MEMO, interface_name text(50), ssh_private_key MEMO, have_private_key bit default false)"
+        };
+
+        /// <summary>
+        /// Writes a new database to the path: the bundled template when it holds one, else an
+        /// empty Jet database made with ADOX and the tables above. Without ADOX (Mono) it logs and
+        /// returns.
+        /// </summary>
+        public static void CreateDatabaseFile(string path)
+        {
+            byte[] template = WiFiScanner.Properties.Resources.wfsdb;
+            if (template != null && template.Length > 0)
+            {
+                File.WriteAllBytes(path, template);
+                return;
+            }
+            string connectionString = $"Provider=Microsoft.Jet.OLEDB.4.0;Data Source={path};Jet OLEDB:Database Password=Password;";
+            try
+            {
+                Type catalogType = Type.GetTypeFromProgID("ADOX.Catalog");
+                if (catalogType == null)
+                {
+                    logger.Error("ADOX is not available, can't create the database: " + path);
+                    return;
+                }
+                // ADOX creates a new file only, so an earlier file at the path is replaced.
+                File.Delete(path);
+                dynamic catalog = Activator.CreateInstance(catalogType);
+                try
+                {
+                    catalog.Create(connectionString);
+                    catalog.ActiveConnection.Close();
+                }
+                finally
+                {
+                    Marshal.ReleaseComObject(catalog);
+                }
+                using (OleDbConnection connection = new OleDbConnection(connectionString))
+                {
+                    connection.Open();
+                    foreach (string sql in CreateTableSQLs)
+                    {
+                        using (OleDbCommand cmd = new OleDbCommand(sql, connection))
+                        {
+                            cmd.ExecuteNonQuery();
+                        }
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                logger.Error("Unable to create the database: " + path, e);
+            }
+        }
 
         public DBUtils()
         {

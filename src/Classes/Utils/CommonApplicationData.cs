@@ -63,7 +63,7 @@ namespace WiFiScanner.Classes.Utils
         public string ApplicationFolderPath { get; }
 
         /// <summary>
-        /// The settings database (Jet), a copy of the wfsdb resource.
+        /// The settings database (Jet), a copy of the wfsdb resource or made new when it is empty.
         /// </summary>
         public string DatabaseFilePath => Path.Combine(ApplicationFolderPath, "wfsdb.mdb");
 

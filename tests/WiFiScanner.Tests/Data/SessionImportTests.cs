@@ -2,6 +2,7 @@ using System;
 using System.Data.SQLite;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
 using Xunit;
 
@@ -31,6 +32,15 @@ namespace WiFiScanner.Tests.Data
             Assert.Equal("0d 01:00:00", cafe.TimeStamp);
             Assert.True(cafe.IsLoadedFromFile);
             Assert.Equal("[Hidden]", import.LoadedAPs[1].SSID);
+        }
+
+        [Fact]
+        public void ProgramIsBuiltFor32BitJet()
+        {
+            // The Jet 4.0 provider of the settings and session databases exists only for 32-bit
+            // processes.
+            typeof(SaveSession).Module.GetPEKind(out PortableExecutableKinds kind, out ImageFileMachine machine);
+            Assert.True(kind.HasFlag(PortableExecutableKinds.Required32Bit));
         }
 
         [Fact]
