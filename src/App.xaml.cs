@@ -135,6 +135,7 @@ namespace WiFiScanner
                     }
                     catch (Exception error)
                     {
+                        LogManager.GetLogger(typeof(App)).Error(error);
                     }
                 };
                 Task auotUpdateOUITask = new Task(createAutoOUIUpdateAction, "OUIUpdateActionExecutor");
