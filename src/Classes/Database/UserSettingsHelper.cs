@@ -62,16 +62,16 @@ namespace WiFiScanner.Classes.Database
 
         public string GetSettingsForKey(string keyName, object defaultValue = null, bool isMemoColumn = false)
         {
-            // The default is returned only if opening or reading throws. On success, whatever
-            // GetUserSettings returns replaces it. For example, a defaultValue of 5 yields "5"
-            // only on failure.
+            // The default is returned if opening or reading throws, or if the key was never saved.
+            // Otherwise the stored value replaces it. For example, a defaultValue of 5 yields "5"
+            // for a key that was never saved, and a null default yields null.
             string result = defaultValue?.ToString() ?? "";
             DBUtils dbUtils = null;
 
             try
             {
                 dbUtils = new DBUtils(CommonApplicationData.Instance.DatabaseFilePath);
-                result = dbUtils.GetUserSettings(keyName, isMemoColumn);
+                result = dbUtils.GetUserSettings(keyName, isMemoColumn) ?? defaultValue?.ToString();
             }
             catch (Exception e)
             {
