@@ -74,6 +74,11 @@ namespace WiFiScanner.Classes.Database.entity
         static Dictionary<string, Suggestion> SuggestionsCache;
 
         /// <summary>
+        /// Guards SuggestionsCache and the other parsed caches while they are rebuilt or read.
+        /// </summary>
+        static readonly object SuggestionsLock = new object();
+
+        /// <summary>
         /// Speed-test alerts keyed by BSSID, then by alert type, so each access point holds at most
         /// one alert of each type; the map is static and lasts for the life of the process.
         /// </summary>
@@ -263,17 +268,17 @@ namespace WiFiScanner.Classes.Database.entity
                 alertType = AlertTypes.BeaconOverhead;
 
                 // Groups BSSIDs into blocks of 16 that start on a multiple of 16. For example, a
-                // BSSID number of 1000 gives remainder 8, start 992 and end 1008, and the query
-                // counts same-SSID rows whose numbers fall from 992 to 1008 inclusive.
+                // BSSID number of 1000 gives remainder 8, start 992 and end 1007, and the query
+                // counts same-SSID rows whose numbers fall from 992 to 1007 inclusive.
                 if (bssidNumber > 0)
                 {
                     long lastValue = bssidNumber;
                     long remainder = lastValue % 16;
                     long startRange = lastValue - remainder;
-                    long endRange = startRange + 16;
+                    long endRange = startRange + 15;
                     using (var ctx = new DBContext())
                     {
-                        // Both bounds are inclusive, so the range covers 17 values, and the AP's
+                        // Both bounds are inclusive, so the range covers 16 values, and the AP's
                         // own row counts too if it is in ap_info.
                         int count = ctx.APInfoModel.Where(item => item.BssidAsNumber >= startRange && item.BssidAsNumber <= endRange && item.SSID.Equals(ssidToUse)).Count();
 
@@ -858,7 +863,7 @@ namespace WiFiScanner.Classes.Database.entity
                         if (ampduParam != null && ampduParam.ChildElements.Count > 0)
                         {
                             var val = ampduParam.ChildElements.First();
-                            if (string.IsNullOrEmpty(val.Value) && !"65536".Equals(val.Value))
+                            if (!string.IsNullOrEmpty(val.Value) && !"65536".Equals(val.Value))
                             {
                                 var alertObject = GetAlertObject(alertType, network);
                                 if (alertObject != null)
@@ -896,8 +901,8 @@ namespace WiFiScanner.Classes.Database.entity
                                 return item.IEName.Equals("VHT Capabilities Info");
                             });
 
-                            var veCap = vhtCap.ChildElements.First();
-                            if (veCap.IEDetails.Contains("65 535"))
+                            var veCap = vhtCap != null ? vhtCap.ChildElements.First() : null;
+                            if (veCap != null && veCap.IEDetails.Contains("65 535"))
                             {
                                 var alertObject = GetAlertObject(alertType, network);
                                 if (alertObject != null)
@@ -925,7 +930,7 @@ namespace WiFiScanner.Classes.Database.entity
                     if (tim != null && tim.ChildElements.Count > 0)
                     {
                         var timChildEle = tim.ChildElements.ToList().Find(item => item.IEName.Equals("DTIM Period"));
-                        if (timChildEle != null && !timChildEle.IEDetails.Equals("1") && !timChildEle.IEDetails.Equals("2") && timChildEle.IEDetails.Equals("10"))
+                        if (timChildEle != null && !timChildEle.IEDetails.Equals("1") && !timChildEle.IEDetails.Equals("2") && !timChildEle.IEDetails.Equals("10"))
                         {
                             var alertObject = GetAlertObject(alertType, network);
                             if (alertObject != null)
@@ -1580,8 +1585,14 @@ namespace WiFiScanner.Classes.Database.entity
         /// </summary>
         private WFSAlert GetAlertObject(AlertTypes alertType, WirelessAPInfo network)
         {
-            Suggestion suggestion;
-            SuggestionsCache.TryGetValue(alertType.ToString(), out suggestion);
+            Suggestion suggestion = null;
+            lock (SuggestionsLock)
+            {
+                if (SuggestionsCache != null)
+                {
+                    SuggestionsCache.TryGetValue(alertType.ToString(), out suggestion);
+                }
+            }
 
             if (suggestion != null)
             {
@@ -1778,124 +1789,127 @@ namespace WiFiScanner.Classes.Database.entity
         /// </summary>
         private void ProcessJSONContent(string content)
         {
-            try
+            lock (SuggestionsLock)
             {
-                SuggestionsCache = new Dictionary<string, Suggestion>();
-                PrioritesCache = new Dictionary<string, Priority>();
-                AllPrioritiesListAsReceived = new List<Priority>();
-                // Index 0 is the "All" filter entry, added before any real priority.
-                AllPrioritiesListAsReceived.Insert(0, new Priority() { Name = "All" });
-                AllCategories = new List<string>();
-                AllCategories.Insert(0, "All");
-
-                SuggestionJSONWrapper wrapperObject = JsonConvert.DeserializeObject<SuggestionJSONWrapper>(content);
-
-                if (wrapperObject == null)
+                try
                 {
-                    return;
-                }
+                    SuggestionsCache = new Dictionary<string, Suggestion>();
+                    PrioritesCache = new Dictionary<string, Priority>();
+                    AllPrioritiesListAsReceived = new List<Priority>();
+                    // Index 0 is the "All" filter entry, added before any real priority.
+                    AllPrioritiesListAsReceived.Insert(0, new Priority() { Name = "All" });
+                    AllCategories = new List<string>();
+                    AllCategories.Insert(0, "All");
 
-                Dictionary<string, Priority> allPrioritiesDictionary = new Dictionary<string, Priority>();
+                    SuggestionJSONWrapper wrapperObject = JsonConvert.DeserializeObject<SuggestionJSONWrapper>(content);
 
-                foreach (Priority priority in wrapperObject.priorities)
-                {
-                    // Duplicate and unnamed priorities are skipped; the first occurrence wins, and
-                    // a missing font color gets the default "#FFFFFFFF".
-                    if (!allPrioritiesDictionary.ContainsKey(priority.Name) && !string.IsNullOrEmpty(priority.Name))
+                    if (wrapperObject == null)
                     {
-                        allPrioritiesDictionary.Add(priority.Name, priority);
-                        if (string.IsNullOrEmpty(priority.FontColorCode))
-                        {
-                            priority.FontColorCode = "#FFFFFFFF";
-                        }
-                        AllPrioritiesListAsReceived.Add(priority);
+                        return;
                     }
-                }
 
-                List<string> tempArray = new List<string>();
+                    Dictionary<string, Priority> allPrioritiesDictionary = new Dictionary<string, Priority>();
 
-                logger.Debug("Total loaded suggestions are : " + wrapperObject.suggestions.Count);
-
-                // Each suggestion is handled in its own try block, so one that fails is logged and
-                // left out while the rest still load.
-                foreach (Suggestion suggestion in wrapperObject.suggestions)
-                {
-                    try
+                    foreach (Priority priority in wrapperObject.priorities)
                     {
-                        // OriginalText keeps the raw text so the theme wrapper can be rebuilt
-                        // later; Text gets a gray span for the Light theme and a white span for
-                        // any other theme.
-                        suggestion.OriginalText = suggestion.Text;
-                        if (MainWindowViewModel.Instance.CurrentTheme.Equals("Light"))
+                        // Duplicate and unnamed priorities are skipped; the first occurrence wins, and
+                        // a missing font color gets the default "#FFFFFFFF".
+                        if (!string.IsNullOrEmpty(priority.Name) && !allPrioritiesDictionary.ContainsKey(priority.Name))
                         {
-                            suggestion.Text = "<span style='color:gray'>" + suggestion.OriginalText + "</span>";
-
-                        }
-                        else
-                        {
-                            suggestion.Text = "<span style='color:white'>" + suggestion.OriginalText + "</span>";
-                        }
-
-                        Priority priority = null;
-
-                        // Links the suggestion to its Priority object by name; if the name is not
-                        // in the priorities list, PriorityObject ends up null.
-                        if (allPrioritiesDictionary.ContainsKey(suggestion.Priority))
-                        {
-                            priority = allPrioritiesDictionary[suggestion.Priority];
-                        }
-
-                        if (!string.IsNullOrEmpty(suggestion.Priority))
-                        {
-                            if (!PrioritesCache.ContainsKey(suggestion.Priority))
+                            allPrioritiesDictionary.Add(priority.Name, priority);
+                            if (string.IsNullOrEmpty(priority.FontColorCode))
                             {
-                                PrioritesCache.Add(priority.Name, priority);
+                                priority.FontColorCode = "#FFFFFFFF";
+                            }
+                            AllPrioritiesListAsReceived.Add(priority);
+                        }
+                    }
+
+                    List<string> tempArray = new List<string>();
+
+                    logger.Debug("Total loaded suggestions are : " + wrapperObject.suggestions.Count);
+
+                    // Each suggestion is handled in its own try block, so one that fails is logged and
+                    // left out while the rest still load.
+                    foreach (Suggestion suggestion in wrapperObject.suggestions)
+                    {
+                        try
+                        {
+                            // OriginalText keeps the raw text so the theme wrapper can be rebuilt
+                            // later; Text gets a gray span for the Light theme and a white span for
+                            // any other theme.
+                            suggestion.OriginalText = suggestion.Text;
+                            if (MainWindowViewModel.Instance.CurrentTheme.Equals("Light"))
+                            {
+                                suggestion.Text = "<span style='color:gray'>" + suggestion.OriginalText + "</span>";
+
                             }
                             else
                             {
-                                if (!tempArray.Contains(suggestion.Priority))
-                                {
-                                    tempArray.Add(suggestion.Priority);
-                                }
+                                suggestion.Text = "<span style='color:white'>" + suggestion.OriginalText + "</span>";
                             }
 
+                            Priority priority = null;
+
+                            // Links the suggestion to its Priority object by name; if the name is not
+                            // in the priorities list, PriorityObject ends up null.
+                            if (allPrioritiesDictionary.ContainsKey(suggestion.Priority))
+                            {
+                                priority = allPrioritiesDictionary[suggestion.Priority];
+                            }
+
+                            if (!string.IsNullOrEmpty(suggestion.Priority))
+                            {
+                                if (priority != null && !PrioritesCache.ContainsKey(suggestion.Priority))
+                                {
+                                    PrioritesCache.Add(priority.Name, priority);
+                                }
+                                else
+                                {
+                                    if (!tempArray.Contains(suggestion.Priority))
+                                    {
+                                        tempArray.Add(suggestion.Priority);
+                                    }
+                                }
+
+                            }
+
+                            suggestion.PriorityObject = priority;
+
+                            if (!AllCategories.Contains(suggestion.Category) && !string.IsNullOrWhiteSpace(suggestion.Category))
+                            {
+                                AllCategories.Add(suggestion.Category);
+                            }
+
+                            // Indexer assignment, so a later suggestion with the same ID replaces an
+                            // earlier one.
+                            SuggestionsCache[suggestion.ID] = suggestion;
                         }
-
-                        suggestion.PriorityObject = priority;
-
-                        if (!AllCategories.Contains(suggestion.Category) && !string.IsNullOrWhiteSpace(suggestion.Category))
+                        catch (Exception e)
                         {
-                            AllCategories.Add(suggestion.Category);
+                            logger.Error("Can't add alert to list, ignoring this one - " + e.Message);
+                            logger.Error(suggestion.ToString());
                         }
-
-                        // Indexer assignment, so a later suggestion with the same ID replaces an
-                        // earlier one.
-                        SuggestionsCache[suggestion.ID] = suggestion;
                     }
-                    catch (Exception e)
+
+                    foreach (var temp in tempArray)
                     {
-                        logger.Error("Can't add alert to list, ignoring this one - " + e.Message);
-                        logger.Error(suggestion.ToString());
+                        if (!PrioritesCache.ContainsKey(temp))
+                        {
+                            Priority priority1 = new Priority()
+                            {
+                                Name = temp,
+                                ColorCode = "#c1c1c1"
+                            };
+
+                            PrioritesCache.Add(priority1.Name, priority1);
+                        }
                     }
                 }
-
-                foreach (var temp in tempArray)
+                catch (Exception e)
                 {
-                    if (!PrioritesCache.ContainsKey(temp))
-                    {
-                        Priority priority1 = new Priority()
-                        {
-                            Name = temp,
-                            ColorCode = "#c1c1c1"
-                        };
-
-                        PrioritesCache.Add(priority1.Name, priority1);
-                    }
+                    logger.Error("Unable to parse suggestions JSON content - ", e);
                 }
-            }
-            catch (Exception e)
-            {
-                logger.Error("Unable to parse suggestions JSON content - ", e);
             }
 
             logger.Debug("Finished suggestions file parsing..." + string.Join(",", AllCategories));
@@ -1914,16 +1928,19 @@ namespace WiFiScanner.Classes.Database.entity
                 return;
             }
 
-            foreach (Suggestion suggestion in SuggestionsCache.Values)
+            lock (SuggestionsLock)
             {
-                if (theme.Equals("Light"))
+                foreach (Suggestion suggestion in SuggestionsCache.Values)
                 {
-                    suggestion.Text = "<span style='color:gray'>" + suggestion.OriginalText + "</span>";
+                    if (theme.Equals("Light"))
+                    {
+                        suggestion.Text = "<span style='color:gray'>" + suggestion.OriginalText + "</span>";
 
-                }
-                else
-                {
-                    suggestion.Text = "<span style='color:white'>" + suggestion.OriginalText + "</span>";
+                    }
+                    else
+                    {
+                        suggestion.Text = "<span style='color:white'>" + suggestion.OriginalText + "</span>";
+                    }
                 }
             }
         }
