@@ -40,6 +40,7 @@ namespace WiFiScanner.Classes.Database.entity
                 catch (Exception ex)
                 {
                     logger.Error("Unable to delete...", ex);
+                    throw;
                 }
             }
         }
