@@ -17,7 +17,7 @@ namespace WiFiScanner.Classes.Database.entity.survey
         [NotMapped]
         public object Arrow { get; set; }
 
-        public void Insert()
+        public override void Insert()
         {
             using (DBContext _dbContext = new DBContext(Helpers.SurveyDBHelper.Instance.CurrentSurveyFilePath, true))
             {
