@@ -173,9 +173,8 @@ namespace WiFiScanner.Classes.OUI
 
             try
             {
-                // ReadJSONAsync catches its own exceptions, including its zero-entry one, and
-                // returns an empty string, so the update then carries on with only the
-                // supplementary entries.
+                // ReadJSONAsync logs and rethrows its own exceptions, including its zero-entry one,
+                // so the update stops here and reports failure.
                 string content = await ReadJSONAsync(filePath);
                 try
                 {
@@ -197,7 +196,7 @@ namespace WiFiScanner.Classes.OUI
                     // reports failure before oui.txt is written.
                     client.DownloadFile(downloadFileUrl, myLocalFilePath);
                 }
-                // Unlike the JSON step, a list with no usable lines throws here and aborts the
+                // As with the JSON step, a list with no usable lines throws here and aborts the
                 // whole update.
                 string merakiOUIContent = await ReadTextAsync(myLocalFilePath, '$');
                 logger.Debug("OUIUpdater: done appending meraki OUI's...");
@@ -247,8 +246,8 @@ namespace WiFiScanner.Classes.OUI
                     int numOfLines = 0;
                     JsonSerializer serializer = new JsonSerializer();
                     OUIJSONFileWrapper OUIFileJson = (OUIJSONFileWrapper)serializer.Deserialize(stream, typeof(OUIJSONFileWrapper));
-                    // A missing data object makes the Count call below throw, which the catch also
-                    // turns into an empty string.
+                    // A missing data object makes the Count call below throw, which the catch logs
+                    // and rethrows.
                     Dictionary<string, string> OUIEntries = OUIFileJson.data;
 
                     logger.Debug("Total loaded OUI's are: " + OUIEntries.Count);
@@ -273,7 +272,7 @@ namespace WiFiScanner.Classes.OUI
             catch (Exception ex)
             {
                 logger.Error(ex);
-                return "";
+                throw;
             }
         }
 
