@@ -125,7 +125,8 @@ namespace WiFiScanner.Classes.wlan
         {
             // Stops the timer for the duration of the work so ticks cannot pile up behind the
             // external command.
-            timer.Stop();
+            System.Timers.Timer tickTimer = (System.Timers.Timer)sender;
+            tickTimer.Stop();
 
             DateTime startTime = DateTime.Now;
 
@@ -161,9 +162,12 @@ namespace WiFiScanner.Classes.wlan
                 beepThread.Start();
             }
 
-            // If performCleanup has already nulled the timer, this line throws on the timer
-            // thread.
-            timer.Start();
+            // Restarts the timer that raised this tick only while it is still the tracker's timer:
+            // performCleanup nulls the field and StartTracking replaces it.
+            if (tickTimer == timer)
+            {
+                tickTimer.Start();
+            }
         }
 
         /// <summary>
@@ -216,14 +220,14 @@ namespace WiFiScanner.Classes.wlan
             if (!String.IsNullOrEmpty(output))
             {
 
+                output = output.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries)[0];
                 output = output.Replace("Signal", "");
                 // Trim runs before the percent sign is removed, so a space before "%" would make
                 // Convert.ToInt32 throw.
                 output = output.Replace(":", "").Trim();
                 output = output.Replace("%", "");
 
-                // Several matching lines, such as from more than one interface, leave text that
-                // Convert.ToInt32 cannot parse and throws.
+                // Only the first matching line is used when several interfaces report a signal.
                 return Convert.ToInt32(output);
             }
             else
