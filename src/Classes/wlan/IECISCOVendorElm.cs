@@ -110,16 +110,16 @@ namespace WiFiScanner.Classes.wlan
                     {
                         int aci = data[offset];
                         int aifsn = data[offset + 1];
-                        int txop = data[offset + 2];
+                        int txop = data[offset + 2] | (data[offset + 3] << 8);
                         // ACI byte: bits 5-6 give the category, bit 4 admission control, low
                         // nibble AIFSN; the second byte packs ECWmin low and ECWmax high. For 0x23
                         // then 0xA4 this gives ACI 1, admission not mandatory, AIFSN 3, ECWmin 4,
                         // ECWmax 10.
-                        String valueSetStr = String.Format("CCX QoS Parameters: ACI {0} {1}, Admission Control {2}Mandatory, AIFSN {3}, ECWmin {4}, ECWmax {5}, TXOP {6}", (aci & 0x60) >> 5, IEUtils.GetValueFromDictionary(aci, IEUtils.WMEACSMappings, "Unknown (" + aifsn + ")"), ((aci & 0x10) != 0 ? "" : "not "), aci & 0x0f, aifsn & 0x0f, (aifsn & 0xf0) >> 4, txop);
+                        String valueSetStr = String.Format("CCX QoS Parameters: ACI {0} {1}, Admission Control {2}Mandatory, AIFSN {3}, ECWmin {4}, ECWmax {5}, TXOP {6}", (aci & 0x60) >> 5, IEUtils.GetValueFromDictionary((aci & 0x60) >> 5, IEUtils.WMEACSMappings, "Unknown (" + ((aci & 0x60) >> 5) + ")"), ((aci & 0x10) != 0 ? "" : "not "), aci & 0x0f, aifsn & 0x0f, (aifsn & 0xf0) >> 4, txop);
                         IEElement casciiQOAIESubset = new IEElement("Aironet IE QoS valueset", valueSetStr);
                         parentElm.ChildElements.Add(casciiQOAIESubset);
 
-                        // Only three bytes are read per record, but the stride is four.
+                        // Each record is four bytes.
                         offset += 4; // Len=4 bytes
                     }
                     break;
