@@ -188,7 +188,7 @@ namespace WiFiScanner.Classes.wlan
 
         /// <summary>
         /// Eight one-bit entries, one per bit of PHY byte 0. The parser replaces entries by index,
-        /// so positions 1, 2, 3 and 5 must not move.
+        /// so positions 1 to 6 must not move.
         /// </summary>
         private static List<IEConfigObject> ExtTagHEPHYCapabilityMappingsChannelWidth = new List<IEConfigObject>()
         {
@@ -276,7 +276,7 @@ namespace WiFiScanner.Classes.wlan
             new IEConfigObject(){ Name = "PSR-based SR Support", BitLength = 1, ValuesMapping = SupportedUnSupportedDic},
             new IEConfigObject(){ Name = "Power Boost Factor ar Support", BitLength = 1, ValuesMapping = SupportedUnSupportedDic},
             new IEConfigObject(){ Name = "HE SU PPDU And HE MU PPDU With 4x HE-LTF And 0.8us GI", BitLength = 1, ValuesMapping = SupportedUnSupportedDic},
-            new IEConfigObject(){ Name = "Max Nc", BitLength = 3, ValuesMapping = SupportedUnSupportedDic},
+            new IEConfigObject(){ Name = "Max Nc", BitLength = 3, OutputFormat="int", ValuesMapping = emptyDictionary},
             new IEConfigObject(){ Name = "STBC Tx > 80 MHz", BitLength = 1, ValuesMapping = SupportedUnSupportedDic},
             new IEConfigObject(){ Name = "STBC Rx > 80 MHz", BitLength = 1, ValuesMapping = SupportedUnSupportedDic},
             new IEConfigObject(){ Name = "HE ER SU PPDU With 4x HE-LTF And 0.8us GI", BitLength = 1, ValuesMapping = SupportedUnSupportedDic},
@@ -426,7 +426,7 @@ namespace WiFiScanner.Classes.wlan
             new IEConfigObject() { Name="NDP With 4x EHT-LTF And 3.2 us GI", BitLength=1, Multiplier = 8, ValuesMapping = SupportedUnSupportedDic },
             new IEConfigObject() { Name="Partial Bandwidth UL MU-MIMO", BitLength=1, Multiplier = 16, ValuesMapping = SupportedUnSupportedDic },
             new IEConfigObject() { Name="SU Beamformer", BitLength=1, Multiplier = 32, ValuesMapping = SupportedUnSupportedDic },
-            new IEConfigObject() { Name="SU Beamformer", BitLength=1, Multiplier = 64, ValuesMapping = SupportedUnSupportedDic },
+            new IEConfigObject() { Name="SU Beamformee", BitLength=1, Multiplier = 64, ValuesMapping = SupportedUnSupportedDic },
             new IEConfigObject() { Name="Beamformee SS (<= 80 MHz)", BitLength=3, Multiplier = 896, ValuesMapping = emptyDictionary},
             new IEConfigObject() { Name="Beamformee SS (= 160 MHz)", BitLength=3, Multiplier = 7168, ValuesMapping = emptyDictionary},
             new IEConfigObject() { Name="Beamformee SS (= 320 MHz)", BitLength=3, Multiplier = 57344, ValuesMapping = emptyDictionary},
@@ -472,7 +472,7 @@ namespace WiFiScanner.Classes.wlan
             new IEConfigObject() { Name="Rx 1024-QAM & 4096-QAM < 242-tone-RU Support", BitLength=1, Multiplier = 4, ValuesMapping = SupportedUnSupportedDic},
             new IEConfigObject() { Name="PPE Thresholds Present", BitLength=1, Multiplier = 8, ValuesMapping = PresentNotPresentDic },
             new IEConfigObject() { Name="Common Nominal Packet Padding", BitLength=2, OutputFormat = "int", Multiplier = 48, ValuesMapping = emptyDictionary },
-            new IEConfigObject() { Name="Maximum Number Of Supported EHT-LTFs", BitLength=5, Multiplier = 1984, ValuesMapping = SupportedUnSupportedDic},
+            new IEConfigObject() { Name="Maximum Number Of Supported EHT-LTFs", BitLength=5, OutputFormat = "int", Multiplier = 1984, ValuesMapping = emptyDictionary},
             new IEConfigObject() { Name="Support Of MCS 15", BitLength = 4, OutputFormat = "int", Multiplier=30720, ValuesMapping = emptyDictionary },
             new IEConfigObject() { Name="Support Of EHT DUP (MCS 14) in 6 GHz", BitLength = 1, Multiplier = 32768, ValuesMapping = SupportedUnSupportedDic },
             new IEConfigObject() { Name="Support For 20 MHz Operating STA Receiving NDP With Wider BW", BitLength = 1, Multiplier = 65536, ValuesMapping = SupportedUnSupportedDic },
@@ -489,7 +489,7 @@ namespace WiFiScanner.Classes.wlan
         {
             new IEConfigObject() { Name="Rx 1024-QAM In Wider Bandwidth DL OFDMA Support", BitLength=1, Multiplier = 1, ValuesMapping = SupportedUnSupportedDic},
             new IEConfigObject() { Name="Rx 4096-QAM In Wider Bandwidth DL OFDMA SUpport", BitLength=1, Multiplier = 2, ValuesMapping = SupportedUnSupportedDic},
-            new IEConfigObject() { Name="Reserved", BitLength=6, Multiplier = 131072, ValuesMapping = emptyDictionary},
+            new IEConfigObject() { Name="Reserved", BitLength=6, Multiplier = 252, ValuesMapping = emptyDictionary},
         };
 
         /// <summary>
@@ -592,6 +592,10 @@ namespace WiFiScanner.Classes.wlan
             settings.is6GHzPresent = is6GhzIEPresent;
             if (is6GhzIEPresent == true)
             {
+                // The optional VHT Operation Information (3 bytes) and Max Co-Hosted BSSID
+                // Indicator (1 byte) come before the 6 GHz information.
+                if ((HEOperationInfo[1] & 0x40) != 0) currentByte += 3;
+                if ((HEOperationInfo[1] & 0x80) != 0) currentByte += 1;
                 Element = new IEElement();
                 Element.IEName = "6 GHz Operation Information";
                 // Takes every remaining byte, and the code below indexes positions 0 to 4. If
@@ -683,7 +687,6 @@ namespace WiFiScanner.Classes.wlan
             if (data.Length < 3)
             {
                 reasonElm.IEDetails = "Invalid tag length, expected 5 found " + data.Length.ToString() + ".";
-                parentElm.ChildElements.Add(reasonElm);
                 return;
             }
 
@@ -732,12 +735,12 @@ namespace WiFiScanner.Classes.wlan
             // placeholders, again with unchanged bit lengths.
             if ((macByte0 & twt_broadcast_receiction) == 0)
             {
-                eht_MAC_Capabilities[4] = new IEConfigObject() { Name = "Reserved", BitLength = 2, OutputFormat = "int", ValuesMapping = emptyDictionary };
+                eht_MAC_Capabilities[4] = new IEConfigObject() { Name = "Reserved", BitLength = 3, OutputFormat = "int", ValuesMapping = emptyDictionary };
                 eht_MAC_Capabilities[5] = new IEConfigObject() { Name = "Reserved", BitLength = 2, OutputFormat = "hex", ValuesMapping = emptyDictionary };
                 eht_MAC_Capabilities[20] = new IEConfigObject() { Name = "Reserved", BitLength = 1, OutputFormat = "hex", ValuesMapping = emptyDictionary };
             }
 
-            IEUtils.PopulateELUsingConfigList(macCapBytes, ExtTagHEMACCapabilityMappings, reasonElm);
+            IEUtils.PopulateELUsingConfigList(macCapBytes, eht_MAC_Capabilities, reasonElm);
             currentByte += 6;
 
             byte[] phyCapBytes = data.Skip(currentByte).Take(11).ToArray();
@@ -773,15 +776,15 @@ namespace WiFiScanner.Classes.wlan
             // Copied so the band-specific Reserved substitutions do not change the static
             // channel-width list.
             var eht_PHY_Capabilities = new List<IEConfigObject>(ExtTagHEPHYCapabilityMappingsChannelWidth);
-            // A ChannelBand below 3.0 takes this branch, which blanks entries 1, 2, 3 and 5. Any
+            // A ChannelBand below 3.0 takes this branch, which blanks entries 2, 3, 4 and 6. Any
             // other band blanks only entries 1 and 5. Each substitute keeps BitLength 1, so the
             // eight one-bit positions stay aligned.
             if (apDetails.ChannelBand < 3.0)
             {
-                eht_PHY_Capabilities[1] = new IEConfigObject() { Name = "Reserved", BitLength = 1, ValuesMapping = emptyDictionary };
                 eht_PHY_Capabilities[2] = new IEConfigObject() { Name = "Reserved", BitLength = 1, ValuesMapping = emptyDictionary };
                 eht_PHY_Capabilities[3] = new IEConfigObject() { Name = "Reserved", BitLength = 1, ValuesMapping = emptyDictionary };
-                eht_PHY_Capabilities[5] = new IEConfigObject() { Name = "Reserved", BitLength = 1, ValuesMapping = emptyDictionary };
+                eht_PHY_Capabilities[4] = new IEConfigObject() { Name = "Reserved", BitLength = 1, ValuesMapping = emptyDictionary };
+                eht_PHY_Capabilities[6] = new IEConfigObject() { Name = "Reserved", BitLength = 1, ValuesMapping = emptyDictionary };
             }
             else
             {
@@ -789,7 +792,7 @@ namespace WiFiScanner.Classes.wlan
                 eht_PHY_Capabilities[5] = new IEConfigObject() { Name = "Reserved", BitLength = 1, ValuesMapping = emptyDictionary };
             }
 
-            IEUtils.PopulateELUsingConfigList(new byte[] { he_phh_byte0 }, eht_PHY_Capabilities, eht_channel_width);
+            IEUtils.PopulateELUsingConfigList(new byte[] { PHYByte0 }, eht_PHY_Capabilities, eht_channel_width);
             currentByte += 1;
 
 
@@ -1146,7 +1149,7 @@ namespace WiFiScanner.Classes.wlan
                 IEElement bits_64_to_71 = new IEElement();
                 bits_64_to_71.IEName = "EHT PHY Bits 64-71";
                 ehc = data.Skip(currentByte).Take(1).ToArray();
-                bits_64_to_71.IEDetails = "0x" + WFSUtils.ReverseBytesAndGetString(data.Skip(currentByte).Take(3).ToArray());
+                bits_64_to_71.IEDetails = "0x" + WFSUtils.ReverseBytesAndGetString(ehc);
                 IEUtils.PopulateELUsingConfigList(ehc, ExtTagEHTPHYCapabilityMappings_64_To_71, bits_64_to_71);
                 ev.ChildElements.Add(bits_64_to_71);
                 currentByte += 1;
