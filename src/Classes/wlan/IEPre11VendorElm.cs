@@ -156,8 +156,8 @@ namespace WiFiScanner.Classes.wlan
                 BitLength = 1,
                 ValuesMapping = new Dictionary<int, String>()
                 {
-                    { 0, "PSMP only" },
-                    { 1, "Not only PSMP" },
+                    { 1, "PSMP only" },
+                    { 0, "Not only PSMP" },
                 }
             },
             new IEConfigObject()
@@ -191,8 +191,8 @@ namespace WiFiScanner.Classes.wlan
                 BitLength = 1,
                 ValuesMapping = new Dictionary<int, String>()
                 {
-                    { 1, "All HT devices associated are GF capable" },
-                    { 0, "One or More HT devices are not GF capable" },
+                    { 0, "All HT devices associated are GF capable" },
+                    { 1, "One or More HT devices are not GF capable" },
                 }
             },
         };
@@ -292,10 +292,10 @@ namespace WiFiScanner.Classes.wlan
                     }
                     else if (bitLength == 2)
                     {
-                        // The bit at bitPos is written first, so it becomes the high bit. Example:
-                        // bit 0 set and bit 1 clear gives "10", value 2.
-                        binaryString = (IEUtils.GetBitValue(secondOctet, bitPos) ? 1 : 0) + "" +
-                                (IEUtils.GetBitValue(secondOctet, bitPos + 1) ? 1 : 0);
+                        // The bit at bitPos is written last, so it becomes the low bit. Example:
+                        // bit 0 set and bit 1 clear gives "01", value 1.
+                        binaryString = (IEUtils.GetBitValue(secondOctet, bitPos + 1) ? 1 : 0) + "" +
+                                (IEUtils.GetBitValue(secondOctet, bitPos) ? 1 : 0);
                     }
                     else if (bitLength == 4)
                     {
