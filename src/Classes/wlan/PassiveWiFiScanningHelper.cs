@@ -45,6 +45,16 @@ namespace WiFiScanner.Classes.wlan
         private bool isScanning = false;
 
         /// <summary>
+        /// Guards the check and set of isScanning.
+        /// </summary>
+        private readonly object scanLock = new object();
+
+        /// <summary>
+        /// Incremented on each start, so only the latest continuous loop keeps running.
+        /// </summary>
+        private int scanGeneration = 0;
+
+        /// <summary>
         /// Initialize the BeepThread.
         /// </summary>
         Thread beepThread = null;
@@ -149,7 +159,11 @@ namespace WiFiScanner.Classes.wlan
                 else
                 {
                     //Get all the scanned results.
-                    var lastScannedResult = ScannedData.Values.ToList();
+                    List<WirelessAPInfo> lastScannedResult;
+                    lock (ScannedData)
+                    {
+                        lastScannedResult = ScannedData.Values.ToList();
+                    }
 
                     //Convert result type to LinkedList.
                     DidFinishPassiveScanEvent(new LinkedList<WirelessAPInfo>(lastScannedResult));
@@ -183,7 +197,10 @@ namespace WiFiScanner.Classes.wlan
             this.ContinuousScanningEnabled = false;
 
             //Clear all existing cached values.
-            ScannedData.Clear();
+            lock (ScannedData)
+            {
+                ScannedData.Clear();
+            }
 
             //If any beep thread is already there, stop it.
             if (beepThread != null)
@@ -207,6 +224,7 @@ namespace WiFiScanner.Classes.wlan
         {
             //Assign flag so, passive scans will continue to scan.
             this.ContinuousScanningEnabled = true;
+            int generation = Interlocked.Increment(ref this.scanGeneration);
 
             //Create a task so, UI will not be hanged.
             Task.Delay(10).ContinueWith(t =>
@@ -218,7 +236,7 @@ namespace WiFiScanner.Classes.wlan
                 try
                 {
                     //Keep calling, till stop button is clicked.
-                    while (this.ContinuousScanningEnabled)
+                    while (this.ContinuousScanningEnabled && generation == Volatile.Read(ref this.scanGeneration))
                     {
                         //We need lastest result now.
                         this.sendResults = true;
@@ -310,72 +328,84 @@ namespace WiFiScanner.Classes.wlan
             // This guard makes a call that overlaps a running scan, such as one from
             // GetWiFiScanResults or ScanFilterStatusChanged during the loop, return with no scan
             // and no event.
-            if (isScanning)
+            lock (scanLock)
             {
-                logger.Debug("Scanning is already in progress...");
-                return;
-            }
-
-            // When no device has been selected, the scan uses the computer's wireless adapters.
-            var scanDeviceType = ScanDeviceType.NIC;
-
-            if (this.ScanDevice != null)
-            {
-                scanDeviceType = this.ScanDevice.DeviceType;
-            }
-
-            isScanning = true;
-            // For this device type nothing is scanned; lastScannedNetworks keeps its old contents
-            // and no event is raised.
-            if (scanDeviceType == ScanDeviceType.Linux)
-            {
-                logger.Debug("Linux scanning support not yet implemented...");
-            }
-            else
-            {
-                var foundNetworks = GetNetworksFromNIC();
-
-                logger.Debug("Finished wifi scanning for passive mode...");
-
-                // Replaced on every scan, so it holds the filtered list whenever filters are set,
-                // which is what GetWiFiScanResults replays.
-                lastScannedNetworks = foundNetworks;
-
-                // With a filter on, the event fires after every scan with a copy of the found
-                // list, whatever sendResults says. Otherwise it fires only when sendResults is
-                // set.
-                if (IsFilterApplied)
+                if (isScanning)
                 {
-                    //If filter is applied, display filtered results only.
-                    DidFinishPassiveScanEvent(new LinkedList<WirelessAPInfo>(foundNetworks));
+                    logger.Debug("Scanning is already in progress...");
+                    return;
                 }
-                else if (sendResults)
+                isScanning = true;
+            }
+            try
+            {
+                // When no device has been selected, the scan uses the computer's wireless adapters.
+                var scanDeviceType = ScanDeviceType.NIC;
+
+                if (this.ScanDevice != null)
                 {
-                    // Cleared so that a later PerformScan raises nothing until a caller sets the
-                    // flag again; the continuous loop sets it again on every pass.
-                    sendResults = false;
+                    scanDeviceType = this.ScanDevice.DeviceType;
+                }
 
-                    //Get all the scanned results.
-                    var lastScannedResult = ScannedData.Values.ToList();
+                // For this device type nothing is scanned; lastScannedNetworks keeps its old contents
+                // and no event is raised.
+                if (scanDeviceType == ScanDeviceType.Linux)
+                {
+                    logger.Debug("Linux scanning support not yet implemented...");
+                }
+                else
+                {
+                    var foundNetworks = GetNetworksFromNIC();
 
-                    // The cache stays empty unless continuous scanning is on, because
-                    // GetNetworksFromNIC fills it only then. A one-off scan therefore reports just
-                    // what it found. During continuous scanning the cache, which already includes
-                    // this scan's results, is reported instead.
-                    if (ScannedData.Count == 0)
+                    logger.Debug("Finished wifi scanning for passive mode...");
+
+                    // Replaced on every scan, so it holds the filtered list whenever filters are set,
+                    // which is what GetWiFiScanResults replays.
+                    lastScannedNetworks = foundNetworks;
+
+                    // With a filter on, the event fires after every scan with a copy of the found
+                    // list, whatever sendResults says. Otherwise it fires only when sendResults is
+                    // set.
+                    if (IsFilterApplied)
                     {
-                        //Convert result type to LinkedList.
+                        //If filter is applied, display filtered results only.
                         DidFinishPassiveScanEvent(new LinkedList<WirelessAPInfo>(foundNetworks));
                     }
-                    else
+                    else if (sendResults)
                     {
-                        //Convert result type to LinkedList.
-                        DidFinishPassiveScanEvent(new LinkedList<WirelessAPInfo>(lastScannedResult));
+                        // Cleared so that a later PerformScan raises nothing until a caller sets the
+                        // flag again; the continuous loop sets it again on every pass.
+                        sendResults = false;
+
+                        //Get all the scanned results.
+                        List<WirelessAPInfo> lastScannedResult;
+                        lock (ScannedData)
+                        {
+                            lastScannedResult = ScannedData.Values.ToList();
+                        }
+
+                        // The cache stays empty unless continuous scanning is on, because
+                        // GetNetworksFromNIC fills it only then. A one-off scan therefore reports just
+                        // what it found. During continuous scanning the cache, which already includes
+                        // this scan's results, is reported instead.
+                        if (ScannedData.Count == 0)
+                        {
+                            //Convert result type to LinkedList.
+                            DidFinishPassiveScanEvent(new LinkedList<WirelessAPInfo>(foundNetworks));
+                        }
+                        else
+                        {
+                            //Convert result type to LinkedList.
+                            DidFinishPassiveScanEvent(new LinkedList<WirelessAPInfo>(lastScannedResult));
+                        }
                     }
                 }
             }
-            // Reset once the results have been delivered, so the next call can scan.
-            isScanning = false;
+            finally
+            {
+                // Reset once the results have been delivered, so the next call can scan.
+                isScanning = false;
+            }
         }
 
         /// <summary>
@@ -534,7 +564,10 @@ namespace WiFiScanner.Classes.wlan
                                 if (ContinuousScanningEnabled)
                                 {
                                     //Cached this results.
-                                    ScannedData[bssid.ToUpper()] = wlan;
+                                    lock (ScannedData)
+                                    {
+                                        ScannedData[bssid.ToUpper()] = wlan;
+                                    }
                                 }
 
                                 // Once the tracked BSSID has been recorded, the rest of this
