@@ -79,8 +79,9 @@ namespace WiFiScanner
 
                         try
                         {
-                            // The connected BSSID is read once and reused for every later
-                            // interface, so only the first interface's connection is used.
+                            // The connected BSSID is read again for each interface, so each
+                            // interface's own connection is used.
+                            connectedBSSID = "";
                             if (string.IsNullOrEmpty(connectedBSSID))
                             {
                                 //we need these values at two places, so just get it once per Wlan interface
