@@ -61,6 +61,7 @@ namespace HeatMapDemoApp.HeatMap
 
             totalLocationsToEstimate = xPoints.Length;
             estimations = new List<EstimatedPoint>(totalLocationsToEstimate);
+            RBFsList.Clear();
 
             if (xPoints.Length > MAX_POINTS_TO_PROCESS_PER_THREAD)
             {
