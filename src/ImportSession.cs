@@ -203,69 +203,76 @@ namespace WiFiScanner
                     // Opens the application's own database, which receives the three settings
                     // copied below.
                     WiFiScanner.Classes.Database.DBUtils localDBUtils = new WiFiScanner.Classes.Database.DBUtils(WiFiScanner.Classes.Utils.CommonApplicationData.Instance.DatabaseFilePath);
-
-
-                    //DB should have following user settings,
-                    //1. Local host info
-                    //2. Network info
-                    //3. Device info
-
-                    var localhostSetting = localDBUtils.GetUserSettings(WFSConstant.LOCALHOST_INFO, true);
-
-                    // Settings are found by exact PropName in the import file's user settings
-                    // table.
-                    UserSettingsModel? uSettingsModel = dBContext.UserSettingsModel.Where(item => item.
-                    PropName.Equals(WFSConstant.LOCALHOST_INFO)).FirstOrDefault();
-
-                    string? localhostInfoSettings = null;
-                    if (uSettingsModel != null && uSettingsModel.RawValue != null && uSettingsModel.RawValue.Length > 0)
+                    try
                     {
-                        // The raw bytes are decoded with Encoding.Default, the system ANSI code
-                        // page on .NET Framework. The setting is inserted when the local database
-                        // lacks it and updated otherwise. A missing or empty value in the import
-                        // file leaves the local setting unchanged.
-                        localhostInfoSettings = Encoding.Default.GetString(uSettingsModel.RawValue);
-                        if (localhostSetting == null)
+
+
+                        //DB should have following user settings,
+                        //1. Local host info
+                        //2. Network info
+                        //3. Device info
+
+                        var localhostSetting = localDBUtils.GetUserSettings(WFSConstant.LOCALHOST_INFO, true);
+
+                        // Settings are found by exact PropName in the import file's user settings
+                        // table.
+                        UserSettingsModel? uSettingsModel = dBContext.UserSettingsModel.Where(item => item.
+                        PropName.Equals(WFSConstant.LOCALHOST_INFO)).FirstOrDefault();
+
+                        string? localhostInfoSettings = null;
+                        if (uSettingsModel != null && uSettingsModel.RawValue != null && uSettingsModel.RawValue.Length > 0)
                         {
-                            localDBUtils.InsertUserSettings(WFSConstant.LOCALHOST_INFO, localhostInfoSettings, true);
+                            // The raw bytes are decoded with Encoding.Default, the system ANSI code
+                            // page on .NET Framework. The setting is inserted when the local database
+                            // lacks it and updated otherwise. A missing or empty value in the import
+                            // file leaves the local setting unchanged.
+                            localhostInfoSettings = Encoding.Default.GetString(uSettingsModel.RawValue);
+                            if (localhostSetting == null)
+                            {
+                                localDBUtils.InsertUserSettings(WFSConstant.LOCALHOST_INFO, localhostInfoSettings, true);
+                            }
+                            else
+                            {
+                                localDBUtils.UpdateUserSettings(WFSConstant.LOCALHOST_INFO, localhostInfoSettings, true);
+                            }
                         }
-                        else
+
+                        // The same variables are reused for network info, with the same
+                        // insert-or-update rule.
+                        localhostSetting = localDBUtils.GetUserSettings(WFSConstant.NETWORK_INFO, true);
+                        uSettingsModel = dBContext.UserSettingsModel.Where(item => item.PropName.Equals(WFSConstant.NETWORK_INFO)).FirstOrDefault();
+                        if (uSettingsModel != null && uSettingsModel.RawValue != null && uSettingsModel.RawValue.Length > 0)
                         {
-                            localDBUtils.UpdateUserSettings(WFSConstant.LOCALHOST_INFO, localhostInfoSettings, true);
+                            localhostInfoSettings = Encoding.Default.GetString(uSettingsModel.RawValue);
+                            if (localhostSetting == null)
+                            {
+                                localDBUtils.InsertUserSettings(WFSConstant.NETWORK_INFO, localhostInfoSettings, true);
+                            }
+                            else
+                            {
+                                localDBUtils.UpdateUserSettings(WFSConstant.NETWORK_INFO, localhostInfoSettings, true);
+                            }
+                        }
+
+                        // Device info follows the same rule as the two settings above.
+                        localhostSetting = localDBUtils.GetUserSettings(WFSConstant.DEVICE_INFO, true);
+                        uSettingsModel = dBContext.UserSettingsModel.Where(item => item.PropName.Equals(WFSConstant.DEVICE_INFO)).FirstOrDefault();
+                        if (uSettingsModel != null && uSettingsModel.RawValue != null && uSettingsModel.RawValue.Length > 0)
+                        {
+                            localhostInfoSettings = Encoding.Default.GetString(uSettingsModel.RawValue);
+                            if (localhostSetting == null)
+                            {
+                                localDBUtils.InsertUserSettings(WFSConstant.DEVICE_INFO, localhostInfoSettings, true);
+                            }
+                            else
+                            {
+                                localDBUtils.UpdateUserSettings(WFSConstant.DEVICE_INFO, localhostInfoSettings, true);
+                            }
                         }
                     }
-
-                    // The same variables are reused for network info, with the same
-                    // insert-or-update rule.
-                    localhostSetting = localDBUtils.GetUserSettings(WFSConstant.NETWORK_INFO, true);
-                    uSettingsModel = dBContext.UserSettingsModel.Where(item => item.PropName.Equals(WFSConstant.NETWORK_INFO)).FirstOrDefault();
-                    if (uSettingsModel != null && uSettingsModel.RawValue != null && uSettingsModel.RawValue.Length > 0)
+                    finally
                     {
-                        localhostInfoSettings = Encoding.Default.GetString(uSettingsModel.RawValue);
-                        if (localhostSetting == null)
-                        {
-                            localDBUtils.InsertUserSettings(WFSConstant.NETWORK_INFO, localhostInfoSettings, true);
-                        }
-                        else
-                        {
-                            localDBUtils.UpdateUserSettings(WFSConstant.NETWORK_INFO, localhostInfoSettings, true);
-                        }
-                    }
-
-                    // Device info follows the same rule as the two settings above.
-                    localhostSetting = localDBUtils.GetUserSettings(WFSConstant.DEVICE_INFO, true);
-                    uSettingsModel = dBContext.UserSettingsModel.Where(item => item.PropName.Equals(WFSConstant.DEVICE_INFO)).FirstOrDefault();
-                    if (uSettingsModel != null && uSettingsModel.RawValue != null && uSettingsModel.RawValue.Length > 0)
-                    {
-                        localhostInfoSettings = Encoding.Default.GetString(uSettingsModel.RawValue);
-                        if (localhostSetting == null)
-                        {
-                            localDBUtils.InsertUserSettings(WFSConstant.DEVICE_INFO, localhostInfoSettings, true);
-                        }
-                        else
-                        {
-                            localDBUtils.UpdateUserSettings(WFSConstant.DEVICE_INFO, localhostInfoSettings, true);
-                        }
+                        localDBUtils.PerformCleanup();
                     }
 
                 }
@@ -388,53 +395,59 @@ namespace WiFiScanner
                 _logger.Info("Loaded " + LoadedAPs.Count + " networks and " + LoadedSpeedTestResults.Count + " speed test results...");
 
                 WiFiScanner.Classes.Database.DBUtils localDBUtils = new WiFiScanner.Classes.Database.DBUtils(WiFiScanner.Classes.Utils.CommonApplicationData.Instance.DatabaseFilePath);
-
-                //DB should have following user settings,
-                //1. Local host info
-                //2. Network info
-                //3. Device info
-
-                var localhostSetting = localDBUtils.GetUserSettings(WFSConstant.LOCALHOST_INFO, true);
-                // Unlike the SQLite path, whatever GetUserSettings returns for the import file is
-                // written, with no check for an empty value. These calls sit outside any try, so
-                // their errors reach the caller of StartImportSession.
-                var importSetting = tempDBUtils.GetUserSettings(WFSConstant.LOCALHOST_INFO, true);
-
-                if (localhostSetting == null)
+                try
                 {
-                    localDBUtils.InsertUserSettings(WFSConstant.LOCALHOST_INFO, importSetting, true);
-                }
-                else
-                {
-                    localDBUtils.UpdateUserSettings(WFSConstant.LOCALHOST_INFO, importSetting, true);
-                }
 
-                localhostSetting = localDBUtils.GetUserSettings(WFSConstant.NETWORK_INFO, true);
-                importSetting = tempDBUtils.GetUserSettings(WFSConstant.NETWORK_INFO, true);
-                if (localhostSetting == null)
-                {
-                    localDBUtils.InsertUserSettings(WFSConstant.NETWORK_INFO, importSetting, true);
-                }
-                else
-                {
-                    localDBUtils.UpdateUserSettings(WFSConstant.NETWORK_INFO, importSetting, true);
-                }
+                    //DB should have following user settings,
+                    //1. Local host info
+                    //2. Network info
+                    //3. Device info
 
-                localhostSetting = localDBUtils.GetUserSettings(WFSConstant.DEVICE_INFO, true);
-                importSetting = tempDBUtils.GetUserSettings(WFSConstant.DEVICE_INFO, true);
-                if (localhostSetting == null)
-                {
-                    localDBUtils.InsertUserSettings(WFSConstant.DEVICE_INFO, importSetting, true);
-                }
-                else
-                {
-                    localDBUtils.UpdateUserSettings(WFSConstant.DEVICE_INFO, importSetting, true);
-                }
+                    var localhostSetting = localDBUtils.GetUserSettings(WFSConstant.LOCALHOST_INFO, true);
+                    // Unlike the SQLite path, whatever GetUserSettings returns for the import file is
+                    // written, with no check for an empty value. These calls sit outside any try, so
+                    // their errors reach the caller of StartImportSession.
+                    var importSetting = tempDBUtils.GetUserSettings(WFSConstant.LOCALHOST_INFO, true);
 
-                // Both DBUtils instances get PerformCleanup once the settings are copied. An error
-                // earlier in the copy skips these calls.
-                localDBUtils.PerformCleanup();
-                tempDBUtils.PerformCleanup();
+                    if (localhostSetting == null)
+                    {
+                        localDBUtils.InsertUserSettings(WFSConstant.LOCALHOST_INFO, importSetting, true);
+                    }
+                    else
+                    {
+                        localDBUtils.UpdateUserSettings(WFSConstant.LOCALHOST_INFO, importSetting, true);
+                    }
+
+                    localhostSetting = localDBUtils.GetUserSettings(WFSConstant.NETWORK_INFO, true);
+                    importSetting = tempDBUtils.GetUserSettings(WFSConstant.NETWORK_INFO, true);
+                    if (localhostSetting == null)
+                    {
+                        localDBUtils.InsertUserSettings(WFSConstant.NETWORK_INFO, importSetting, true);
+                    }
+                    else
+                    {
+                        localDBUtils.UpdateUserSettings(WFSConstant.NETWORK_INFO, importSetting, true);
+                    }
+
+                    localhostSetting = localDBUtils.GetUserSettings(WFSConstant.DEVICE_INFO, true);
+                    importSetting = tempDBUtils.GetUserSettings(WFSConstant.DEVICE_INFO, true);
+                    if (localhostSetting == null)
+                    {
+                        localDBUtils.InsertUserSettings(WFSConstant.DEVICE_INFO, importSetting, true);
+                    }
+                    else
+                    {
+                        localDBUtils.UpdateUserSettings(WFSConstant.DEVICE_INFO, importSetting, true);
+                    }
+
+                }
+                finally
+                {
+                    // Both DBUtils instances get PerformCleanup once the settings are copied, also
+                    // when the copy throws.
+                    localDBUtils.PerformCleanup();
+                    tempDBUtils.PerformCleanup();
+                }
             }
         }//ImportMDBSessionFile
 
