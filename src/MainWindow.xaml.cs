@@ -666,7 +666,7 @@ namespace WiFiScanner
             // cannot be used.
             LastSelectedScanDevice = viewModel.SelectedScanDevice;
             viewModel.SelectedScanDevice = (ScanDevice)InterfacesCB.SelectedItem;
-            logger.Debug("Selected Device Name is: " + viewModel.SelectedScanDevice.UserFriendlyName);
+            logger.Debug("Selected Device Name is: " + viewModel.SelectedScanDevice?.UserFriendlyName);
 
             // The top view is told about the change after a short delay and on the UI thread,
             // because ContinueWith runs on a pool thread.
