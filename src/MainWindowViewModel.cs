@@ -267,7 +267,7 @@ namespace WiFiScanner
 
             // The adapter lookup runs off the UI thread. The collection is replaced as a whole
             // rather than filled, so bound views are notified once through Set. Any failure is
-            // swallowed and leaves the list empty.
+            // logged and leaves the list empty.
             Task task1 = Task.Delay(10).ContinueWith(t =>
             {
                 try
@@ -284,6 +284,7 @@ namespace WiFiScanner
                 }
                 catch (Exception ex)
                 {
+                    logger.Error(ex);
                     
                 }
             });
@@ -312,7 +313,7 @@ namespace WiFiScanner
                     this.AllCustomTreeFilters = dbUtils.GetAllCustomerFilters();
                     dbUtils.PerformCleanup();
                 }
-                catch (Exception ex) { }
+                catch (Exception ex) { logger.Error(ex); }
             });
 
 
