@@ -73,8 +73,8 @@ namespace WiFiScanner
                 if (!File.Exists(OUI_FILE_PATH))
                 {
                     _logger.Debug("OUIManager: copying default oui file...");
-                    // Encoding.ASCII turns any non-ASCII character in the resource text into '?'.
-                    File.WriteAllBytes(OUI_FILE_PATH, Encoding.ASCII.GetBytes(Resources.oui));
+                    // Encoding.UTF8 keeps any non-ASCII character in the resource text intact.
+                    File.WriteAllBytes(OUI_FILE_PATH, Encoding.UTF8.GetBytes(Resources.oui));
                     _logger.Debug("OUIManager: copied default oui file...");
                 }
                 // Starts the parse without waiting for it, so the constructor returns before the
@@ -102,7 +102,15 @@ namespace WiFiScanner
         {
             //asychornously construct cache
             _logger.Debug("OUIManager: crating cache...");
-            String threadResult = await ReadOUIAsync(ouiPath);
+            try
+            {
+                String threadResult = await ReadOUIAsync(ouiPath);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error("OUIManager: exception occurred while creating OUI cache - ", ex);
+                return;
+            }
             _logger.Debug("OUIManager: done creating cache...");
         }
 
