@@ -94,7 +94,7 @@ namespace WiFiScanner.ScanTab.BottomView
             {
                 wasResized = true;
                 string val = criteria.FilterValue.Replace("ghz","");
-                double val2 = Convert.ToDouble(val);
+                double val2 = Convert.ToDouble(val, System.Globalization.CultureInfo.InvariantCulture);
                 int resizeIdx = 0;
                 // Above 5 means the 6 GHz tab; above 3 means 5 GHz (right column); otherwise 2.4
                 // GHz (left column). For example "5ghz" gives 5.0, which is not above 5.0, so it
@@ -119,11 +119,11 @@ namespace WiFiScanner.ScanTab.BottomView
                 if (resizeIdx == 0)
                 {
                     WrapperGrid.ColumnDefinitions[0].Width = new GridLength(WrapperGrid.ActualWidth, GridUnitType.Star);
-                    WrapperGrid.ColumnDefinitions[1].Width = new GridLength(0, GridUnitType.Star);
+                    WrapperGrid.ColumnDefinitions[2].Width = new GridLength(0, GridUnitType.Star);
                 }
                 else
                 {
-                    WrapperGrid.ColumnDefinitions[1].Width = new GridLength(0, GridUnitType.Star);
+                    WrapperGrid.ColumnDefinitions[0].Width = new GridLength(0, GridUnitType.Star);
                     WrapperGrid.ColumnDefinitions[2].Width = new GridLength(WrapperGrid.ActualWidth, GridUnitType.Star);
                 }
             }
