@@ -131,7 +131,7 @@ XAxes = new[]
                 if (info != null && SeriesVisuals.ContainsKey(info.BSSID))
                 {
                     LabelVisual lv = SeriesVisuals[info.BSSID];
-                    lv.Y = lastSelectedSeries.ZIndex;
+                    lv.Y = (100 - Math.Abs(Convert.ToDouble(info.RSSI))) + 4;
                 }
             }
 

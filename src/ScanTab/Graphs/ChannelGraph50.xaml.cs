@@ -183,7 +183,7 @@ namespace WiFiScanner.ScanTab.Graphs
                 if (info != null && SeriesVisuals.ContainsKey(info.BSSID))
                 {
                     var visual = SeriesVisuals[info.BSSID];
-                    visual.Y = lastSelectedSeries.ZIndex;
+                    visual.Y = 100 - (Math.Abs(Convert.ToDouble(info.RSSI))) + 4;
                 }
             }
 

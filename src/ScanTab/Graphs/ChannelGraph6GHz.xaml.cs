@@ -247,7 +247,7 @@ namespace WiFiScanner.ScanTab.Graphs
                 if (info != null && SeriesVisuals.ContainsKey(info.BSSID))
                 {
                     LabelVisual labelVisual = SeriesVisuals[info.BSSID];
-                    labelVisual.Y = lastSelectedSeries.ZIndex;
+                    labelVisual.Y = 100-Math.Abs(Convert.ToDouble(info.RSSI)) + 4;
                 }
             }
             // A null selection, or a network below this band, only clears the previous highlight.
