@@ -52,8 +52,8 @@ namespace WiFiScanner.ScanTab.Graphs
 
             var xAxis = (ICartesianSeries)target.Context.Series;
 
-            var yAxis = chart.Core.YAxes[xAxis.ScalesXAt];
-            var xScaleAxis = chart.Core.XAxes[xAxis.ScalesYAt];
+            var yAxis = chart.Core.YAxes[xAxis.ScalesYAt];
+            var xScaleAxis = chart.Core.XAxes[xAxis.ScalesXAt];
 
             var chartLocation = chart.Core.DrawMarginLocation;
             var chartSize = chart.Core.DrawMarginSize;
