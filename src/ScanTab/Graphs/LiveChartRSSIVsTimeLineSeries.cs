@@ -61,8 +61,8 @@ namespace WiFiScanner.ScanTab.Graphs
                 return -1;
             }
 
-            var yAxis = chart.Core.YAxes[xAxis.ScalesXAt];
-            var xScaleAxis = chart.Core.XAxes[xAxis.ScalesYAt];
+            var yAxis = chart.Core.YAxes[xAxis.ScalesYAt];
+            var xScaleAxis = chart.Core.XAxes[xAxis.ScalesXAt];
 
             var chartLocation = chart.Core.DrawMarginLocation;
             var chartSize = chart.Core.DrawMarginSize;
