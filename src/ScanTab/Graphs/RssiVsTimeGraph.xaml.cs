@@ -156,8 +156,9 @@ namespace WiFiScanner.ScanTab.Graphs
         {            
             if(lastSelectedSeries != null)
             {                
-                lastSelectedSeries.Fill = new SolidColorPaint(SKColors.Transparent);                                
-                lastSelectedSeries.GeometryFill = new SolidColorPaint(SKColors.Transparent); ;
+                lastSelectedSeries.Fill = null;
+                lastSelectedSeries.GeometryFill = lastSelectedSeries.GeometryStroke;
+                lastSelectedSeries.Stroke = lastSelectedSeries.GeometryStroke;
                 // Drops the line back to a ZIndex equal to the series count, below the count plus
                 // 100 that a highlighted line gets.
                 lastSelectedSeries.ZIndex = SeriesCollection.Count();
@@ -288,10 +289,10 @@ namespace WiFiScanner.ScanTab.Graphs
                             ZIndex = i
                         };
                         i++;
-                        SeriesCollection.Add(ls);
                         // Dictionary.Add throws if the BSSID is already mapped; the catch below
                         // logs it and the loop continues with the next AP.
                         LineSeriesMapping.Add(ap.BSSID, ls);
+                        SeriesCollection.Add(ls);
                         // Gives the AP a reference back to its line.
                         ap.Series = ls;
 
