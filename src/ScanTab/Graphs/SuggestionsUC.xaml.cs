@@ -133,7 +133,8 @@ namespace WiFiScanner.ScanTab.Graphs
             }
             catch (Exception ex)
             {
-                logger.Debug(ex.ToString());
+                logger.Error(ex.ToString());
+                MainWindowViewModel.Instance.ShowFlyout("Suggestions could not be copied to Clipboard. Please try again.", FlyoutMessageType.Error, 3);
             }
         }
     }
