@@ -336,7 +336,7 @@ namespace WiFiScanner.ScanTab.LeftView
                                 // Groups are found here by numeric range rather than by the
                                 // same-access-point helper. The number is rounded down to a
                                 // multiple of 16, e.g. 53 gives a remainder of 5 and a range of 48
-                                // to 64 inclusive, and the first node whose first BSSID falls
+                                // up to but not including 64, and the first node whose first BSSID falls
                                 // inside that range is taken.
                                 var apNum = api.getBssidNubmer();
                                 var remainder = apNum % 16;
@@ -346,7 +346,7 @@ namespace WiFiScanner.ScanTab.LeftView
                                 {
                                     if (fv.NodeObject == null) return false;
                                     long tempAPNum = WFSUtils.getBssidNubmer((string)fv.NodeObject);
-                                    if (tempAPNum >= startRange && tempAPNum <= endRange)
+                                    if (tempAPNum >= startRange && tempAPNum < endRange)
                                     {
                                         return true;
                                     }
