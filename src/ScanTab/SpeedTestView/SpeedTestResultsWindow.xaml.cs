@@ -169,15 +169,19 @@ namespace WiFiScanner.ScanTab.SpeedTestView
         {
             var dep = (DependencyObject)e.OriginalSource;
 
-            // Walks up from the clicked element to its cell. Clicks outside a cell leave both
-            // fields unchanged.
+            // Walks up from the clicked element to its cell. Clicks outside a cell clear both
+            // fields.
             while ((dep != null) && !(dep is DataGridCell))
             {
                 dep = VisualTreeHelper.GetParent(dep);
             }
 
             if (dep == null)
+            {
+                clickedCellOnRightMouseDown = null;
+                clickedRowOnRightMouseDown = null;
                 return;
+            }
 
             clickedCellOnRightMouseDown = dep as DataGridCell;
 
