@@ -252,7 +252,7 @@ namespace WiFiScanner.SpeedTest
 
                 stopHttpDownloader();
 
-                if (errorInfo != null)
+                if (errorInfo != null || e.Cancelled)
                 {
                     endTime = WFSUtils.getTimeInSec(downloadStopWatch.Elapsed);
 
@@ -261,13 +261,16 @@ namespace WiFiScanner.SpeedTest
                     logger.Error("Error occrred in download complete...Source ", e.Error);
                     // A cancellation, including one caused by stopHttpDownloader, is not reported
                     // as a failure; any other error message is passed on.
-                    if (!e.Error.Message.Equals("The request was aborted: The request was canceled."))
+                    if (!e.Cancelled && !(e.Error is WebException && ((WebException)e.Error).Status == WebExceptionStatus.RequestCanceled))
                     {
                         downloadDidFailedWithReason(e.Error.Message);
                     }
 
                     return;
                 }
+
+                isDownloadTestFinished = true;
+                downloadDidFinished();
             }
             catch (WebException we)
             {
