@@ -488,10 +488,16 @@ namespace SpeedTestNet
                 }
                 if (senderSock != null)
                 {
-                    if (senderSock.Connected)
+                    try
                     {
-                        String QUIT_CMD = "QUIT\n";
-                        senderSock.Send(Encoding.ASCII.GetBytes(QUIT_CMD));
+                        if (senderSock.Connected)
+                        {
+                            String QUIT_CMD = "QUIT\n";
+                            senderSock.Send(Encoding.ASCII.GetBytes(QUIT_CMD));
+                        }
+                    }
+                    finally
+                    {
                         senderSock.Close();
                         senderSock.Dispose();
                     }
