@@ -60,6 +60,12 @@ namespace SpeedTestNet
                 
             }
             logger.Debug("max concurrency is " + (int)testConfig.concurrency);
+            // Aggregate times are measured from here, before any task is queued, not from each
+            // worker's own start.
+            startTimeOfAllOperations = DateTime.Now;
+
+            // initil
+            lastUIUpdateTime = DateTime.Now;
             int threadIndex = 0;
             var tasks = new List<Task>();
             foreach (KeyValuePair<SpeedTestSocket, SpeedDataInfo> item in processedDataInfo)
@@ -75,13 +81,6 @@ namespace SpeedTestNet
                 tasks.Add(task);
                 threadIndex++;
             }
-
-            // Aggregate times are measured from here, after all tasks were queued, not from each
-            // worker's own start.
-            startTimeOfAllOperations = DateTime.Now;
-
-            // initil
-            lastUIUpdateTime = DateTime.Now;
 
 
             // Wait for the task to complete.
@@ -166,7 +165,7 @@ namespace SpeedTestNet
             }
             info.totalData = downloadedDataLength;
             // 完成了的速度计算 upload
-            info.totalExecutionTime = (long)(worker.timeTaken);
+            info.totalExecutionTime = worker.timeTaken;
             info.serverURL = serverTouse.Host;
 
             // calculate its individual speed
