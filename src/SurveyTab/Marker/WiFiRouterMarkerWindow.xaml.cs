@@ -100,7 +100,7 @@ namespace WiFiScanner.SurveyTab.Marker
                     return;
                 }
 
-                this.NameWarning.Visibility = Visibility.Visible;
+                this.NameWarning.Visibility = Visibility.Hidden;
 
                 // The file is re-read only when the path changed, so an unchanged path keeps the
                 // stored bytes even if the file is gone.
