@@ -2531,6 +2531,7 @@ namespace WiFiScanner.SurveyTab {
                 });
             }
 
+            surveyPolygon?.Dispose();
             surveyPolygon = new SurveyPolygon(polygonPoints);
 
             // A point is kept only if it lies inside the boundary and its RSSI is within the

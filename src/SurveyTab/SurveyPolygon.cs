@@ -7,7 +7,7 @@ using System.Drawing.Drawing2D;
 namespace WiFiScanner.SurveyTab
 {
 
-    public class SurveyPolygon
+    public class SurveyPolygon : System.IDisposable
     {
         private Region region;
 
@@ -17,8 +17,15 @@ namespace WiFiScanner.SurveyTab
 
         public SurveyPolygon(Point[] polygon)
         {
+            Vertices = polygon;
             path.AddPolygon(polygon);
             region = new Region(path);
+        }
+
+        public void Dispose()
+        {
+            region.Dispose();
+            path.Dispose();
         }
 
         public bool IsPointInsidePolygon(Point point)
