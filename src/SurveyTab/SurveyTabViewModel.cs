@@ -433,11 +433,18 @@ namespace WiFiScanner.SurveyTab
 			PassiveScanData = new ObservableCollection<WirelessAPInfo>();
 			this.SurveyType = SurveyType.None;
             // Projects are read from disk on a thread-pool continuation about two seconds after
-            // construction, so Projects is still null until that continuation has run and assigned
-            // the list.
+            // construction; Projects starts empty and the loaded projects are added to it on the
+            // UI thread once that continuation has run.
+            Projects = new ObservableCollection<ProjectModel>();
             Task.Delay(2000).ContinueWith((t) => {
                 List<ProjectModel> allProjects = SurveyDBHelper.Instance.LoadAllSurveyProjectsFromFileSystem();
-                Projects = new ObservableCollection<ProjectModel>(allProjects);
+                Application.Current.Dispatcher.Invoke(new Action(() =>
+                {
+                    foreach (ProjectModel loaded in allProjects)
+                    {
+                        if (!Projects.Any(p => p.DBFilePath == loaded.DBFilePath)) { Projects.Add(loaded); }
+                    }
+                }));
                 logger.Debug("************ Total survey projects are: " + allProjects.Count + " ***********************");
             });
 
@@ -509,6 +516,7 @@ namespace WiFiScanner.SurveyTab
             SSIDOfFilter = null;
             ChannelOfFilter = null;
             this.SurveyType = SurveyType.None;
+            this.boundaryRegion?.Dispose();
             this.boundaryRegion = null;
         }
 
@@ -526,6 +534,7 @@ namespace WiFiScanner.SurveyTab
         /// </summary>
         public void ClearBoundaryPoints()
         {
+            this.boundaryRegion?.Dispose();
             this.boundaryRegion = null;
         }
 
@@ -576,6 +585,7 @@ namespace WiFiScanner.SurveyTab
                 
                 path.AddPolygon(pts.ToArray());
                 this.boundaryRegion = new Region(path);
+                path.Dispose();
             }
 
             // Region.IsVisible tells whether the point falls within the filled polygon.
@@ -744,6 +754,7 @@ namespace WiFiScanner.SurveyTab
         /// </summary>
         public void DeleteCompleteLine(LineModel lm)
         {
+            if (CurrentLinePath == lm) { CurrentLinePath = null; }
             Project.Lines.Remove(lm);
             this.SurveyLines.Remove(lm);
             lm.Delete();
