@@ -22,11 +22,10 @@ namespace WiFiScanner.SurveyTab.Windows
         {
             this.SSID.Content = details.SSID;
             this.Channel.Content = details.Channel;
-            // If BSSID is null the exception ends the block, and latency, download and upload are
-            // left as they were.
+            // A missing BSSID leaves its label empty; latency, download and upload are still filled.
             try
             {
-                this.BSSID.Content = details.BSSID.ToUpper();
+                this.BSSID.Content = details.BSSID?.ToUpper();
                 this.Lantency.Content = Math.Round(details.Delay, 2).ToString() + " ms";
                 this.Download.Content = Math.Round(details.DownSpeed, 2).ToString() + " Mbps";
                 this.Upload.Content= Math.Round(details.UpSpeed, 2).ToString() + " Mbps";
