@@ -84,8 +84,13 @@ namespace WiFiScanner.SurveyTab
                 // Scaling from the top-left corner keeps the zoom-about-a-point arithmetic in
                 // ChangeZoomLevel exact.
                 child.RenderTransformOrigin = new Point(0, 0);
-                // Handlers are added without being removed, so each new child adds another set and
-                // one wheel turn then zooms more than once.
+                // Handlers are removed before being added, so each new child keeps a single set and
+                // one wheel turn zooms once.
+                this.MouseWheel -= child_MouseWheel;
+                this.MouseLeftButtonDown -= child_MouseLeftButtonDown;
+                this.MouseLeftButtonUp -= child_MouseLeftButtonUp;
+                this.MouseMove -= child_MouseMove;
+                this.PreviewMouseRightButtonDown -= child_PreviewMouseRightButtonDown;
                 this.MouseWheel += child_MouseWheel;
                 this.MouseLeftButtonDown += child_MouseLeftButtonDown;
                 this.MouseLeftButtonUp += child_MouseLeftButtonUp;
@@ -215,7 +220,7 @@ namespace WiFiScanner.SurveyTab
                 child.ReleaseMouseCapture();
 
                 var canvasPoint = e.GetPosition(this);
-                this.LastMouseUpPoint = canvasPoint;
+                this.LastMouseUpPoint = e.GetPosition(child);
                 var imageChildPoint = e.GetPosition(ImageWrapperCanvas);
                 // An unmoved press and release counts as a click, reported with a zoom level of
                 // -1; a drag is reported only when moving a marker or calibrating.
