@@ -307,6 +307,10 @@ namespace WiFiScannerDB
             {
                 _logger.Error("Error at databaseUtils - In Method getmaxid :", e);
             }
+            finally
+            {
+                closeReaderAndConnection();
+            }
             return 1;
         }
 
@@ -592,6 +596,18 @@ namespace WiFiScannerDB
         }
 
         /// <summary>
+        /// Closes the shared reader if it is still open, then closes the connection.
+        /// </summary>
+        private void closeReaderAndConnection()
+        {
+            if (reader != null && !reader.IsClosed)
+            {
+                reader.Close();
+            }
+            ReleaseDBConnection();
+        }
+
+        /// <summary>
         /// Empties both the session table and the scan row table; the two separate try blocks let
         /// the second delete run even if the first one throws.
         /// </summary>
@@ -736,6 +752,10 @@ namespace WiFiScannerDB
             {
                 return fontSize;
             }
+            finally
+            {
+                closeReaderAndConnection();
+            }
         }
 
         /// <summary>
@@ -761,6 +781,10 @@ namespace WiFiScannerDB
             catch (Exception)
             {
                 return fromIP;
+            }
+            finally
+            {
+                closeReaderAndConnection();
             }
         }
 
@@ -788,6 +812,10 @@ namespace WiFiScannerDB
             {
                 return toIP;
             }
+            finally
+            {
+                closeReaderAndConnection();
+            }
         }
 
         /// <summary>
@@ -814,6 +842,10 @@ namespace WiFiScannerDB
             {
                 return deletenetworkvalue;
             }
+            finally
+            {
+                closeReaderAndConnection();
+            }
         }
         /// <summary>
         /// Reads property_netmask as text, defaulting to 7 when the row is missing.
@@ -837,6 +869,10 @@ namespace WiFiScannerDB
             catch (Exception)
             {
                 return netmaskval;
+            }
+            finally
+            {
+                closeReaderAndConnection();
             }
         }
 
@@ -862,6 +898,10 @@ namespace WiFiScannerDB
             catch (Exception)
             {
                 return customServer;
+            }
+            finally
+            {
+                closeReaderAndConnection();
             }
         }
 
@@ -890,6 +930,10 @@ namespace WiFiScannerDB
             {
                 return repeatInterval;
             }
+            finally
+            {
+                closeReaderAndConnection();
+            }
         }
 
         /// <summary>
@@ -914,7 +958,11 @@ namespace WiFiScannerDB
             }
             catch (Exception)
             {
-                return Convert.ToBoolean(repeatInterval);
+                return false;
+            }
+            finally
+            {
+                closeReaderAndConnection();
             }
         }
 
@@ -942,6 +990,10 @@ namespace WiFiScannerDB
             {
                 return repeatSpeedTest;
             }
+            finally
+            {
+                closeReaderAndConnection();
+            }
         }
 
         /// <summary>
@@ -966,6 +1018,10 @@ namespace WiFiScannerDB
             catch (Exception)
             {
                 return repeatSpeedTest;
+            }
+            finally
+            {
+                closeReaderAndConnection();
             }
         }
 
