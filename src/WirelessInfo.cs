@@ -683,7 +683,7 @@ namespace WIFiScanner
 
 		/// <summary>
 		/// MHz to channel. Below 3000 it counts 5 MHz steps with 2412 as channel 1, e.g. 2437 gives
-		/// 6. From 5925 it counts from 5950, e.g. 5955 gives 1. Otherwise it counts from 5000, e.g.
+		/// 6, except that 2484 gives 14. From 5925 it counts from 5950, e.g. 5955 gives 1. Otherwise it counts from 5000, e.g.
 		/// 5180 gives 36. Integer division drops any remainder.
 		/// </summary>
 		public static int ConvertFrequencyToChannel(int frequency)
@@ -691,6 +691,10 @@ namespace WIFiScanner
 			if (frequency < 3000)
 			{
 				int chan;
+				if (frequency == 2484)
+				{
+					return 14;
+				}
 				chan = frequency - 2412;
 				chan /= 5;
 				return (chan + 1);
