@@ -88,6 +88,20 @@ namespace WiFiScanner.Tests.Scan
                 rates.ChildElements.Select(rate => rate.IEDetails.Split(' ')[0]));
         }
 
+        [Fact]
+        public void HeOperationReadsThe6GHzInformationAfterTheVhtInformation()
+        {
+            TypeNSettings settings = new TypeNSettings();
+
+            // VHT Operation Information and 6 GHz Operation Information present: primary channel 37,
+            // 80 MHz, centre segment 39.
+            IEExtensionTagParsing.ParseExtTagHEOperation(new IEElement(), ScanTestData.Bytes("2400400201fcff000000250227000a"), settings);
+
+            Assert.Equal(37u, settings.PrimaryChannel);
+            Assert.Equal(80, settings.ChannelWidth);
+            Assert.Equal(39, settings.ChannelCenterSegment0);
+        }
+
         [Theory]
         [InlineData(2412000, "1", 2.4)]
         [InlineData(2484000, "14", 2.4)]
@@ -99,6 +113,8 @@ namespace WiFiScanner.Tests.Scan
         {
             Assert.Equal(channel, WIFiScanner.WirelessInfo.ConvertToChannel((uint)kHz));
             Assert.Equal(band, WIFiScanner.WirelessInfo.GetChannelBand((uint)kHz));
+            // The MHz form, as a pcap capture's radio header gives it.
+            Assert.Equal(channel, WIFiScanner.WirelessInfo.ConvertFrequencyToChannel(kHz / 1000).ToString());
         }
     }
 }

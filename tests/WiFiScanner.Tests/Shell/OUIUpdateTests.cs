@@ -51,20 +51,26 @@ namespace WiFiScanner.Tests.Shell
                 Assert.Equal("Loopback Vendor One", vendor);
                 Assert.Equal("Loopback Vendor Two", manager.GetVendorName("F0:E1:D3:AA:BB:CC"));
 
-                // A list that can't be downloaded raises the failure event, not the success one.
-                OUIUpdater.OUI_DB_URL = server.BaseUrl + "/missing.json";
-                bool succeeded = false;
-                failure = null;
-                using (ManualResetEventSlim done = new ManualResetEventSlim())
+                // A list that can't be downloaded, or one with no entries, raises the failure
+                // event, not the success one, and the vendor file keeps its entries.
+                server.Put("/empty.json", "{\"data\": {}}");
+                foreach (string list in new[] { "/missing.json", "/empty.json" })
                 {
-                    OUIUpdater updater = new OUIUpdater();
-                    updater.DidUpdatOUICacheEvent += () => { succeeded = true; done.Set(); };
-                    updater.DidFailedToUpdatOUICacheEvent += reason => { failure = reason; done.Set(); };
-                    updater.StartUpdatingOUI();
-                    Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "no failure event");
+                    OUIUpdater.OUI_DB_URL = server.BaseUrl + list;
+                    bool succeeded = false;
+                    failure = null;
+                    using (ManualResetEventSlim done = new ManualResetEventSlim())
+                    {
+                        OUIUpdater updater = new OUIUpdater();
+                        updater.DidUpdatOUICacheEvent += () => { succeeded = true; done.Set(); };
+                        updater.DidFailedToUpdatOUICacheEvent += reason => { failure = reason; done.Set(); };
+                        updater.StartUpdatingOUI();
+                        Assert.True(done.Wait(TimeSpan.FromSeconds(30)), "no failure event");
+                    }
+                    Assert.False(succeeded);
+                    Assert.False(string.IsNullOrEmpty(failure));
+                    Assert.Contains("f0e1d2\tLoopback Vendor One", File.ReadAllText(Path.Combine(CommonApplicationData.Instance.ApplicationFolderPath, "oui.txt")));
                 }
-                Assert.False(succeeded);
-                Assert.False(string.IsNullOrEmpty(failure));
             }
         }
     }
