@@ -50,10 +50,10 @@ namespace WiFiScanner.ScanTab.Graphs
         {
             var chart = target.Context.Chart as ICartesianChartView;
 
-            var xAxis = (ICartesianSeries)target.Context.Series;
+            var series = (ICartesianSeries)target.Context.Series;
 
-            var yAxis = chart.Core.YAxes[xAxis.ScalesYAt];
-            var xScaleAxis = chart.Core.XAxes[xAxis.ScalesXAt];
+            var yAxis = chart.Core.YAxes[series.ScalesYAt];
+            var xScaleAxis = chart.Core.XAxes[series.ScalesXAt];
 
             var chartLocation = chart.Core.DrawMarginLocation;
             var chartSize = chart.Core.DrawMarginSize;
