@@ -104,7 +104,7 @@ namespace WiFiScanner
             _logger.Debug("OUIManager: crating cache...");
             try
             {
-                String threadResult = await ReadOUIAsync(ouiPath);
+                await ReadOUIAsync(ouiPath);
             }
             catch (Exception ex)
             {
