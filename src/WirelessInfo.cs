@@ -683,8 +683,8 @@ namespace WIFiScanner
 
 		/// <summary>
 		/// MHz to channel. Below 3000 it counts 5 MHz steps with 2412 as channel 1, e.g. 2437 gives
-		/// 6, except that 2484 gives 14. From 5925 it counts from 5950, e.g. 5955 gives 1. Otherwise it counts from 5000, e.g.
-		/// 5180 gives 36. Integer division drops any remainder.
+		/// 6, except that 2484 gives 14. From 5925 it counts from 5950, e.g. 5955 gives 1. Otherwise
+		/// it counts from 5000, e.g. 5180 gives 36. Integer division drops any remainder.
 		/// </summary>
 		public static int ConvertFrequencyToChannel(int frequency)
 		{
