@@ -1372,7 +1372,9 @@ namespace ManagedWifi
                                         break;
                                     case 0x30: //48
                                         ssdsubchild.IEDetails = "RSN Information (48)";
-                                        ParseRSNInformationElementData(ssdchild, bssIDbuffer, settings);
+                                        // The profile's own settings are kept apart, so its ciphers and AKMs
+                                        // don't replace the transmitting network's.
+                                        ParseRSNInformationElementData(ssdchild, bssIDbuffer, new TypeNSettings());
                                         ssdchild.IEName = "Tag: RSN Information";
                                         ssdchild.IEDetails = ""; //parsed IEs are mentioned with group name
                                         break;

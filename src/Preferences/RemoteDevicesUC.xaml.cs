@@ -149,9 +149,15 @@ namespace WiFiScanner.Preferences
             string host = HostTB.Text;
             string username = UsernameTB.Text;
             string password = PasswordTB.Password;
-            // Only digits can be typed, yet an overlong value such as 99999999999 overflows Int32
-            // and throws here.
-            int port = Convert.ToInt32(PortTB.Text);
+            // Only digits can be typed, yet an overlong value such as 99999999999 does not fit an
+            // Int32 and is refused.
+            int port;
+            if (!int.TryParse(PortTB.Text, out port))
+            {
+                ErrorMessageLabel.Foreground = Brushes.Red;
+                ErrorMessageLabel.Content = "Invalid port.";
+                return;
+            }
             string adapter = AdapterNameTB.Text;
 
             ScanningSpinner.Visibility = Visibility.Visible;
@@ -239,10 +245,17 @@ namespace WiFiScanner.Preferences
                     return;
                 }
             }
+            // A port too long for an Int32 is refused before the device is changed.
+            int port;
+            if (!int.TryParse(PortTB.Text, out port))
+            {
+                ErrorMessageLabel.Content = "Invalid port.";
+                return;
+            }
             _sshDevice.UserFriendlyName = DeviceNameTB.Text;
             _sshDevice.SshConfig.Username = UsernameTB.Text;
             _sshDevice.SshConfig.Password = PasswordTB.Password;
-            _sshDevice.SshConfig.port = Convert.ToInt32(PortTB.Text);
+            _sshDevice.SshConfig.port = port;
             _sshDevice.SshConfig.IP = HostTB.Text;
             _sshDevice.SshConfig.HaveSSHKey = isSSHKeyUsed;
             _sshDevice.SshConfig.SSHKey = PublicKeyTB.Text;

@@ -78,6 +78,8 @@ namespace SpeedTestNet
         public SpeedTestSocket(Server server, TestConfig cg)
         {
             serverToUse = server;
+            serverIP = server.ipAddress();
+            serverPort = server.Port();
             config = cg;
         }
 

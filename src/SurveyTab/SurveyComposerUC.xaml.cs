@@ -1377,9 +1377,9 @@ namespace WiFiScanner.SurveyTab {
         /// hidden, removed and redrawn from its remaining points.
         /// </summary>
         private void ProcessDeleteLinePoint(MarkerBase marker, LineModel path) {
-            // The line's Path is held in the UIObject of the first stored point, which can itself
-            // be a deleted point.
-            Path lineUIPath = (Path)path.LinePoints[0].UIObject;
+            // The line's Path is held in the UIObject of the first point that was drawn, which is
+            // not the first stored point once that one is deleted.
+            Path lineUIPath = path.LinePoints.Select(point => point.UIObject).OfType<Path>().FirstOrDefault();
 
             vm.DeleteMarker(marker, path);
 
@@ -1407,7 +1407,9 @@ namespace WiFiScanner.SurveyTab {
                 ProjectShapesOnCanvas.Remove(lineUIPath);
             }
             if (path.LinePoints.Count > 0) {
-                path.LinePoints[0].UIObject = null;
+                // Every point that held a Path lets it go, so the first surviving point below
+                // holds the only one.
+                path.LinePoints.ForEach(point => { if (point.UIObject is Path) { point.UIObject = null; } });
             }
 
             LinkedList<ArrowLine> arrowList = null;
@@ -1457,7 +1459,7 @@ namespace WiFiScanner.SurveyTab {
             if (lineToHide == null) {
                 return;
             }
-            Path lineUIPath = (Path)lineToHide.LinePoints[0].UIObject;
+            Path lineUIPath = lineToHide.LinePoints.Select(point => point.UIObject).OfType<Path>().FirstOrDefault();
 
             RedrawLinePath(lineToHide, lineUIPath, lpm);
         }
@@ -1500,13 +1502,17 @@ namespace WiFiScanner.SurveyTab {
                 return;
             }
             Visibility newVisibility = Visibility.Collapsed;
-            System.Windows.Shapes.Path firstPoint = (System.Windows.Shapes.Path)lm.LinePoints[0].UIObject;
+            // The Path sits with the first point that was drawn; a line whose points are all
+            // deleted has none.
+            System.Windows.Shapes.Path firstPoint = lm.LinePoints.Select(point => point.UIObject).OfType<System.Windows.Shapes.Path>().FirstOrDefault();
             // The line's IsHidden flag was flipped above, so its new value decides the visibility
             // applied to every point and arrow.
             if (firstPoint != null && !lm.IsHidden) {
                 newVisibility = Visibility.Visible;
             }
-            firstPoint.Visibility = newVisibility;
+            if (firstPoint != null) {
+                firstPoint.Visibility = newVisibility;
+            }
 
             /// hide the complete line along with all the line points
             List<LinePointsModel> Points = lm.LinePoints;
@@ -2299,7 +2305,7 @@ namespace WiFiScanner.SurveyTab {
             for (int i = 0; i < 100; i++) {
                 System.Windows.Shapes.Rectangle rect = new System.Windows.Shapes.Rectangle();
                 rect.Stroke = new SolidColorBrush(System.Windows.Media.Colors.Red);
-                rect.Fill = HeatmapUtils.GetColorForNumber(i, vm.SelectedColorRangeNumber);
+                rect.Fill = HeatmapUtils.GetColorForNumber(0 - i, vm.SelectedColorRangeNumber);
                 rect.Width = 20;
                 rect.Height = 3;
                 rect.ToolTip = "RSSI: -" + i;
@@ -2521,11 +2527,19 @@ namespace WiFiScanner.SurveyTab {
            
             /// first get the boundary point list so that rssi values wihin those limit can be traced
             LineModel line = vm.Project.Lines.Find(l => l.LineType == LineType.BoundaryLine);
-            System.Drawing.Point[] polygonPoints = new System.Drawing.Point[line.LinePoints.Count];
+            // Deleted boundary points stay in the line until the project is loaded again, so they
+            // are left out of the polygon.
+            List<LinePointsModel> boundaryPoints = line?.LinePoints.FindAll(point => !point.isDeleted) ?? new List<LinePointsModel>();
+            // As in GenerateHeatmapOfType, fewer than three points enclose no area to plot in.
+            if (boundaryPoints.Count <= 2) {
+                vm.HeatmapGenrationInProgress = false;
+                return;
+            }
+            System.Drawing.Point[] polygonPoints = new System.Drawing.Point[boundaryPoints.Count];
 
             if (line != null) {
                 int i = 0;
-                line.LinePoints.ForEach(point => {
+                boundaryPoints.ForEach(point => {
                     polygonPoints[i] = new System.Drawing.Point((int)point.Point.X, (int)point.Point.Y);
                     ++i;
                 });

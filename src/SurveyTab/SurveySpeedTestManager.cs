@@ -225,7 +225,8 @@ namespace WiFiScanner.SurveyTab
 
         private void StartUploadSpeedTest()
         {
-            // Any exception while building or starting the upload test is only logged.
+            // An exception while building or starting the upload test ends the run as an upload
+            // failure.
             try
             {
                 umanager = new UploadManager(SelectedSpeedTestServer, TestConfigSelector.getBestConfigForSpeedForUpload());
@@ -237,6 +238,7 @@ namespace WiFiScanner.SurveyTab
             catch (Exception ex)
             {
                 logger.Error(ex);
+                Umanager_UploadDidFailedWithReasonEvent(ex.Message);
             }
         }
 

@@ -198,16 +198,17 @@ namespace WiFiScanner.SurveyTab
         #endregion
 
         #region "Delete and Clear Project, Heatmap Frequency"
-        private void DeleteProjectButton_MouseUp()
+        private void DeleteProjectButton_MouseUp(ProjectModel pm)
         {
             MetroDialogSettings s = new MetroDialogSettings();
             s.AffirmativeButtonText = "Yes";
             s.NegativeButtonText = "No";
-            var result = DialogManager.ShowModalMessageExternal((MahApps.Metro.Controls.MetroWindow)Application.Current.MainWindow, "Alert!", "Are you sure you want to delete the project " + SurveyTabViewModel.Instance.Project?.Name.Trim() + "?",
+            var result = DialogManager.ShowModalMessageExternal((MahApps.Metro.Controls.MetroWindow)Application.Current.MainWindow, "Alert!", "Are you sure you want to delete the project " + pm.Name.Trim() + "?",
                                                              MessageDialogStyle.AffirmativeAndNegative, s);
             if (result == MessageDialogResult.Affirmative)
             {
-                int index = ProjectsDataGrid.SelectedIndex;
+                // The project of the menu that was used, which need not be the selected row.
+                int index = ProjectsDataGrid.Items.IndexOf(pm);
                 logger.Debug("Project selected change to: " + index);
                 if (index < 0)
                 {
@@ -221,7 +222,7 @@ namespace WiFiScanner.SurveyTab
 
 
 
-        private void ClearProjectButton_MouseUp()
+        private void ClearProjectButton_MouseUp(ProjectModel pm)
         {
             MetroDialogSettings s = new MetroDialogSettings();
             s.AffirmativeButtonText = "Yes";
@@ -230,7 +231,8 @@ namespace WiFiScanner.SurveyTab
                                                              MessageDialogStyle.AffirmativeAndNegative, s);
             if (result == MessageDialogResult.Affirmative)
             {
-                int index = ProjectsDataGrid.SelectedIndex;
+                // The project of the menu that was used, which need not be the selected row.
+                int index = ProjectsDataGrid.Items.IndexOf(pm);
                 logger.Debug("Project selected change to: " + index);
                 if (index < 0)
                 {
@@ -377,9 +379,19 @@ namespace WiFiScanner.SurveyTab
                 {
                     dp = dp + "." + WFSConstant.WIFI_SURVEY_EXTENSION;
                 }
-                string path = System.IO.Path.Combine(Classes.Utils.CommonApplicationData.Instance.SurveyProjectsFolderPath, dp);
-                File.WriteAllBytes(path, File.ReadAllBytes(pm.DBFilePath));
-                SurveyTabViewModel.Instance.SaveAsProjectFromPath(path, modifiedName);
+                try
+                {
+                    string path = System.IO.Path.Combine(Classes.Utils.CommonApplicationData.Instance.SurveyProjectsFolderPath, dp);
+                    File.WriteAllBytes(path, File.ReadAllBytes(pm.DBFilePath));
+                    SurveyTabViewModel.Instance.SaveAsProjectFromPath(path, modifiedName);
+                }
+                catch (Exception ex)
+                {
+                    // A name that is no valid file name, or a locked project file, ends here
+                    // instead of escaping this async void method.
+                    logger.Error(ex);
+                    MainWindowViewModel.Instance.ShowFlyout("Unable to save the project, please try again.", 0, 3);
+                }
             }
             else
             {
@@ -392,9 +404,17 @@ namespace WiFiScanner.SurveyTab
             string fileName = WFSUtils.GetExportWiFiSurveyFilePath(pm.Name);
             if (!String.IsNullOrEmpty(fileName))
             {
-                File.WriteAllBytes(fileName, File.ReadAllBytes(pm.DBFilePath));
-                MainWindowViewModel.Instance.ShowFlyout("Project exported successfully.", 2, 3);
-
+                try
+                {
+                    File.WriteAllBytes(fileName, File.ReadAllBytes(pm.DBFilePath));
+                    MainWindowViewModel.Instance.ShowFlyout("Project exported successfully.", 2, 3);
+                }
+                catch (Exception ex)
+                {
+                    // A locked project or target file is reported, not thrown at the menu.
+                    logger.Error(ex);
+                    MainWindowViewModel.Instance.ShowFlyout("Unable to export the project, please try again.", 0, 3);
+                }
             }
             else
             {
@@ -423,10 +443,10 @@ namespace WiFiScanner.SurveyTab
                     ExportProjectAs(pm);
                     break;
                 case "Delete":
-                    DeleteProjectButton_MouseUp();
+                    DeleteProjectButton_MouseUp(pm);
                     break;
                 case "Clear":
-                    ClearProjectButton_MouseUp();
+                    ClearProjectButton_MouseUp(pm);
                     break;
             }
         }

@@ -540,7 +540,7 @@ namespace WiFiScanner.SurveyTab
 
         /// <summary>
         /// A boundary needs at least three points to enclose an area; an absent boundary line or
-        /// one with two points or fewer gives false.
+        /// one with two points or fewer that are not deleted gives false.
         /// </summary>
         public bool IsBoundaryDefined()
         {
@@ -549,7 +549,7 @@ namespace WiFiScanner.SurveyTab
                 return line.LineType == LineType.BoundaryLine;
             });
 
-            if (lineModel == null || lineModel.LinePoints.Count <= 2) { return false; }
+            if (lineModel == null || lineModel.LinePoints.Count(point => !point.isDeleted) <= 2) { return false; }
             return true;
         }
 
@@ -570,11 +570,13 @@ namespace WiFiScanner.SurveyTab
 
                 // With fewer than three boundary points no polygon can be formed, so every point
                 // counts as outside.
-                if (lineModel == null || lineModel.LinePoints.Count <= 2) { return false; }
+                if (lineModel == null || lineModel.LinePoints.Count(point => !point.isDeleted) <= 2) { return false; }
 
                 List<System.Drawing.Point> pts = new List<System.Drawing.Point>();
 
-                lineModel.LinePoints.ForEach((LinePointsModel point) =>
+                // Deleted points stay in the line until the project is loaded again and are no part
+                // of the boundary.
+                lineModel.LinePoints.FindAll(point => !point.isDeleted).ForEach((LinePointsModel point) =>
                 {
                     pts.Add(new System.Drawing.Point((int)point.Point.X, (int)point.Point.Y));
                 });
@@ -886,7 +888,7 @@ namespace WiFiScanner.SurveyTab
             });
 
             // As in IsBoundaryDefined, the boundary needs at least three points to enclose an area.
-            if (lineModel == null || lineModel.LinePoints.Count <= 2)
+            if (lineModel == null || lineModel.LinePoints.Count(point => !point.isDeleted) <= 2)
             {
                 this.HeatmapGenerationDidFailEvent("Please define project boundary for HeatMap generation.");
                 return;

@@ -408,6 +408,14 @@ namespace WiFiScanner.pcap
                     }
                 }
 
+                // The timestamp, the first field when present, is aligned to 8 bytes from the
+                // header start, so after an even number of present words 4 bytes of padding come
+                // first.
+                if (WFSUtils.IsBitSet(packetData[4], 0))
+                {
+                    start = (start + 7) / 8 * 8;
+                }
+
                 int flagIndex = 0, offset = 0;
                 int presentFlagWordCount = presentFlagWords.Count;
                 

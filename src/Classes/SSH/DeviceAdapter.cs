@@ -5,8 +5,8 @@ namespace WiFiScanner.Classes.SSH
     public class DeviceAdapter
     {
 
-        string AdapterName { get; set; }
-        string State { get; set; }
-        string MACAddress { get; set; }
+        public string AdapterName { get; set; }
+        public string State { get; set; }
+        public string MACAddress { get; set; }
     }
 }

@@ -586,7 +586,9 @@ namespace WiFiScanner.ScanTab.ScanGridView
                             // the values.
                             if (!string.IsNullOrEmpty(colHeader.Header?.ToString() ?? ""))
                             {
-                                var cell = GetCell(i, colHeader.DisplayIndex);
+                                // GetCell takes the column's place in the Columns collection, the order the
+                                // headers follow, not its display position.
+                                var cell = GetCell(i, scanResultsGrid.Columns.IndexOf(colHeader));
 
                                 string colValue = "N/A";
                                 var colValueParam = colHeader.Header?.ToString() ?? "";

@@ -12,7 +12,7 @@ namespace WiFiScanner.Tests.Data
     public class PcapImportTests
     {
         [Fact]
-        public void CaptureWithTwoBeaconsGivesTwoNetworks()
+        public void CaptureWithThreeBeaconsGivesThreeNetworks()
         {
             string path = Path.Combine(TestEnvironment.NewTempFolder(), "air.pcap");
             using (var file = new BinaryWriter(File.Create(path)))
@@ -22,11 +22,12 @@ namespace WiFiScanner.Tests.Data
                 file.Write(0); file.Write(0u); file.Write(65535u); file.Write(127u);
                 WriteRecord(file, 1700000000, Beacon("Home", new byte[] { 0x00, 0x14, 0x6c, 0x11, 0x22, 0x33 }, 2437, -52));
                 WriteRecord(file, 1700000005, Beacon("Office", new byte[] { 0x00, 0x00, 0x0c, 0x44, 0x55, 0x66 }, 5180, -70));
+                WriteRecord(file, 1700000009, Beacon("Lab", new byte[] { 0x00, 0x14, 0x6c, 0x77, 0x88, 0x99 }, 2437, -48, true));
             }
 
             List<WirelessAPInfo> found = Import(path, out int total);
 
-            Assert.Equal(2, total);
+            Assert.Equal(3, total);
             WirelessAPInfo home = found.Single(ap => ap.SSID == "Home");
             Assert.Equal("00:14:6C:11:22:33", home.BSSID);
             Assert.Equal("6", home.Channel);
@@ -38,6 +39,10 @@ namespace WiFiScanner.Tests.Data
             Assert.Equal("00:00:0C:44:55:66", office.BSSID);
             Assert.Equal("36", office.Channel);
             Assert.Equal("-70", office.RSSI);
+            // Timestamp and two present words: the fields start after 4 bytes of padding.
+            WirelessAPInfo lab = found.Single(ap => ap.SSID == "Lab");
+            Assert.Equal("6", lab.Channel);
+            Assert.Equal("-44", lab.RSSI);
 
             // The scan results give each network its vendor from the OUI list.
             new WiFiScanner.ScanTab.ScanGridView.ScanResultsViewModel().UpdateScanResults(found);
@@ -80,13 +85,25 @@ namespace WiFiScanner.Tests.Data
 
         /// <summary>
         /// Radiotap (flags, rate, channel, dBm signal) + beacon with SSID, rates, DS parameter and extension IEs + FCS.
+        /// With timestamp, as Linux writes it: timestamp first, RX flags, and a second present
+        /// word for antenna 0 whose signal is 4 dB better.
         /// </summary>
-        private static byte[] Beacon(string ssid, byte[] bssid, ushort frequency, sbyte signal)
+        private static byte[] Beacon(string ssid, byte[] bssid, ushort frequency, sbyte signal, bool timestamp = false)
         {
             var frame = new MemoryStream();
             var w = new BinaryWriter(frame);
-            w.Write((byte)0); w.Write((byte)0); w.Write((ushort)15); w.Write(0x0000002Eu);
-            w.Write((byte)0x10); w.Write((byte)0x02); w.Write(frequency); w.Write((ushort)0x00A0); w.Write(signal);
+            if (timestamp)
+            {
+                w.Write((byte)0); w.Write((byte)0); w.Write((ushort)36); w.Write(0xA000402Fu); w.Write(0x00000820u);
+                w.Write(0u); w.Write(123456789UL);
+                w.Write((byte)0x10); w.Write((byte)0x02); w.Write(frequency); w.Write((ushort)0x00A0); w.Write(signal);
+                w.Write((byte)0); w.Write((ushort)0); w.Write((sbyte)(signal + 4)); w.Write((byte)0);
+            }
+            else
+            {
+                w.Write((byte)0); w.Write((byte)0); w.Write((ushort)15); w.Write(0x0000002Eu);
+                w.Write((byte)0x10); w.Write((byte)0x02); w.Write(frequency); w.Write((ushort)0x00A0); w.Write(signal);
+            }
             w.Write(new byte[] { 0x80, 0x00, 0x00, 0x00, 0xff, 0xff, 0xff, 0xff, 0xff, 0xff });
             w.Write(bssid); w.Write(bssid); w.Write((ushort)0);
             w.Write(93784000000UL); w.Write((ushort)100); w.Write(new byte[] { 0x31, 0x04 });

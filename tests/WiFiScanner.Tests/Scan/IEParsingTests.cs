@@ -56,6 +56,14 @@ namespace WiFiScanner.Tests.Scan
             // WPS comes before WMM here; the later WMM element must not undo it.
             Assert.Equal("Yes", home.WPS);
             Assert.True(home.isWMMEnabled);
+
+            // A Multiple BSSID profile's RSN (TKIP, 802.1X) leaves the network's own (CCMP, PSK).
+            TypeNSettings hosting = IeParser.Parse(ScanTestData.Bytes("0004486f7374" +
+                "30140100000fac040100000fac040100000fac020000" +
+                "471903001630140100000fac020100000fac020100000fac010000"), new WirelessAPInfo { ChannelBand = 2.4 });
+            Assert.Equal("AES (CCM)", hosting.GCE);
+            Assert.Equal("AES (CCM)", hosting.FirstPCE);
+            Assert.Equal("PSK", hosting.FirstAKM);
         }
 
         [Theory]

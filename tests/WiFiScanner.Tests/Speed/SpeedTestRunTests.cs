@@ -79,6 +79,13 @@ namespace WiFiScanner.Tests.Speed
                 Assert.Equal(new[] { "speed" }, events.ToArray());
                 Assert.True(speed > 0);
                 Assert.Equal((int)TestConfigSelector.getSlowConfig().concurrency, stub.TestConnections);
+
+                // A worker made from the server object connects to that server's host and port.
+                SpeedTestSocket worker = new SpeedTestSocket(server, TestConfigSelector.getSlowConfig());
+                bool started = false;
+                worker.SpeedTestStartedEvent += w => { started = true; w.CancelSpeedTest(); };
+                worker.ThreadPoolCallBackForUpload(null);
+                Assert.True(started);
             }
         }
     }
